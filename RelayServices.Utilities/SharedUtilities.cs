@@ -1,0 +1,85 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.ServiceProcess;
+using Serilog;
+
+namespace RelayServices.Utilities
+{
+    /// <summary>
+    /// Platform and service helpers shared by the relay host and its restart program.
+    /// </summary>
+    public class SharedUtilities
+    {
+        private const string WindowsServiceName = "3CX LanvoLix Relay Services";
+        private const string LinuxDaemonName = "lanvolix_relay.service";
+        private static readonly ILogger log = Log.ForContext<SharedUtilities>();
+
+        public OSPlatform GetPlatform()
+        {
+            OSPlatform platform = new OSPlatform();
+            try
+            {
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                    platform = OSPlatform.Windows;
+                else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+                    platform = OSPlatform.Linux;
+                else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+                    platform = OSPlatform.OSX;
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.Message);
+            }
+            return platform;
+        }
+
+        /// <summary>
+        /// Runs the command with /bin/bash and returns what it printed, errors included.
+        /// </summary>
+        public string BashCmd(string cmd)
+        {
+            try
+            {
+                var startInfo = new ProcessStartInfo("/bin/bash")
+                {
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    UseShellExecute = false
+                };
+                startInfo.ArgumentList.Add("-c");
+                startInfo.ArgumentList.Add(cmd);
+                using var process = Process.Start(startInfo);
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                output += error.Result;
+                log.Information("{cmd}: {output}", cmd, output);
+                return output;
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.Message);
+                return ex.Message;
+            }
+        }
+
+        public void WinServiceRestart()
+        {
+            using var service = new ServiceController(WindowsServiceName);
+            if (service.Status != ServiceControllerStatus.Stopped)
+            {
+                service.Stop();
+                service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMinutes(1));
+            }
+            service.Start();
+            log.Information("Restarted service {service}", WindowsServiceName);
+        }
+
+        public void LinuxDaemonRestart(int startupArgument)
+        {
+            log.Information("Restarting {daemon} ({startupArgument})", LinuxDaemonName, startupArgument);
+            BashCmd("sudo systemctl restart " + LinuxDaemonName);
+        }
+    }
+}
