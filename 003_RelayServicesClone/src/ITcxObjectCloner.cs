@@ -14,7 +14,7 @@ namespace RelayServices.Clone
 		/// The cloneDepth parameter on this and the other members limits how far nested objects are
 		/// followed; methods without it take no depth.
 		/// </summary>
-		Extension? CloneExtension(Tcx.Extension originalObject, int cloneDepth);
+		Extension? CloneExtension(Tcx.Extension originalObject, int cloneDepth = 1);
 
 		/// <summary>
 		/// Unlike most members, this reads a call record from a root path and file name instead of
@@ -22,13 +22,13 @@ namespace RelayServices.Clone
 		/// </summary>
 		Cdr? CloneCdr(string? cdrRootPath, string? fileName);
 
-		DN? CloneDN(Tcx.DN originalObject, int cloneDepth);
+		DN? CloneDN(Tcx.DN originalObject, int cloneDepth = 1);
 
 		List<GroupMember>? CloneGroupMemberArray(IEnumerable<Tcx.GroupMember> originalObjectList, int cloneDepth);
 
 		GroupMember? CloneGroupMember(Tcx.GroupMember originalObject, int cloneDepth);
 
-		Group? CloneGroup(Tcx.Group originalObject, int cloneDepth);
+		Group? CloneGroup(Tcx.Group originalObject, int cloneDepth = 1);
 
 		List<Group>? CloneGroupArray(IEnumerable<Tcx.Group> originalObjectList, int cloneDepth);
 
@@ -82,7 +82,7 @@ namespace RelayServices.Clone
 
 		List<IVR>? CloneIVRArray(IEnumerable<Tcx.IVR> originalObjectList, int cloneDepth);
 
-		ActiveConnection? CloneActiveConnection(Tcx.ActiveConnection originalObject, int cloneDepth);
+		ActiveConnection? CloneActiveConnection(Tcx.ActiveConnection originalObject, int cloneDepth = 1);
 
 		List<ActiveConnection>? CloneActiveConnectionArray(IEnumerable<Tcx.ActiveConnection> originalObjectList, int cloneDepth);
 
@@ -97,19 +97,19 @@ namespace RelayServices.Clone
 		/// </summary>
 		VoicemailXml? CloneVoicemailXml(string path);
 
-		NotificationEventArgs? CloneNotificationEventArgs(Tcx.NotificationEventArgs originalObject, int cloneDepth);
+		NotificationEventArgs? CloneNotificationEventArgs(Tcx.NotificationEventArgs originalObject, int cloneDepth = 1);
 
-		FwdProfile? CloneFwdProfile(Tcx.FwdProfile originalObject, int cloneDepth);
+		FwdProfile? CloneFwdProfile(Tcx.FwdProfile originalObject, int cloneDepth = 1);
 
 		QueueStatusType? CloneQueueStatusType(Tcx.QueueStatusType originalObject);
 
-		List<RegistrarRecord>? CloneRegistrarRecordArray(Tcx.RegistrarRecord[]? originalObject, int cloneDepth);
+		List<RegistrarRecord>? CloneRegistrarRecordArray(Tcx.RegistrarRecord[]? originalObject, int cloneDepth = 1);
 
 		RegistrarRecord? CloneRegistrarRecord(Tcx.RegistrarRecord originalObject, int cloneDepth);
 
 		List<OutboundRule>? CloneOutboundRuleArray(Tcx.OutboundRule[]? originalObject, int cloneDepth);
 
-		OutboundRule? CloneOutboundRule(Tcx.OutboundRule originalObject, int cloneDepth);
+		OutboundRule? CloneOutboundRule(Tcx.OutboundRule originalObject, int cloneDepth = 1);
 
 		/// <summary>
 		/// Has the same signature as CloneQueueArray, so callers pick between them by name alone.

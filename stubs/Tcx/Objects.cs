@@ -16,6 +16,7 @@ namespace TCX.Configuration
         public DN InternalParty { get; set; }
         public string ExternalParty { get; set; }
         public Dictionary<string, string> AttachedData { get; set; } = new Dictionary<string, string>();
+        public string HistoryIDOfTheCall { get; set; }
         public RecordingAction RecordingState { get; private set; }
 
         public ActiveConnection[] OtherCallParties => System?.OtherParties(this) ?? new ActiveConnection[0];

@@ -150,6 +150,7 @@ namespace TCX.Configuration
             var connection = new ActiveConnection
             {
                 CallID = callId,
+                HistoryIDOfTheCall = callId.ToString("D8"),
                 DN = dn,
                 ExternalParty = externalParty ?? "",
                 InternalParty = internalParty,
