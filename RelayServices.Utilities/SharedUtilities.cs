@@ -1,7 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
+using System.Threading.Tasks;
 using Serilog;
 
 namespace RelayServices.Utilities
@@ -61,6 +64,35 @@ namespace RelayServices.Utilities
             {
                 log.Error(ex.Message);
                 return ex.Message;
+            }
+        }
+
+        public bool IsDaemonRunning() => BashCmd("systemctl is-active " + LinuxDaemonName).Trim() == "active";
+
+        public bool WinServiceIsRunning()
+        {
+            using var service = new ServiceController(WindowsServiceName);
+            return service.Status == ServiceControllerStatus.Running;
+        }
+
+        /// <summary>
+        /// The text of a file given by an http(s) URL or a local path; any failure comes as an
+        /// HttpRequestException.
+        /// </summary>
+        public async Task<string> GetContentForFile(string url)
+        {
+            try
+            {
+                if (url.StartsWith("http://") || url.StartsWith("https://"))
+                {
+                    using var client = new HttpClient();
+                    return await client.GetStringAsync(url);
+                }
+                return await File.ReadAllTextAsync(url);
+            }
+            catch (Exception ex) when (!(ex is HttpRequestException))
+            {
+                throw new HttpRequestException(ex.Message, ex);
             }
         }
 

@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using RelayServices.Data.Models;
-using RelayServices.RelayConstants;
-using RelayServices.Schedulers;
 using RelayServices.Utilities;
 using System;
 using System.Collections.Generic;
@@ -13,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace RelayServicesHost
 {
-    public partial class ApiMethods : Api.IApiMethods
+    public partial class ApiMethods : IApiMethods
     {
         /// <summary>
         /// Returns one page of extensionforward rows whose id is above currentMaxId, at most

@@ -4,7 +4,6 @@ using System.Linq;
 using TCX.PBXAPI;
 using System.Collections.Generic;
 using TCX.Configuration;
-using TCX.RCM.Client;
 using Microsoft.Extensions.Logging;
 using System.Threading;
 using System.Net.Http;

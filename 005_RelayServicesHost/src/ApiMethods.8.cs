@@ -4,7 +4,6 @@ using RelayServices.Data;
 using RelayServices.Data.DTO;
 using RelayServices.Data.TcxClones;
 using RelayServices.Utilities;
-using RelayServicesHost.Hubs;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +13,10 @@ using System.Text;
 using TCX.Configuration;
 using File = System.IO.File;
 using PhoneDevice = TCX.Configuration.PhoneDevice;
+using ActiveConnection = TCX.Configuration.ActiveConnection;
+using DN = TCX.Configuration.DN;
+using Extension = TCX.Configuration.Extension;
+using Queue = TCX.Configuration.Queue;
 
 namespace RelayServicesHost
 {

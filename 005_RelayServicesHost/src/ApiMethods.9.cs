@@ -263,7 +263,7 @@ namespace RelayServicesHost {
 							}
 							break;
 						case DestinationType.Queue:
-							if (GetQueueExtension(forwardToNumber) == null) {
+							if (GetQueueExtension(forwardToNumber, 1) == null) {
 								throw new ArgumentException($"{forwardToNumber} is not a valid Queue.  Change the specified forward type or the dn number.", nameof(forwardToNumber));
 							}
 							break;
@@ -283,7 +283,7 @@ namespace RelayServicesHost {
 
 					// The destination type is set on every call, so an existing number can be kept
 					// while only its type changes.
-					forwardingRule.Forward.To = forwardType;
+					forwardingRule.Forward.To = (TCX.Configuration.DestinationType)forwardType;
 
 					if (forwardType == DestinationType.External) {
 						forwardingRule.Forward.External = forwardToNumber;

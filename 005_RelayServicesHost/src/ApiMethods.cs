@@ -6,8 +6,6 @@ using Microsoft.Extensions.Options;
 using RelayServices.Clone;
 using RelayServices.Data;
 using RelayServices.Data.Models;
-using RelayServices.Data.Models.Options;
-using RelayServices.Data.Models.ServiceBus;
 using RelayServices.Utilities;
 using System;
 using System.Collections.Generic;
@@ -15,7 +13,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using LanvoLix.Common;
-using WwwTcx;
 using Microsoft.Extensions.Logging;
 
 

@@ -26,7 +26,7 @@ namespace RelayServicesHost
             _tcxUtilities = tcxUtilities;
         }
 
-        public bool BadLicenseKey { get; set; }
+        public bool BadLicenseKey { get; set; } = true;
 
         public string Get3cxVersion()
         {

@@ -81,6 +81,8 @@ public class MySettings
 
     public string AutoUpdateUrl { get; set; }
 
+    public string ToolVersionUrl { get; set; }
+
     /// <summary>
     /// Decimal, so a value such as 16.5 keeps its fraction.
     /// </summary>

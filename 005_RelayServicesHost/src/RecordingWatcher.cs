@@ -12,6 +12,8 @@ using RelayServices.Data;
 using LanvoLix.Common;
 using RelayServices.Data.TcxClones;
 using TCX.Configuration;
+using ActiveConnection = RelayServices.Data.TcxClones.ActiveConnection;
+using ConnectionStatus = TCX.Configuration.ConnectionStatus;
 
 namespace RelayServicesHost
 {

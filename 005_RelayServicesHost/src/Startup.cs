@@ -1,3 +1,5 @@
+[assembly: Microsoft.AspNetCore.Hosting.HostingStartup(typeof(RelayServicesHost.DevExpressHostingStartup))]
+
 namespace RelayServicesHost
 {
     using Blazored.SessionStorage;
@@ -61,6 +63,7 @@ namespace RelayServicesHost
             services.Configure<MySettings>(Configuration.GetSection("Licensing"));
             services.Configure<MySettings>(Configuration.GetSection("urls"));
             services.Configure<MySettings>(Configuration.GetSection("Jwt"));
+            services.Configure<MySettings>(Configuration.GetSection("IPRestriction"));
             #region Dependency Injection
 
             services.AddSingleton<ILicensing, Licensing>();
@@ -76,6 +79,14 @@ namespace RelayServicesHost
             services.AddSingleton<SharedUtilities, SharedUtilities>();
             services.AddSingleton<AutoUpdate, AutoUpdate>();
             services.AddSingleton<Certificate>();
+            services.AddSingleton<TokenHelpers>();
+            services.AddAuthentication(Microsoft.AspNetCore.Authentication.JwtBearer.JwtBearerDefaults.AuthenticationScheme)
+                .AddJwtBearer(options => options.TokenValidationParameters = new TokenValidationParameters
+                {
+                    ValidIssuer = TokenHelpers.Issuer,
+                    ValidAudience = TokenHelpers.Issuer,
+                    IssuerSigningKey = TokenHelpers.SigningKey(Configuration.GetValue<string>("Jwt:Secret"))
+                });
             services.AddSingleton<HttpClient>();
             services.AddCors(c =>
             {

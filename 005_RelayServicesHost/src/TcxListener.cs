@@ -10,6 +10,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TCX.Configuration;
+using NotificationEventArgs = TCX.Configuration.NotificationEventArgs;
+using Extension = TCX.Configuration.Extension;
+using DN = TCX.Configuration.DN;
+using ActiveConnection = TCX.Configuration.ActiveConnection;
+using FwdProfile = TCX.Configuration.FwdProfile;
+using Group = TCX.Configuration.Group;
+using Parameter = TCX.Configuration.Parameter;
+using OutboundRule = TCX.Configuration.OutboundRule;
+using Queue = TCX.Configuration.Queue;
 
 namespace RelayServicesHost
 {

@@ -87,9 +87,9 @@ namespace RelayServicesHost
                 _mySettings.Platform = _helpers.GetPlatform();
 
                 if (_mySettings.Platform == OSPlatform.Windows)
-                    _mySettings.UploadPath = "C:/Program Files/Examplesoft/3CX Examplesoft Relay/Upload/";
+                    _mySettings.UploadPath = "C:/Program Files/LanvoLix/3CX LanvoLix Relay/Upload/";
                 else
-                    _mySettings.UploadPath = "/opt/examplesoft/relay/Upload/";
+                    _mySettings.UploadPath = "/opt/lanvolix/relay/Upload/";
 
                 // Connect runs before the licence check and the listener start, and any exception
                 // skips every later step.

@@ -167,6 +167,7 @@ namespace TCX.Configuration
         {
             int callId = ++nextCallId;
             var callee = GetDNByNumber(to);
+            if (callee == null) (attachedData ??= new Dictionary<string, string>())["external_number"] = to;
             var caller = Connect(callId, from, callee == null ? to : "", callee, ConnectionStatus.Dialing, attachedData);
             if (callee != null) Connect(callId, callee, "", from, ConnectionStatus.Ringing);
             caller.Status = ConnectionStatus.Ringing;

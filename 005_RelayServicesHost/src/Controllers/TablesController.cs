@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using Microsoft.AspNetCore.Mvc;
-using RelayServices.Domain.Services;
 using Microsoft.Extensions.Logging;
 using RelayServices.Data.Models;
 using Microsoft.Extensions.Configuration;
@@ -11,7 +10,6 @@ using Microsoft.Azure.ServiceBus;
 using Newtonsoft.Json;
 using VoIPToys.Common;
 using LanvoLix.Licensing;
-using RelayServices.Domain;
 
 namespace RelayServicesHost.Controllers
 {

@@ -72,9 +72,9 @@ namespace RelayServicesHost.Controllers
                     }
                     // A missing file is not an error: the call returns false rather than a failure
                     // status.
-                    if (File.Exists(VoicemailFilePath))
+                    if (System.IO.File.Exists(VoicemailFilePath))
                     {
-                        File.Delete(VoicemailFilePath);
+                        System.IO.File.Delete(VoicemailFilePath);
                         result = true;
                     }
                 }
@@ -158,7 +158,7 @@ namespace RelayServicesHost.Controllers
                         string destFile = Path.Combine(destExtPath, fileName);
                         // Overwrite is true, so a file with the same name already in the
                         // destination is replaced.
-                        File.Move(s, destFile, true);
+                        System.IO.File.Move(s, destFile, true);
                         // Ownership is reapplied after every move so each moved file picks up the
                         // destination owner on Linux.
                         if (this._mySettings.Platform == OSPlatform.Linux)
@@ -268,20 +268,6 @@ namespace RelayServicesHost.Controllers
             Response.Headers.Add("Allow", "GET,OPTIONS,POST");
 
             return this.Ok();
-        }
-
-        private static bool IsInsideFolder(string folder, string path)
-        {
-            // Appending "." and normalising with GetFullPath collapses ".." segments, so
-            // "Extensions/../x" resolves outside and fails the prefix test below.
-            string root = Path.GetFullPath(Path.Combine(folder, "."));
-            // The trailing separator stops a sibling folder sharing the prefix from passing, e.g.
-            // root "/vm/91" must not accept "/vm/9191/a.wav".
-            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                root += Path.DirectorySeparatorChar;
-            // Ordinal comparison is case-sensitive, so on a case-insensitive file system a path
-            // differing only in case from the root is refused rather than accepted.
-            return Path.GetFullPath(path).StartsWith(root, StringComparison.Ordinal);
         }
 
     }

@@ -4,8 +4,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Model = RelayServices.Data.Model;
-using RelayServices.Data.Model;
 using VoIPToys.Common;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Configuration;

@@ -10,7 +10,6 @@ using VoIPToys.Common;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RelayServices.Common;
 
 namespace RelayServicesHost.Controllers {
   public partial class V1Controller : ControllerBase {

@@ -8,26 +8,15 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using Microsoft.Extensions.Logging;
-using RelayServices.DataModel;
 using RelayServices.Utilities;
 using Microsoft.AspNetCore.Http;
-using RelayServices.DataModel.BusinessObjects.RelayService;
-using RelayServices.DataModel.BusinessObjects.SCP;
-using RelayServices.Enums;
 using Microsoft.VisualBasic;
 using Newtonsoft.Json.Linq;
 
 namespace RelayServicesHost.Controllers
 {
-    [ApiController]
-    [Route("api")]
-    [Produces("application/json")]
-    public class V1Controller : ControllerBase
+    public partial class V1Controller : ControllerBase
     {
-        private readonly ILogger _log;
-        private readonly IApiMethods _apiMethods;
-        private readonly ILicensing _licensing;
-        const string BADKEYERROR = "The Relay is either not registered or the license key did not pass verification";
 
         [ApiExplorerSettings(GroupName = "DN / Extension")]
         [HttpPost("UpdateExtProperties/{json}", Name = "UpdateExtProperties")]

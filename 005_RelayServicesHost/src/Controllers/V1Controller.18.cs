@@ -6,13 +6,9 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RelayServices.Api.Contracts;
 using RelayServices.Clone;
 using RelayServices.Data.TcxClones;
-using RelayServices.Host.APIServices;
-using RelayServices.Host.Helpers;
 using RelayServices.Utilities;
-using LanvoLix.Licensing.Interfaces;
 
 namespace RelayServicesHost.Controllers
 {

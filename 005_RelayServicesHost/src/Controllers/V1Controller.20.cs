@@ -7,7 +7,6 @@ using RelayServices.Clone;
 using TCX.Configuration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using static RelayServices.RelayServicesHelperClass;
 using static RelayServices.Clone.ClassCloner;
 
 using TcxClones = RelayServices.Data.TcxClones;
@@ -17,9 +16,6 @@ using RelayServices.Data.Models;
 
 namespace RelayServicesHost.Controllers
 {
-    [Route("api")]
-    [ApiController]
-    [Produces("application/json")]
     public partial class V1Controller : ControllerBase
     {
         [ApiExplorerSettings(GroupName = "DN / Extension")]
@@ -41,14 +37,14 @@ namespace RelayServicesHost.Controllers
 
                 _log.LogDebug("groupName={groupName}", groupName);
 
-                clone = _apiMethods.GetExtensionGroupByName(groupName);
+                clone = _apiMethods.GetExtensionGroupByName(groupName, 3);
 
                 if (clone == null)
                 {
                     newGroup = _tcxUtilities.ps.GetTenant().CreateGroup();
                     newGroup.Name = groupName;
                     newGroup.Save();
-                    clone = _apiMethods.GetExtensionGroupByName(groupName);
+                    clone = _apiMethods.GetExtensionGroupByName(groupName, 3);
                 }
 
             }

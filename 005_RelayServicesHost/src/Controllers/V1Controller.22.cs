@@ -6,7 +6,6 @@ using RelayServices.Clone;
 using RelayServices.Data.TcxClones;
 using System;
 using System.Collections.Generic;
-using LanvoLix.Common.Utilities.CDR;
 using LanvoLix.Licensing;
 using Microsoft.Extensions.Logging;
 

@@ -6,8 +6,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json.Linq;
 using RelayServices;
-using RelayServicesHost.Auth;
-using RelayServicesHost.MessageQueue;
 
 namespace RelayServicesHost.Controllers
 {

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using RelayServices.Data.Context;
 using RelayServices.Data.Models;
 using RelayServices.Data.TcxClones;
 

@@ -7,6 +7,8 @@ using RelayServices.Data.TcxClones;
 using System;
 using System.Collections.Generic;
 using TCX.Configuration;
+using ActiveConnection = RelayServices.Data.TcxClones.ActiveConnection;
+using ConnectionStatus = TCX.Configuration.ConnectionStatus;
 
 #endregion
 

@@ -6,6 +6,8 @@ using Newtonsoft.Json.Linq;
 using RelayServices.Data;
 using RelayServices.Data.TcxClones;
 using TCX.Configuration;
+using ActiveConnection = RelayServices.Data.TcxClones.ActiveConnection;
+using ConnectionStatus = TCX.Configuration.ConnectionStatus;
 
 namespace RelayServicesHost.Controllers
 {

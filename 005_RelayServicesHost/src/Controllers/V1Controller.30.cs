@@ -3,22 +3,13 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RelayServices.Core;
 using System;
 
 namespace RelayServicesHost.Controllers
 {
-    [Produces("application/json")]
-    [Route("api")]
-    [ApiController]
 
-    public class V1Controller : ControllerBase
+    public partial class V1Controller : ControllerBase
     {
-        private readonly ILogger _log;
-        private readonly IApiMethods _apiMethods;
-        private readonly IApiMethods2 _apiMethods2;
-        private readonly ILicensing _licensing;
-        private const string BADKEYERROR = "The Relay is either not registered or the license key did not pass verification";
 
 
         [ApiExplorerSettings(GroupName = "Call Control")]

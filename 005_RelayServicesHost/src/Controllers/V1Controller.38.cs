@@ -17,8 +17,6 @@ using Microsoft.Extensions.DependencyInjection;
 
 
 using RelayServices.Clone;
-using RelayServices.Utilities.Models;
-using RelayServicesLogic;
 using Microsoft.Azure.ServiceBus;
 using Microsoft.AspNetCore.SignalR;
 using Newtonsoft.Json;

@@ -7,7 +7,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json.Linq;
 using RelayServices.Data.Models;
-using RelayServices.Data.Repositories;
 
 namespace RelayServicesHost.Controllers
 {

@@ -5,13 +5,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
-using RelayServices.Common;
-using RelayServices.Common.Components;
-using RelayServices.Common.Interfaces;
-using RelayServices.Common.Models;
-using RelayServices.Common.Utilities;
-using RelayServicesHost.Hubs;
-using FenriTia.Common;
 
 namespace RelayServicesHost.Controllers
 {

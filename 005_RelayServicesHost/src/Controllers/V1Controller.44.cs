@@ -5,17 +5,11 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.CodeDom.Compiler;
 using LanvoLix.Licensing;
-using RelayServices.Data.Entity;
 using System.Linq;
 using RelayServices.Data;
 using Microsoft.EntityFrameworkCore;
-using RelayServices.ModelViews;
 using Swashbuckle.AspNetCore.SwaggerGen;
 using System.ComponentModel.DataAnnotations;
-using RelayServicesLicense;
-using RelayServices.Queues;
-using RelayServices.Common.BusinessLogic;
-using RelayServices.Common.Data;
 using Newtonsoft.Json.Linq;
 
 

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RelayServicesHost.Utilities;
 using System;
 
 namespace RelayServicesHost.Controllers

@@ -15,6 +15,8 @@ using RelayServices.Data.Models;
 using TCX.Configuration;
 using Microsoft.AspNetCore.Authorization;
 using System.Security.Claims;
+using IVR = RelayServices.Data.TcxClones.IVR;
+using DestinationType = TCX.Configuration.DestinationType;
 
 namespace RelayServicesHost.Controllers
 {

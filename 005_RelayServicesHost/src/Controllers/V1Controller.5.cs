@@ -168,8 +168,8 @@ namespace RelayServicesHost.Controllers
 
                 _log.LogDebug("filePath={fileNameWithPath}", filePath);
 
-                if (File.Exists(filePath))
-                    File.Delete(filePath);
+                if (System.IO.File.Exists(filePath))
+                    System.IO.File.Delete(filePath);
 
                 isSuccessful = true;
 

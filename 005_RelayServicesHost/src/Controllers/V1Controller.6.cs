@@ -301,26 +301,5 @@ namespace RelayServicesHost.Controllers
             return Ok(success);
         }
 
-        /// <summary>
-        /// Returns true only when filePath, once normalised, lies under baseFolder. Both paths go
-        /// through GetFullPath, so "." and ".." segments are resolved before the check; a name such
-        /// as "..\\x.wav" ends up outside the base and is rejected.
-        /// </summary>
-        private bool IsInsideFolder(string baseFolder, string filePath)
-        {
-            string fullBase = System.IO.Path.GetFullPath(System.IO.Path.Combine(baseFolder ?? string.Empty, "."));
-            // A trailing separator is added so that a sibling folder sharing the prefix, such as
-            // "rec2" next to "rec", does not pass the StartsWith check.
-            if (!fullBase.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
-                fullBase += System.IO.Path.DirectorySeparatorChar;
-            string fullPath = System.IO.Path.GetFullPath(filePath);
-            // Windows paths are compared case-insensitively, other platforms by exact ordinal
-            // match, so the check follows each platform's file-name casing.
-            StringComparison comparison = _mySettings.Platform == OSPlatform.Windows
-                ? StringComparison.OrdinalIgnoreCase
-                : StringComparison.Ordinal;
-            return fullPath.StartsWith(fullBase, comparison);
-        }
-
     }
 }

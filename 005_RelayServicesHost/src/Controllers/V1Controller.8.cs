@@ -13,9 +13,6 @@ using VoIPToys.Common;
 
 namespace RelayServicesHost.Controllers
 {
-    [Produces("application/json")]
-    [Route("api")]
-    [ApiController]
     public partial class V1Controller : ControllerBase
     {
         [ApiExplorerSettings(GroupName = "Recordings")]

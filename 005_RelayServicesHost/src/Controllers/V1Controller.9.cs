@@ -4,8 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RelayServicesHost.Classes;
-using RelayServicesHost.Middleware;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -92,7 +90,7 @@ namespace RelayServicesHost.Controllers
                         string destFile = Path.Combine(destDir, fileName);
                         // Overwrite is on, so a file with the same name already in the destination
                         // is replaced by the source file.
-                        File.Move(file, destFile, true);
+                        System.IO.File.Move(file, destFile, true);
                         if (_mySettings.Platform == OSPlatform.Linux)
                             _apiMethods.SetLinuxFolderPermissions(destFile, "phonesystem");
                     }

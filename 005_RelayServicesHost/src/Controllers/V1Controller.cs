@@ -105,7 +105,7 @@ namespace RelayServicesHost.Controllers
             var versionNumber = string.Empty;
             try
             {
-                var url = string.Format("http://products.example/Products/LatestVersion?pc=" + prodCode);
+                var url = string.Format(_mySettings.ToolVersionUrl + prodCode);
                 Uri uri = new Uri(url);
                 versionNumber = await httpClient.GetStringAsync(uri);
             }

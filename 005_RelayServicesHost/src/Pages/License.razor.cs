@@ -45,7 +45,7 @@ namespace RelayServicesHost.Pages
         string? errors = string.Empty;
 
         [Inject] private ILicensing _licensing { get; set; }
-        [Inject] private Microsoft.Extensions.Logging.ILogger<LanvoLix.Licensing.Licensing> _log { get; set; }
+        [Inject] private Microsoft.Extensions.Logging.ILogger<License> _log { get; set; }
         [Inject] private IConfiguration _configuration { get; set; }
         [Inject] private IOptions<MySettings> _mySettings { get; set; }
         [Inject] private IHelpers _helpers { get; set; }

@@ -1,4 +1,3 @@
-using RelayServicesHost.Services;
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
@@ -18,7 +17,6 @@ using System.Security.Cryptography;
 using LanvoLix.Common.Utils;
 using Microsoft.AspNetCore.Mvc.NewtonsoftJson;
 using Newtonsoft.Json;
-using RelayServices.Data.RouteTable;
 using DevExpress.Blazor;
 using RelayServicesHost.Data;
 

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
-using RelayServices.Scheduler;
 using RelayServicesHost.Data;
 using RelayServicesHost.Shared;
 using System;

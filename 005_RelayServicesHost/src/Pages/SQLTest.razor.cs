@@ -10,8 +10,6 @@ using Microsoft.JSInterop;
 using Blazored.SessionStorage;
 using DevExpress.Blazor;
 using RelayServices.Utilities;
-using RelayServicesHost.Helpers;
-using RelayServicesHost.Services;
 using Newtonsoft.Json;
 using System.Net.Mail;
 

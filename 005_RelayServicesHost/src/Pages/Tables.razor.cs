@@ -5,8 +5,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using RelayServices.Data.Models;
-using RelayServicesHost.Helpers;
-using RelayServicesHost.Services;
 
 namespace RelayServicesHost.Pages
 {

@@ -7,7 +7,6 @@ using DevExpress.Blazor;
 using TCX.Configuration;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
-using RelayServices.Licensing;
 
 namespace RelayServicesHost.Pages.Call_Control
 {

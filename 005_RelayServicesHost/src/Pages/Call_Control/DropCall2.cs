@@ -6,7 +6,6 @@ using DevExpress.Blazor;
 
 using TCX.Configuration;
 
-using RelayServices.Licensing;
 
 namespace RelayServicesHost.Pages.Call_Control
 {

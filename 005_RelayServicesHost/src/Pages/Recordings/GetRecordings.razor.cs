@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using RelayServicesHost.Services;
-using RelayServicesHost.Helpers;
 
 namespace RelayServicesHost.Pages.Recordings
 {

@@ -1,7 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using RelayServicesHost.Helpers;
-using RelayServicesHost.Services;
 
 namespace RelayServicesHost.Pages.Recordings
 {

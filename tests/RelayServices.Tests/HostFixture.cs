@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Threading;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using RelayServicesHost;
+using Xunit;
+
+namespace RelayServices.Tests
+{
+    /// <summary>
+    /// The relay host as Program builds it (Worker, listener, watchers), on a test server, over a
+    /// phone system stand-in whose folders lie in a temporary folder.
+    /// </summary>
+    public sealed class HostFixture : IDisposable
+    {
+        public readonly string PbxFolder = Path.Combine(Repo.NewTempDir(), "pbx");
+        public readonly WebApplicationFactory<Program> Factory;
+        public readonly HttpClient Client;
+
+        public HostFixture()
+        {
+            foreach (var folder in new[] { "Recordings", "Voicemail/Extensions", "CDRLogs", "Prompts" })
+                Directory.CreateDirectory(Path.Combine(PbxFolder, folder));
+            var data = Path.Combine(PbxFolder, "phonesystem.json");
+            File.WriteAllText(data, File.ReadAllText(Path.Combine(Repo.Root, "stubs", "Tcx", "phonesystem.json")).Replace("\"pbx/", "\"" + PbxFolder + "/"));
+            Environment.SetEnvironmentVariable("TCX_PHONESYSTEM_DATA", data);
+
+            Factory = new WebApplicationFactory<Program>();
+            Client = Factory.CreateClient();
+            // The Worker has connected and validated the licence once the watchers run.
+            var cdrWatcher = Get<ICdrWatcher>();
+            for (int i = 0; i < 300 && !cdrWatcher.IsWatching(); i++) Thread.Sleep(100);
+            Environment.SetEnvironmentVariable("TCX_PHONESYSTEM_DATA", null);
+        }
+
+        public T Get<T>() => Factory.Services.GetRequiredService<T>();
+
+        public ILicensing Licensing => Get<ILicensing>();
+
+        /// <summary>Lets the test's own calls pass the licence check until disposed.</summary>
+        public IDisposable PassLicenceCheck()
+        {
+            Licensing.BadLicenseKey = false;
+            return new Restore(() => Licensing.BadLicenseKey = true);
+        }
+
+        sealed class Restore : IDisposable
+        {
+            private readonly Action action;
+            public Restore(Action action) => this.action = action;
+            public void Dispose() => action();
+        }
+
+        public void Dispose() => Factory.Dispose();
+    }
+
+    [CollectionDefinition("host")]
+    public class HostCollection : ICollectionFixture<HostFixture> { }
+}
