@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace TCX.Configuration
 {
@@ -99,12 +100,14 @@ namespace TCX.Configuration
         public PhoneDevice CreatePhoneDevice() => new PhoneDevice();
 
         /// <summary>The extension's group memberships; a new set takes effect on Save.</summary>
+        [IgnoreDataMember]
         public GroupMember[] GroupMembers
         {
             get => newGroupMembers ?? (System?.GetExtensionGroups() ?? new Group[0]).SelectMany(g => g.GroupMembers).Where(m => m.DN == this).ToArray();
             set => newGroupMembers = value;
         }
 
+        [IgnoreDataMember]
         public QueueAgent[] QueueMembership =>
             (System?.GetQueues() ?? new Queue[0]).SelectMany(q => q.QueueAgents).Where(a => a.DN == this).ToArray();
 
@@ -174,6 +177,7 @@ namespace TCX.Configuration
 
     public class QueueAgent
     {
+        [IgnoreDataMember]
         public Queue Queue { get; set; }
         public DN DN { get; set; }
         public QueueStatusType QueueStatus { get; set; }
@@ -243,6 +247,7 @@ namespace TCX.Configuration
     public class GroupMember
     {
         public DN DN { get; set; }
+        [IgnoreDataMember]
         public Group Group { get; set; }
         public string RoleTag { get; set; }
     }

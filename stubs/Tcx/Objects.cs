@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace TCX.Configuration
 {
@@ -19,6 +20,7 @@ namespace TCX.Configuration
         public string HistoryIDOfTheCall { get; set; }
         public RecordingAction RecordingState { get; private set; }
 
+        [IgnoreDataMember]
         public ActiveConnection[] OtherCallParties => System?.OtherParties(this) ?? new ActiveConnection[0];
 
         public string this[string key] => AttachedData.TryGetValue(key, out var value) ? value : null;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using TCX.Configuration;
 using Xunit;
@@ -32,25 +31,6 @@ namespace RelayServices.Tests
             {
                 Environment.SetEnvironmentVariable("TCX_PHONESYSTEM_DATA", null);
             }
-        }
-
-        [Fact]
-        public void SavedExtensionIsFoundByNumberAndRaisesDnEvents()
-        {
-            var ps = Reset();
-            var events = new List<string>();
-            ps.Inserted += (s, e) => events.Add("Inserted " + e.EntityName + " " + ((DN)e.ConfObject).Number);
-            ps.Updated += (s, e) => events.Add("Updated " + e.EntityName + " " + ((DN)e.ConfObject).Number);
-
-            var extension = ps.GetTenant().CreateExtension("150");
-            Assert.Null(ps.GetDNByNumber("150"));
-            extension.FirstName = "New";
-            extension.Save();
-            extension.LastName = "Name";
-            extension.Save();
-
-            Assert.Same(extension, ps.GetDNByNumber("150"));
-            Assert.Equal(new[] { "Inserted DN 150", "Updated DN 150" }, events);
         }
     }
 }

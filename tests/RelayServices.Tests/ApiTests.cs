@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.WebUtilities;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using RelayServicesHost;
+using TCX.Configuration;
+using Xunit;
+
+namespace RelayServices.Tests
+{
+    /// <summary>The V1 API's jobs, called over HTTP on the started host, with the licence check passed by the test.</summary>
+    [Collection("host")]
+    public class ApiTests
+    {
+        readonly HostFixture host;
+
+        public ApiTests(HostFixture host) => this.host = host;
+
+        PhoneSystem Ps => host.Get<ITcxUtilities>().ps;
+
+        static string Encode(string text) => WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(text));
+
+        static string Json(object value) => Uri.EscapeDataString(JsonConvert.SerializeObject(value));
+
+        async Task<JToken> Call(HttpMethod method, string url)
+        {
+            using (host.PassLicenceCheck())
+            {
+                var response = await host.Client.SendAsync(new HttpRequestMessage(method, url));
+                var body = await response.Content.ReadAsStringAsync();
+                Assert.True(response.IsSuccessStatusCode, $"{url}: {(int)response.StatusCode} {body}");
+                return body.Length == 0 ? null : JToken.Parse(body);
+            }
+        }
+
+        Task<JToken> Get(string url) => Call(HttpMethod.Get, url);
+
+        [Fact]
+        public async Task ExtensionIsCreatedFoundRenamedAndDeleted()
+        {
+            var created = await Call(HttpMethod.Post, "/api/Extensions/" + Json(new { encodedFirstName = Encode("Dora"), encodedLastName = Encode("New"), extNumber = "160" }));
+            Assert.Equal("160", (string)created["number"]);
+            var extension = Assert.IsType<Extension>(Ps.GetDNByNumber("160"));
+            Assert.Equal("Dora", extension.FirstName);
+
+            var updates = new List<string>();
+            NotificationEventHandler onUpdated = (s, e) => updates.Add(e.EntityName + " " + (e.ConfObject as DN)?.Number);
+            Ps.Updated += onUpdated;
+            Assert.True((bool)await Get("/api/UpdateExtName/" + Json(new { extNumber = "160", newFirstName = "Dana", newLastName = "Renamed" })));
+            Ps.Updated -= onUpdated;
+            Assert.Contains("DN 160", updates);
+            Assert.Equal("Dana", (string)(await Get("/api/Extensions/160"))["firstName"]);
+
+            Assert.True((bool)await Call(HttpMethod.Delete, "/api/Extensions/160"));
+            Assert.Null(Ps.GetDNByNumber("160"));
+        }
+
+        [Fact]
+        public async Task GroupMembershipIsChangedAndRead()
+        {
+            Assert.True((bool)await Get("/api/AddMemberToGroup/" + Json(new { groupName = "SUPPORT", extension = "100" })) == false);
+            await Call(HttpMethod.Post, "/api/CreateGroup/" + Json(new { groupName = Encode("SUPPORT") }));
+            Assert.True((bool)await Get("/api/AddMemberToGroup/" + Json(new { groupName = "SUPPORT", extension = "100" })));
+            Assert.Equal(new[] { "100" }, Ps.GetGroupByName("SUPPORT").Members.Select(m => m.Number));
+
+            var members = await Get("/api/GetGroupMembers/" + Json(new { groupName = "SUPPORT", cloneDepth = "3" }));
+            Assert.Equal("100", (string)members.Single()["dn"]["number"]);
+
+            Assert.True((bool)await Get("/api/RemoveMemberFromGroup/" + Json(new { groupName = "SUPPORT", extension = "100" })));
+            Assert.Empty(Ps.GetGroupByName("SUPPORT").Members);
+        }
+
+        [Fact]
+        public async Task RingGroupMembershipIsChanged()
+        {
+            Assert.True((bool)await Get("/api/AddMemberToRingGroup/" + Json(new { ringGroupNumber = "700", extension = "102" })));
+            Assert.Contains("102", ((RingGroup)Ps.GetDNByNumber("700")).Members.Select(m => m.Number));
+            var ringGroups = await Get("/api/GetRingGroups/2/");
+            Assert.Contains("102", ringGroups.Single()["members"].Select(m => (string)m["number"]));
+
+            Assert.True((bool)await Get("/api/RemoveMemberFromRingGroup/" + Json(new { ringGroupNumber = "700", extension = "102" })));
+            Assert.DoesNotContain("102", ((RingGroup)Ps.GetDNByNumber("700")).Members.Select(m => m.Number));
+        }
+
+        [Fact]
+        public async Task QueueAgentIsAddedLoggedInAndOutAndRemoved()
+        {
+            Assert.True((bool)await Get("/api/AddMemberToQueue/" + Json(new { queueNumber = "800", extension = "100" })));
+            Assert.Equal("800", Assert.Single(((Extension)Ps.GetDNByNumber("100")).GetQueues()).Number);
+
+            Assert.True((bool)await Get("/api/LogIntoQueue/" + Json(new { logIntoTheseQueue = "800", extension = "100" })));
+            Assert.True((bool)await Get("/api/IsExtensionLoggedIntoQueue/" + Json(new { queueNumber = "800", extNumber = "100" })));
+            Assert.Equal("800", (string)await Get("/api/GetQueuesLoggedInto/100"));
+
+            await Get("/api/LogOutOfQueue/" + Json(new { logOutTheseQueue = "800", extension = "100" }));
+            Assert.False((bool)await Get("/api/IsExtensionLoggedIntoQueue/" + Json(new { queueNumber = "800", extNumber = "100" })));
+
+            Assert.True((bool)await Get("/api/RemoveMemberFromQueue/" + Json(new { queueNumber = "800", extension = "100" })));
+            Assert.Empty(((Extension)Ps.GetDNByNumber("100")).GetQueues());
+        }
+
+        [Fact]
+        public async Task QueueIsCreatedListedAndDeleted()
+        {
+            await Call(HttpMethod.Post, "/api/CreateQueue/" + Json(new { queueName = Encode("Billing"), queueNumber = "801" }));
+            Assert.Equal("Billing", ((Queue)Ps.GetDNByNumber("801")).Name);
+            Assert.Contains("801", (await Get("/api/GetQueues/1")).Select(q => (string)q["number"]));
+
+            Assert.True((bool)await Get("/api/DeleteQueue/801"));
+            Assert.Null(Ps.GetDNByNumber("801"));
+        }
+
+        [Fact]
+        public async Task IvrIsCreatedReadAndDeleted()
+        {
+            await Call(HttpMethod.Post, "/api/IVR/" + Json(new { ivrName = Encode("Night"), ivrNumber = "601", ivrForwardType = "Extension", ivrTimeoutForwardDn = "100", ivrTimeout = "10" }));
+            var ivr = (IVR)Ps.GetDNByNumber("601");
+            Assert.Equal("Night", ivr.Name);
+            Assert.Equal("100", ivr.TimeoutForwardDN.Number);
+            Assert.Equal("Night", (string)(await Get("/api/IVR/601"))["name"]);
+
+            Assert.True((bool)await Get("/api/DeleteIVR/601"));
+            Assert.Null(Ps.GetDNByNumber("601"));
+        }
+
+        [Fact]
+        public async Task OfficeHolidayIsCreatedAndCounts()
+        {
+            var holiday = JsonConvert.SerializeObject(new { Name = Encode("Founders day"), Day = 5, Month = 3, Year = 2027 });
+            Assert.True((bool)await Call(HttpMethod.Post, "/api/CreateOfficeHoliday/" + Encode(JsonConvert.SerializeObject(new { newHoliday = holiday }))));
+            Assert.Contains("Founders day", (await Get("/api/GetOfficeHolidays/")).Select(h => (string)h["name"]));
+
+            Assert.True((bool)await Get("/api/IsHoliday/" + Encode("2027-03-05")));
+            Assert.False((bool)await Get("/api/IsHoliday/" + Encode("2027-03-06")));
+        }
+    }
+}
