@@ -305,8 +305,9 @@ namespace RelayServicesHost
                 var connections = GetAllActiveConnections((int)filterByStatus);
                 if (connections.Count != 0)
                 {
-                    callid = connections.Where(c => c.DN.Number == ext || c.ExternalParty == ext || c.InternalParty.Number == ext).FirstOrDefault().ID;
-                    _tcxUtilities.ps.TransferCall(connections[0].CallID, ext, toNumber);
+                    var connection = connections.Where(c => c.DN.Number == ext || c.ExternalParty == ext || c.InternalParty.Number == ext).FirstOrDefault();
+                    callid = connection.ID;
+                    _tcxUtilities.ps.TransferCall(connection.CallID, ext, toNumber);
                     responseVal = true;
                 }
                 else

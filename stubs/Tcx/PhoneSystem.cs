@@ -162,15 +162,16 @@ namespace TCX.Configuration
             return connection;
         }
 
-        /// <summary>Starts a call: the caller dials, and an internal callee rings.</summary>
+        /// <summary>Starts a call: the caller dials, and an internal callee rings; the caller's connection is then updated.</summary>
         private void StartCall(DN from, string to, Dictionary<string, string> attachedData)
         {
             int callId = ++nextCallId;
             var callee = GetDNByNumber(to);
             if (callee == null) (attachedData ??= new Dictionary<string, string>())["external_number"] = to;
             var caller = Connect(callId, from, callee == null ? to : "", callee, ConnectionStatus.Dialing, attachedData);
-            if (callee != null) Connect(callId, callee, "", from, ConnectionStatus.Ringing);
-            caller.Status = ConnectionStatus.Ringing;
+            // The callee's first registered device rings.
+            var device = callee?.registrations.FirstOrDefault();
+            if (callee != null) Connect(callId, callee, "", from, ConnectionStatus.Ringing, device == null ? null : new Dictionary<string, string> { ["devcontact"] = device.Contact });
             caller.Save();
         }
 

@@ -139,5 +139,51 @@ namespace RelayServices.Tests
             Assert.True((bool)await Get("/api/IsHoliday/" + Encode("2027-03-05")));
             Assert.False((bool)await Get("/api/IsHoliday/" + Encode("2027-03-06")));
         }
+
+        [Fact]
+        public async Task CallIsMadeAnsweredTransferredAndDropped()
+        {
+            Assert.True((bool)await Get("/api/MakeCall/" + Json(new { dn_from = "101", number_to = "100" })));
+            var ringing = await Get("/api/GetActiveConnectionsByNumber/" + Json(new { extNumber = "100", filterByStatus = "Ringing", cloneDepth = "1" }));
+            Assert.Equal("101", (string)ringing.Single()["internalParty"]["number"]);
+
+            Assert.Equal("true", (string)await Get("/api/AnswerCall/100"));
+            var call = Ps.GetDNByNumber("100").GetActiveConnections().Single();
+            Assert.Equal(ConnectionStatus.Connected, call.Status);
+
+            Assert.True((bool)await Get("/api/DropCall/" + Json(new { callId = call.CallID, extNumber = "101" })));
+            Assert.Empty(Ps.GetActiveConnections());
+
+            // Another connected call comes first in the list; the transfer must take the extension's own call.
+            Ps.MakeCall("100", "600");
+            var other = Ps.GetDNByNumber("600").GetActiveConnections()[0];
+            other.Answer();
+            Ps.MakeCall("101", "102");
+            var transferred = Ps.GetDNByNumber("102").GetActiveConnections()[0];
+            transferred.Answer();
+
+            Assert.True((bool)await Get("/api/TransferCall/" + Json(new { ext = "102", toNumber = "100", filterStatus = "Connected" })));
+            Assert.Empty(Ps.GetDNByNumber("102").GetActiveConnections());
+            Assert.Contains(Ps.GetDNByNumber("100").GetActiveConnections(), c => c.CallID == transferred.CallID && c.Status == ConnectionStatus.Ringing);
+            Ps.DropCall(other);
+            Ps.DropCall(transferred.CallID, "101");
+        }
+
+        [Fact]
+        public async Task SupervisorListensWhispersAndBargesIn()
+        {
+            Ps.MakeCall("101", "5550101");
+            var call = Ps.GetDNByNumber("101").GetActiveConnections()[0];
+            call.Answer();
+
+            Assert.True((bool)await Get("/api/Listen2/" + Json(new { callId = call.CallID, extNumber = "100" })));
+            Assert.True((bool)await Get("/api/WhisperTo2/" + Json(new { extNumber = "102", whisperTo = "101" })));
+            Assert.True((bool)await Get("/api/BargeInCall/" + Json(new { bargeInWithExt = "100", activeCallExt = "101" })));
+
+            var modes = Ps.GetActiveConnections().Where(c => c.CallID == call.CallID && c.AttachedData.ContainsKey("bargein"))
+                .Select(c => c.DN.Number + " " + c.AttachedData["bargein"]);
+            Assert.Equal(new[] { "100 Listen", "102 Whisper", "100 BargeIn" }, modes);
+            Ps.DropCall(call);
+        }
     }
 }
