@@ -185,5 +185,60 @@ namespace RelayServices.Tests
             Assert.Equal(new[] { "100 Listen", "102 Whisper", "100 BargeIn" }, modes);
             Ps.DropCall(call);
         }
+
+        [Fact]
+        public async Task ActiveConnectionsAreFoundByExternalNumberMatchAndCall()
+        {
+            Ps.MakeCall("101", "5550102");
+            var call = Ps.GetDNByNumber("101").GetActiveConnections()[0];
+            call.Answer();
+
+            var byNumber = await Get("/api/GetActiveConnectionsByExternalNumber/" + Json(new { number = "5550102", cloneDepth = "1" }));
+            Assert.Equal("101", (string)byNumber.Single()["dn"]["number"]);
+            var match = await Get("/api/GetMatchingCall/" + Json(new { internalExtension = "101", externalNumber = "5550102" }));
+            Assert.Equal(call.CallID, (int)match["callID"]);
+            Assert.Equal("5550102", (string)await Get($"/api/GetOriginalDestinationByCallID/{call.CallID}/"));
+            var everywhere = await Get("/api/GetAllActiveConnectionsEverywhere/" + Json(new { filterByStatus = "Connected", cloneDepth = "1" }));
+            Assert.Contains(everywhere, c => (int)c["callID"] == call.CallID);
+            Ps.DropCall(call);
+        }
+
+        [Fact]
+        public async Task ExtensionPropertiesAndDnsAreUpdatedAndRead()
+        {
+            Assert.True((bool)await Get("/api/UpdateExtOutboundCallerID/" + Json(new { extNumber = "102", newCallerId = "5550199" })));
+            Assert.Equal("5550199", ((Extension)Ps.GetDNByNumber("102")).OutboundCallerID);
+            await Get("/api/UpdateExtEnableOrDisable/" + Json(new { extNumber = "102", enable = "false" }));
+            Assert.False(((Extension)Ps.GetDNByNumber("102")).Enabled);
+            await Get("/api/UpdateExtEnableOrDisable/" + Json(new { extNumber = "102", enable = "true" }));
+
+            Assert.Equal("1", (string)(await Get("/api/GetDNProperty/" + Json(new { dnNumber = "100", prop = "EXT_MC_ACCESS_SYSTEM" })))["value"]);
+            Assert.True((bool)await Get("/api/IsSysAdmin/100"));
+            Assert.False((bool)await Get("/api/IsSysAdmin/101"));
+            Assert.Equal("800", (string)(await Get("/api/GetDNByNumber/" + Json(new { extNumber = "800", cloneDepth = "1" })))["number"]);
+            Assert.Equal(new[] { "100", "101", "102" }, (await Get("/api/GetExtensions/1")).Select(e => (string)e["number"]));
+        }
+
+        [Fact]
+        public async Task PathsComeFromThePhoneSystemAndCdrSettingsAreSet()
+        {
+            Assert.Equal(host.PbxFolder + "/CDRLogs", (string)await Get("/api/GetCdrPath/"));
+            Assert.Equal(host.PbxFolder + "/Recordings", (string)await Get("/api/GetRecordingRootPath/"));
+            Assert.Equal(host.PbxFolder + "/Voicemail/Extensions", (string)await Get("/api/GetVoicemailRootPath/"));
+
+            Assert.True((bool)await Get("/api/SetCdrSettings/"));
+            Assert.StartsWith("Call ^historyid^,", Ps.GetParameterValue("CDR_STRING"));
+            Assert.Equal("1", Ps.GetParameterValue("CDRENABLE"));
+        }
+
+        [Fact]
+        public async Task UtilitiesEncodeAndTestSqlConnections()
+        {
+            Assert.Equal("MTAw", (string)await Get("/api/EncodeBase64UTF8/100"));
+            Assert.Equal("16.0.8.9", (string)await Get("/api/Get3CXFullVersion/"));
+            var failed = (string)await Get("/api/TestSqlConnection/" + Encode("Server=127.0.0.1,1;Database=none;User Id=sa;Password=wrong;Connect Timeout=2"));
+            Assert.NotEqual("success", failed);
+            Assert.NotEmpty(failed);
+        }
     }
 }
