@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -239,6 +240,47 @@ namespace RelayServices.Tests
             var failed = (string)await Get("/api/TestSqlConnection/" + Encode("Server=127.0.0.1,1;Database=none;User Id=sa;Password=wrong;Connect Timeout=2"));
             Assert.NotEqual("success", failed);
             Assert.NotEmpty(failed);
+        }
+
+        [Fact]
+        public async Task RecordingsAreDownloadedMovedAndDeleted()
+        {
+            var recordings = Path.Combine(host.PbxFolder, "Recordings");
+            Directory.CreateDirectory(Path.Combine(recordings, "100"));
+            File.WriteAllBytes(Path.Combine(recordings, "100", "take1.wav"), new byte[] { 1, 2, 3 });
+
+            using (host.PassLicenceCheck())
+                Assert.Equal(new byte[] { 1, 2, 3 }, await host.Client.GetByteArrayAsync("/api/GetRecording/" + Json(new { extNumber = "100", fileName = Encode("take1.wav") })));
+            Assert.True((bool)await Get("/api/MoveAllRecordings/" + Json(new { sourceExt = "100", destExt = "101" })));
+            Assert.True(File.Exists(Path.Combine(recordings, "101", "take1.wav")));
+            Assert.True((bool)await Get("/api/DeleteRecordingFile/" + Json(new { extension = "101", recordingFileName = Encode("take1.wav") })));
+            Assert.False(File.Exists(Path.Combine(recordings, "101", "take1.wav")));
+            Assert.False((bool)await Get("/api/DeleteRecordingFile/" + Json(new { extension = "..", recordingFileName = Encode("phonesystem.json") })));
+        }
+
+        [Fact]
+        public async Task RecordingStateOfACallIsChanged()
+        {
+            Ps.MakeCall("102", "101");
+            var call = Ps.GetDNByNumber("101").GetActiveConnections()[0];
+            call.Answer();
+
+            Assert.True((bool)await Get("/api/ChangeRecordingState/" + Json(new { extNumber = "102", recordingAction = "1" })));
+            Assert.Contains(Ps.GetActiveConnections(), c => c.CallID == call.CallID && c.RecordingState == RecordingAction.Start);
+            Ps.DropCall(call);
+        }
+
+        [Fact]
+        public async Task VoicemailIsReadAndDeleted()
+        {
+            var folder = Path.Combine(host.PbxFolder, "Voicemail", "Extensions", "102");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "vm7.xml"), "<VOICEMSG><FILE CALLER_NAME=\"Ben\" CALLER=\"101\" DURATION=\"4\">vm7.wav</FILE><FLAGS>0</FLAGS><CREATED>now</CREATED><NOTIFIED>1</NOTIFIED></VOICEMSG>");
+
+            var voicemail = await Get("/api/GetVoicemailXml/" + Json(new { extension = "102", voicemailFileName = Encode("vm7.xml") }));
+            Assert.Equal("101", (string)voicemail["caller"]);
+            Assert.True((bool)await Get("/api/DeleteVoiceMailFile/" + Json(new { extension = "102", voicemailFileName = Encode("vm7.xml") })));
+            Assert.False(File.Exists(Path.Combine(folder, "vm7.xml")));
         }
     }
 }
