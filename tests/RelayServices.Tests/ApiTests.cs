@@ -282,5 +282,54 @@ namespace RelayServices.Tests
             Assert.True((bool)await Get("/api/DeleteVoiceMailFile/" + Json(new { extension = "102", voicemailFileName = Encode("vm7.xml") })));
             Assert.False(File.Exists(Path.Combine(folder, "vm7.xml")));
         }
+
+        async Task Upload(string destinationPath, string content)
+        {
+            using (host.PassLicenceCheck())
+            {
+                var form = new MultipartFormDataContent
+                {
+                    { new ByteArrayContent(Encoding.UTF8.GetBytes(content)), "file", Path.GetFileName(destinationPath) },
+                    { new StringContent(destinationPath), "destinationPath" },
+                    { new StringContent("true"), "createPath" },
+                    { new StringContent("true"), "overwriteFile" }
+                };
+                var response = await host.Client.PostAsync("/api/UploadFile", form);
+                Assert.True((bool)JToken.Parse(await response.Content.ReadAsStringAsync()));
+            }
+        }
+
+        [Fact]
+        public async Task FilesAreUploadedCheckedMovedCopiedAndDownloaded()
+        {
+            var folder = Path.Combine(Repo.NewTempDir(), "prompts");
+            var file = Path.Combine(folder, "greeting.wav");
+            await Upload(file, "RIFF");
+            Assert.True((bool)await Get("/api/FileExists/" + Json(new { filePath = Encode(file) })));
+
+            var moved = Path.Combine(folder, "welcome.wav");
+            Assert.True((bool)await Get("/api/FileMove/" + Json(new { oldFullPath = Encode(file), newFullPath = Encode(moved) })));
+            Assert.False(File.Exists(file));
+
+            var copy = Path.Combine(folder, "copies", "welcome.wav");
+            Assert.Equal("true", await host.Client.GetStringAsync($"/api/FileCopy/{Encode(moved)}/{Encode(JsonConvert.SerializeObject(new[] { copy }))}"));
+            Assert.Equal("RIFF", File.ReadAllText(copy));
+
+            using (host.PassLicenceCheck())
+                Assert.Equal("RIFF", await host.Client.GetStringAsync("/api/FileDownload/" + Json(new { sourcePath = Encode(copy), contentType = Encode("audio/wav") })));
+        }
+
+        [Fact]
+        public async Task UploadedCallFlowIsPublishedListedAndDeleted()
+        {
+            await Upload("/opt/lanvolix/relay/Upload/RelayTestFlow.cs", "class RelayTestFlow { }");
+
+            Assert.True((bool)await Get("/api/CFDPublish/RelayTestFlow"));
+            Assert.Equal("class RelayTestFlow { }", Ps.GetRoutePoints().Single(r => r.Number == "RelayTestFlow").Source);
+            Assert.Contains("RelayTestFlow", (await Get("/api/GetAllCFDs/")).Select(c => (string)c));
+
+            Assert.True((bool)await Get("/api/DeleteCFD/RelayTestFlow"));
+            Assert.Empty(Ps.GetRoutePoints());
+        }
     }
 }
