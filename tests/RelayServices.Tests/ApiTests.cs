@@ -217,7 +217,7 @@ namespace RelayServices.Tests
             Assert.True((bool)await Get("/api/IsSysAdmin/100"));
             Assert.False((bool)await Get("/api/IsSysAdmin/101"));
             Assert.Equal("800", (string)(await Get("/api/GetDNByNumber/" + Json(new { extNumber = "800", cloneDepth = "1" })))["number"]);
-            Assert.Equal(new[] { "100", "101", "102" }, (await Get("/api/GetExtensions/1")).Select(e => (string)e["number"]));
+            Assert.Equal(new[] { "100", "101", "102", "10000" }, (await Get("/api/GetExtensions/1")).Select(e => (string)e["number"]));
         }
 
         [Fact]
@@ -330,6 +330,32 @@ namespace RelayServices.Tests
 
             Assert.True((bool)await Get("/api/DeleteCFD/RelayTestFlow"));
             Assert.Empty(Ps.GetRoutePoints());
+        }
+
+        [Fact]
+        public async Task PhoneDevicesAreListedRebootedAndMoved()
+        {
+            Assert.Equal("sip:100@127.0.0.1:5062", (string)(await Get("/api/GetRegisteredDevices/100")).Single()["contact"]);
+
+            Assert.True((bool)await Get("/api/RebootPhonesForExtensionSip/100"));
+            Assert.Equal("100@127.0.0.1", Ps.InvokedCommands["reboot-phone"]["contact"]);
+            Assert.Equal("check-sync;reboot=True", Ps.InvokedCommands["reboot-phone"]["event-name"]);
+
+            Assert.True((bool)await Get("/api/MoveAllPhoneDevices/" + Json(new { fromExtension = "100", toExtension = "102", autoProv = false, reboot = false })));
+            Assert.Empty(((Extension)Ps.GetDNByNumber("100")).PhoneDevices);
+            Assert.Equal("000b82aabb01", ((Extension)Ps.GetDNByNumber("102")).PhoneDevices.Single().MAC);
+            Assert.True((bool)await Get("/api/MoveAllPhoneDevices/" + Json(new { fromExtension = "102", toExtension = "100", autoProv = false, reboot = false, firstName = "Ada", lastName = "Admin" })));
+        }
+
+        [Fact]
+        public async Task OutboundRulesAreReadAndALineForwardRuleIsChanged()
+        {
+            Assert.Equal("Local", (string)(await Get("/api/GetOutboundRules/")).Single()["name"]);
+
+            Assert.True((bool)await Get("/api/UpdateExternalLineForwardRule/" + Json(new { extNumber = "10000", did = "5552000", forwardToNumber = "800", forwardType = "Queue" })));
+            var rule = ((Extension)Ps.GetDNByNumber("10000")).ForwardingRules.Single(r => r.Data == "*2000");
+            Assert.Equal(DestinationType.Queue, rule.Forward.To);
+            Assert.Equal("800", rule.Forward.Internal.Number);
         }
     }
 }
