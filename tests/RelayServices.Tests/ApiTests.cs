@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.WebUtilities;
@@ -356,6 +357,41 @@ namespace RelayServices.Tests
             var rule = ((Extension)Ps.GetDNByNumber("10000")).ForwardingRules.Single(r => r.Data == "*2000");
             Assert.Equal(DestinationType.Queue, rule.Forward.To);
             Assert.Equal("800", rule.Forward.Internal.Number);
+        }
+
+        [Fact]
+        public async Task CdrWatcherIsSwitchedAndTheSettingKept()
+        {
+            var settings = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "appsettings.json");
+            try
+            {
+                Assert.False((bool)await Get("/api/CdrWatcher/false"));
+                Assert.False((bool)(await Get("/api/CdrWatcher"))["enabled"]);
+                Assert.Equal("False", (string)JObject.Parse(File.ReadAllText(settings))["CdrWatcher"]["CdrWatcherEnable"]);
+            }
+            finally
+            {
+                Assert.True((bool)await Get("/api/CdrWatcher/true"));
+            }
+            Assert.Equal("True", (string)JObject.Parse(File.ReadAllText(settings))["CdrWatcher"]["CdrWatcherEnable"]);
+        }
+
+        [Fact]
+        public async Task ToolVersionIsAskedFromTheProductServerTheSettingNames()
+        {
+            using var server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:8899/Products/");
+            server.Start();
+            var answered = Task.Run(async () =>
+            {
+                var context = await server.GetContextAsync();
+                var body = Encoding.UTF8.GetBytes("2.5." + context.Request.QueryString["pc"]);
+                await context.Response.OutputStream.WriteAsync(body);
+                context.Response.Close();
+            });
+
+            Assert.Equal("\"2.5.7\"", await host.Client.GetStringAsync("/api/Tool/Version/7"));
+            await answered;
         }
     }
 }

@@ -127,7 +127,7 @@ namespace RelayServicesHost.Controllers
     [HttpGet("VoicemailWatcher/{enable}")]
     public ActionResult<bool> EnableVoicemailWatcher(bool enable)
     {
-      _helpers.UpdateAppSettings("VoicemailWatcherEnable", "Enable", enable.ToString(), "appsettings.json");
+      _helpers.UpdateAppSettings("VoicemailWatcher", "VoicemailWatcherEnable", enable.ToString(), "appsettings.json");
       bool isWatching = _voicemailWatcher.IsWatching();
       if (enable && !isWatching) _voicemailWatcher.StartWatcher();
       else if (!enable & isWatching) _voicemailWatcher.StopWatcher();
@@ -143,7 +143,7 @@ namespace RelayServicesHost.Controllers
     [HttpGet("RecordingWatcher/{enable}")]
     public ActionResult<bool> EnableRecordingWatcher(bool enable)
     {
-      _helpers.UpdateAppSettings("RecordingWatcherEnable", "Enable", enable.ToString(), "appsettings.json");
+      _helpers.UpdateAppSettings("RecordingWatcher", "RecordingWatcherEnable", enable.ToString(), "appsettings.json");
       bool isWatching = _recordingWatcher.IsWatching();
       if (enable && !isWatching) _recordingWatcher.StartWatcher();
       else if (!enable & isWatching) _recordingWatcher.StopWatcher();
@@ -159,7 +159,7 @@ namespace RelayServicesHost.Controllers
     [HttpGet("CdrWatcher/{enable}")]
     public ActionResult<bool> EnableCdrWatcher(bool enable)
     {
-      _helpers.UpdateAppSettings("CdrWatcherEnable", "Enable", enable.ToString(), "appsettings.json");
+      _helpers.UpdateAppSettings("CdrWatcher", "CdrWatcherEnable", enable.ToString(), "appsettings.json");
       bool isWatching = _cdrWatcher.IsWatching();
       if (enable && !isWatching) _cdrWatcher.StartWatcher();
       else if (!enable & isWatching) _cdrWatcher.StopWatcher();
