@@ -1,4 +1,9 @@
+using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Routing;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -36,6 +41,37 @@ namespace RelayServices.Tests
                 Assert.Equal("[{\"iddn\":1},{\"iddn\":2},{\"iddn\":3}]", first);
                 Assert.Equal("[{\"iddn\":4},{\"iddn\":5}]", second);
                 Assert.Equal(HttpStatusCode.NotFound, end.StatusCode);
+            }
+        }
+
+        [Fact]
+        public async Task EveryGuardedActionAnswers401WhileTheLicenceCheckFails()
+        {
+            var unguarded = new[] { "GetExtensionsOptions", "GetBillingCode", "GetVoicemailWatcher", "EnableVoicemailWatcher", "GetRecordingWatcher",
+                "EnableRecordingWatcher", "GetCdrWatcher", "EnableCdrWatcher", "DeleteMyHolidays", "CreateOfficeHoliday", "GetActiveConnectionsByIVR",
+                "MakeCall", "MakeCall2", "FileCopy", "GetAllRecordingsPathByExtension", "Get", "GetLatestToolVersionNumber", "GetVersion",
+                "TestConnection", "Get3CXVersion", "Get3CXFullVersion", "GetRelayVersion", "GetServerUtcOffset", "GetServerDatePattern",
+                "GetServerOperatingSystem", "TestSqlConnection" };
+            var actions = host.Get<EndpointDataSource>().Endpoints.OfType<RouteEndpoint>()
+                .Select(e => (e, a: e.Metadata.GetMetadata<ControllerActionDescriptor>()))
+                .Where(x => x.a != null && x.a.ControllerName is "V1" or "Tables")
+                .ToList();
+            Assert.Equal(26, actions.Where(x => x.a.ControllerName == "V1").Select(x => x.a.ActionName).Distinct().Count(unguarded.Contains));
+
+            foreach (var (endpoint, action) in actions.Where(x => !(x.a.ControllerName == "V1" && unguarded.Contains(x.a.ActionName))))
+            {
+                var url = "/" + Regex.Replace(endpoint.RoutePattern.RawText, @"\{(\w+)[^}]*\}", m =>
+                    action.Parameters.FirstOrDefault(p => p.Name == m.Groups[1].Value)?.ParameterType switch
+                    {
+                        var t when t == typeof(bool) => "true",
+                        var t when t == typeof(string) => "{}",
+                        _ => "1"
+                    });
+                var method = endpoint.Metadata.GetMetadata<HttpMethodMetadata>()?.HttpMethods.First() ?? "GET";
+                var request = new HttpRequestMessage(new HttpMethod(method), url);
+                if (method != "GET") request.Content = new StringContent("{}", System.Text.Encoding.UTF8, "application/json");
+                var response = await host.Client.SendAsync(request);
+                Assert.True(response.StatusCode == HttpStatusCode.Unauthorized, $"{method} {url} ({action.ActionName}): {(int)response.StatusCode}");
             }
         }
     }
