@@ -227,6 +227,9 @@ namespace RelayServices.Tests
             Assert.Equal(host.PbxFolder + "/CDRLogs", (string)await Get("/api/GetCdrPath/"));
             Assert.Equal(host.PbxFolder + "/Recordings", (string)await Get("/api/GetRecordingRootPath/"));
             Assert.Equal(host.PbxFolder + "/Voicemail/Extensions", (string)await Get("/api/GetVoicemailRootPath/"));
+            var paths = await Get("/api/GetpathsInfo/");
+            Assert.Equal("LINUX", (string)paths["operatingSystem"]);
+            Assert.Equal(host.PbxFolder + "/CDRLogs", (string)paths["cdrPath"]);
 
             Assert.True((bool)await Get("/api/SetCdrSettings/"));
             Assert.StartsWith("Call ^historyid^,", Ps.GetParameterValue("CDR_STRING"));

@@ -157,7 +157,7 @@ namespace RelayServicesHost.Controllers
 
                 // OperatingSystem is always reported as Windows, whatever the value of
                 // _mySettings.Platform.
-                dict.Add("OperatingSystem", OSPlatform.Windows.ToString());
+                dict.Add("OperatingSystem", _mySettings.Platform.ToString());
                 dict.Add("PromptsPath", _apiMethods.GetPromptsPath());
                 dict.Add("VoiceAppRootPath", _apiMethods.GetCFDVoiceAppRootPath());
                 dict.Add("3cxFullVersion", _licensing.Get3cxFullVersion());
