@@ -283,7 +283,7 @@ namespace RelayServicesHost.Pages
                         ret = "";
                     else
                     {
-                        user.UserId = _Extension + " " + theExtension.FirstName + " " + theExtension.LastName;
+                        user.UserId = loginMode._Extension + " " + theExtension.FirstName + " " + theExtension.LastName;
                         sessionStorage.SetItemAsync("userId", user.UserId);
 
                         ret = theExtension.FirstName + " " + theExtension.LastName;

@@ -106,7 +106,7 @@ namespace RelayServicesHost.Pages
                             // three-letter level in 32-34, and an optional "(method)" starts at
                             // 37. The closing parenthesis is searched for from 38 onward.
                             parenIndex = line.IndexOf(")", 38);
-                            logModel.Offset = DateTimeOffset.Parse(line.Substring(0, 29));
+                            logModel.Offset = DateTimeOffset.Parse(line.Substring(0, 30));
                             logModel.EventType = line.Substring(32, 3);
 
                             if (line.Substring(37, 1) == "(")

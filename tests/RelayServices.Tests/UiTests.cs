@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Blazored.SessionStorage;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using RelayServicesHost;
+using RelayServicesHost.Data;
+using Xunit;
+
+namespace RelayServices.Tests
+{
+    /// <summary>The host's pages, rendered with the started host's services.</summary>
+    [Collection("host")]
+    public class UiTests
+    {
+        readonly HostFixture host;
+
+        public UiTests(HostFixture host) => this.host = host;
+
+        BunitContext NewContext()
+        {
+            var context = new BunitContext();
+            context.JSInterop.Mode = JSRuntimeMode.Loose;
+            context.Services.AddSingleton(host.Get<IOptions<MySettings>>());
+            context.Services.AddSingleton(host.Get<IDataProtectionProvider>());
+            context.Services.AddScoped<ProtectedSessionStorage>();
+            context.Services.AddBlazoredSessionStorage();
+            context.Services.AddScoped<AuthenticationStateProvider, CustomAuthenticationStateProvider>();
+            context.Services.AddFallbackServiceProvider(host.Factory.Services.CreateScope().ServiceProvider);
+            return context;
+        }
+
+        [Theory]
+        [InlineData("135790", "/Index", "")]
+        [InlineData("000000", "/", "Login Unsuccessful.")]
+        public void SystemAdminSignsInWithThePinThePhoneSystemStores(string pin, string page, string message)
+        {
+            using var context = NewContext();
+            var login = context.Render<RelayServicesHost.Pages.Login>();
+
+            login.Find("input[placeholder=Extension]").Input("100");
+            login.Find("input[placeholder=Password]").Input(pin);
+            login.Find("form").Submit();
+
+            login.WaitForAssertion(() => Assert.Equal(page, new Uri(context.Services.GetRequiredService<NavigationManager>().Uri).AbsolutePath));
+            if (message != "") Assert.Contains(message, login.Markup);
+        }
+
+        [Fact]
+        public void TryItPageShowsTheActiveConnectionsOfANumber()
+        {
+            var ps = host.Get<ITcxUtilities>().ps;
+            ps.MakeCall("102", "101");
+            using var context = NewContext();
+            var page = context.Render<RelayServicesHost.Pages.ActiveConnections.GetActiveConnectionsByNumber>();
+            page.Find("#tbExt_num").Input("101");
+            page.Find("#tbFilter_num").Input("Ringing");
+
+            using (host.PassLicenceCheck())
+                page.Find("button.btn-primary").Click();
+
+            Assert.Contains(ps.GetDNByNumber("101").GetActiveConnections()[0].HistoryIDOfTheCall, page.Markup);
+            ps.DropCall(ps.GetDNByNumber("101").GetActiveConnections()[0]);
+        }
+
+        [Fact]
+        public void LogsPageShowsTheChosenLogFile()
+        {
+            var logs = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "logs");
+            Directory.CreateDirectory(logs);
+            var file = Path.Combine(logs, "relay-ui-test.txt").Replace("\\", "/");
+            File.WriteAllText(file, "2026-12-13 10:15:00.123 +05:30 [WRN] (RelayServicesHost.Worker.ExecuteAsync) Relay not registered\n");
+            using var context = NewContext();
+            var page = context.Render<RelayServicesHost.Pages.Logs>();
+
+            page.Find("select").Change(file);
+
+            page.WaitForAssertion(() => Assert.Contains("Relay not registered", page.Markup));
+            Assert.Contains("WRN", page.Markup);
+        }
+    }
+}
