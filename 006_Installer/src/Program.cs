@@ -249,7 +249,7 @@ namespace Installer
             try
             {
                 string rootPath = "C:/Program Files/LanvoLix";
-                string appPath = "C:/Program Files/LanvoLix/3CX LanvoLix Relay";
+                string appPath = Path.GetFullPath("C:/Program Files/LanvoLix/3CX LanvoLix Relay");
                 // Backslashes become forward slashes so the full paths match the forward-slash
                 // base path.
                 string appsettingPath = Path.Combine(appPath, "appsettings.json").Replace("\\", "/");
