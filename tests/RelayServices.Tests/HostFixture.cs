@@ -2,9 +2,16 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
+using Blazored.SessionStorage;
+using Bunit;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
+using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using RelayServicesHost;
+using RelayServicesHost.Data;
 using Xunit;
 
 namespace RelayServices.Tests
@@ -38,6 +45,20 @@ namespace RelayServices.Tests
         public T Get<T>() => Factory.Services.GetRequiredService<T>();
 
         public ILicensing Licensing => Get<ILicensing>();
+
+        /// <summary>A context to render the host's pages in, with the host's services.</summary>
+        public BunitContext NewPageContext()
+        {
+            var context = new BunitContext();
+            context.JSInterop.Mode = JSRuntimeMode.Loose;
+            context.Services.AddSingleton(Get<IOptions<MySettings>>());
+            context.Services.AddSingleton(Get<IDataProtectionProvider>());
+            context.Services.AddScoped<ProtectedSessionStorage>();
+            context.Services.AddBlazoredSessionStorage();
+            context.Services.AddScoped<AuthenticationStateProvider, CustomAuthenticationStateProvider>();
+            context.Services.AddFallbackServiceProvider(Factory.Services.CreateScope().ServiceProvider);
+            return context;
+        }
 
         /// <summary>Lets the test's own calls pass the licence check until disposed.</summary>
         public IDisposable PassLicenceCheck()

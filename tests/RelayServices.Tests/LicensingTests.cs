@@ -35,9 +35,7 @@ namespace RelayServices.Tests
         [Fact]
         public void LicensePageSavesTheRegistrationAndShowsTheRefusal()
         {
-            using var context = new BunitContext();
-            context.Services.AddSingleton(host.Get<IOptions<MySettings>>());
-            context.Services.AddFallbackServiceProvider(host.Factory.Services.CreateScope().ServiceProvider);
+            using var context = host.NewPageContext();
             var page = context.Render<RelayServicesHost.Pages.License>();
 
             page.Find("form").Submit();

@@ -52,10 +52,7 @@ namespace RelayServices.Tests
         public void ServicesPageSwitchKeepsItsSetting()
         {
             var file = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "appsettings.json");
-            using var context = new BunitContext();
-            context.JSInterop.Mode = JSRuntimeMode.Loose;
-            context.Services.AddSingleton(host.Get<IOptions<MySettings>>());
-            context.Services.AddFallbackServiceProvider(host.Factory.Services.CreateScope().ServiceProvider);
+            using var context = host.NewPageContext();
             var page = context.Render<RelayServicesHost.Pages.Services>();
             IElement Switch() => page.FindAll("label").Single(l => l.TextContent.Contains("Enable CDR Watcher")).QuerySelector("input");
 

@@ -1,16 +1,10 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Blazored.SessionStorage;
 using Bunit;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Authorization;
-using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
-using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Options;
 using RelayServicesHost;
-using RelayServicesHost.Data;
 using Xunit;
 
 namespace RelayServices.Tests
@@ -23,25 +17,12 @@ namespace RelayServices.Tests
 
         public UiTests(HostFixture host) => this.host = host;
 
-        BunitContext NewContext()
-        {
-            var context = new BunitContext();
-            context.JSInterop.Mode = JSRuntimeMode.Loose;
-            context.Services.AddSingleton(host.Get<IOptions<MySettings>>());
-            context.Services.AddSingleton(host.Get<IDataProtectionProvider>());
-            context.Services.AddScoped<ProtectedSessionStorage>();
-            context.Services.AddBlazoredSessionStorage();
-            context.Services.AddScoped<AuthenticationStateProvider, CustomAuthenticationStateProvider>();
-            context.Services.AddFallbackServiceProvider(host.Factory.Services.CreateScope().ServiceProvider);
-            return context;
-        }
-
         [Theory]
         [InlineData("135790", "/Index", "")]
         [InlineData("000000", "/", "Login Unsuccessful.")]
         public void SystemAdminSignsInWithThePinThePhoneSystemStores(string pin, string page, string message)
         {
-            using var context = NewContext();
+            using var context = host.NewPageContext();
             var login = context.Render<RelayServicesHost.Pages.Login>();
 
             login.Find("input[placeholder=Extension]").Input("100");
@@ -57,7 +38,7 @@ namespace RelayServices.Tests
         {
             var ps = host.Get<ITcxUtilities>().ps;
             ps.MakeCall("102", "101");
-            using var context = NewContext();
+            using var context = host.NewPageContext();
             var page = context.Render<RelayServicesHost.Pages.ActiveConnections.GetActiveConnectionsByNumber>();
             page.Find("#tbExt_num").Input("101");
             page.Find("#tbFilter_num").Input("Ringing");
@@ -76,7 +57,7 @@ namespace RelayServices.Tests
             Directory.CreateDirectory(logs);
             var file = Path.Combine(logs, "relay-ui-test.txt").Replace("\\", "/");
             File.WriteAllText(file, "2026-12-13 10:15:00.123 +05:30 [WRN] (RelayServicesHost.Worker.ExecuteAsync) Relay not registered\n");
-            using var context = NewContext();
+            using var context = host.NewPageContext();
             var page = context.Render<RelayServicesHost.Pages.Logs>();
 
             page.Find("select").Change(file);
