@@ -102,7 +102,7 @@ namespace RelayServicesHost.Pages
 
                         try
                         {
-                            // Fixed column layout: the timestamp is in characters 0-28, the
+                            // Fixed column layout: the timestamp is in characters 0-29, the
                             // three-letter level in 32-34, and an optional "(method)" starts at
                             // 37. The closing parenthesis is searched for from 38 onward.
                             parenIndex = line.IndexOf(")", 38);
