@@ -16,7 +16,8 @@ namespace RelayServices.Utilities
     {
         private const string WindowsServiceName = "3CX LanvoLix Relay Services";
         private const string LinuxDaemonName = "lanvolix_relay.service";
-        private static readonly ILogger log = Log.ForContext<SharedUtilities>();
+        // Taken from Log.Logger on each use: the restart program makes SharedUtilities before it sets up its logger.
+        private static ILogger log => Log.ForContext<SharedUtilities>();
 
         public OSPlatform GetPlatform()
         {

@@ -18,8 +18,6 @@ namespace VoIPToys.Install.UI
         private readonly FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, FlowDirection = FlowDirection.RightToLeft };
         private readonly CheckBox runApp = new CheckBox { Text = "Open the application when done", AutoSize = true };
 
-        protected InstallerFormBase() { }
-
         public InstallerFormBase(FenriTiaInstaller installer)
         {
             this.installer = installer;
