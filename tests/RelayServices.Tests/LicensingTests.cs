@@ -39,7 +39,7 @@ namespace RelayServices.Tests
             var page = context.Render<RelayServicesHost.Pages.License>();
 
             page.Find("form").Submit();
-            Assert.Contains("invalid", page.Find("#Key").ClassName);
+            page.WaitForAssertion(() => Assert.Contains("invalid", page.Find("#Key").ClassName));
             Assert.DoesNotContain("Registering", page.Markup);
 
             foreach (var (id, value) in new[] { ("Key", "KEY-TEST-1"), ("CustName", "Acme"), ("ContactName", "Ann"), ("Address1", "1 Road"),

@@ -58,12 +58,14 @@ namespace RelayServices.Tests
 
             page.WaitForAssertion(() => Assert.True(Switch().HasAttribute("checked")), System.TimeSpan.FromSeconds(10));
 
+            void Saved(string value) => page.WaitForAssertion(() => Assert.Equal(value, (string)JObject.Parse(File.ReadAllText(file))["CdrWatcher"]["CdrWatcherEnable"]));
+
             Switch().Change(false);
-            Assert.Equal("False", (string)JObject.Parse(File.ReadAllText(file))["CdrWatcher"]["CdrWatcherEnable"]);
+            Saved("False");
             Assert.False(host.Get<ICdrWatcher>().IsWatching());
 
             Switch().Change(true);
-            Assert.Equal("True", (string)JObject.Parse(File.ReadAllText(file))["CdrWatcher"]["CdrWatcherEnable"]);
+            Saved("True");
             Assert.True(host.Get<ICdrWatcher>().IsWatching());
         }
     }

@@ -44,9 +44,10 @@ namespace RelayServices.Tests
             page.Find("#tbFilter_num").Input("Ringing");
 
             using (host.PassLicenceCheck())
+            {
                 page.Find("button.btn-primary").Click();
-
-            Assert.Contains(ps.GetDNByNumber("101").GetActiveConnections()[0].HistoryIDOfTheCall, page.Markup);
+                page.WaitForAssertion(() => Assert.Contains(ps.GetDNByNumber("101").GetActiveConnections()[0].HistoryIDOfTheCall, page.Markup));
+            }
             ps.DropCall(ps.GetDNByNumber("101").GetActiveConnections()[0]);
         }
 
