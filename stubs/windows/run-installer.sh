@@ -11,7 +11,9 @@ machine="$(mkdir -p "$1" && cd "$1" && pwd)"; shift
 relay="C:/Program Files/LanvoLix/3CX LanvoLix Relay"
 cd "$machine"
 mkdir -p "$relay" "C:/Program Files/3CX Phone System/bin"
-cp "$repo/stubs/Tcx/bin/${CONFIGURATION:-Debug}/net10.0/3cxpscomcpp2.dll" "C:/Program Files/3CX Phone System/bin/"
+tcx="$repo/stubs/Tcx/bin/${CONFIGURATION:-Debug}/net10.0/3cxpscomcpp2.dll"
+[ -f "$tcx" ] || dotnet build "$repo/stubs/Tcx/3cxpscomcpp2.csproj" -c "${CONFIGURATION:-Debug}" -nologo -v q >/dev/null
+cp "$tcx" "C:/Program Files/3CX Phone System/bin/"
 # The installer's own backslash paths name the relay's folder on this system.
 ln -sfn "$relay" 'C:\Program Files\LanvoLix\3CX LanvoLix Relay'
 ln -sfn "$relay" 'C:\Program Files\LanvoLix\3CX LanvoLix Relay\'
