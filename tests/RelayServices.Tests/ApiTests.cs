@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RelayServicesHost;
@@ -380,21 +381,33 @@ namespace RelayServices.Tests
         }
 
         [Fact]
-        public async Task ToolVersionIsAskedFromTheProductServerTheSettingNames()
+        public async Task ToolVersionIsAskedFromTheProductServerTheSettingNamesAndAnUnknownProductFails()
         {
-            using var server = new HttpListener();
-            server.Prefixes.Add("http://127.0.0.1:8899/Products/");
-            server.Start();
+            using var server = Repo.NewListener(out var address);
             var answered = Task.Run(async () =>
             {
-                var context = await server.GetContextAsync();
-                var body = Encoding.UTF8.GetBytes("2.5." + context.Request.QueryString["pc"]);
-                await context.Response.OutputStream.WriteAsync(body);
-                context.Response.Close();
+                for (int i = 0; i < 2; i++)
+                {
+                    var context = await server.GetContextAsync();
+                    if (context.Request.QueryString["pc"] == "7") await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("2.5.7"));
+                    else context.Response.StatusCode = 404;
+                    context.Response.Close();
+                }
             });
 
-            Assert.Equal("\"2.5.7\"", await host.Client.GetStringAsync("/api/Tool/Version/7"));
-            await answered;
+            var settings = host.Get<IOptions<MySettings>>().Value;
+            var url = settings.ToolVersionUrl;
+            settings.ToolVersionUrl = address + "Products/LatestVersion?pc=";
+            try
+            {
+                Assert.Equal("\"2.5.7\"", await host.Client.GetStringAsync("/api/Tool/Version/7"));
+                Assert.Equal(HttpStatusCode.InternalServerError, (await host.Client.GetAsync("/api/Tool/Version/8")).StatusCode);
+            }
+            finally
+            {
+                settings.ToolVersionUrl = url;
+            }
+            await answered.WaitAsync(TimeSpan.FromSeconds(10));
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 
 namespace RelayServices.Tests
 {
@@ -20,6 +22,19 @@ namespace RelayServices.Tests
             var dir = Path.Combine(Path.GetTempPath(), "relay-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
+        }
+
+        /// <summary>An HTTP listener on a free loopback port, away from the ports of the README's stand-ins; its address ends in "/".</summary>
+        public static HttpListener NewListener(out string address)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            address = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(address);
+            listener.Start();
+            return listener;
         }
 
         /// <summary>Runs a built program of the solution with the stubs/bin stand-ins first on PATH.</summary>
