@@ -5,6 +5,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
+using RelayServices.Data;
 using RelayServicesHost;
 using Xunit;
 
@@ -74,6 +75,51 @@ namespace RelayServices.Tests
                 extension.Save();
                 var update = await Within(received, 10000);
                 Assert.Equal("102", update.Value.GetProperty("dn").GetProperty("number").GetString());
+            }
+        }
+
+        [Fact]
+        public async Task NewVoicemailReachesTheVoicemailHub()
+        {
+            var received = new TaskCompletionSource<JsonElement>();
+            await using var connection = await Listen("/voicemailHub", "CreateVoicemailEvent", received);
+
+            using (host.PassLicenceCheck())
+            {
+                File.WriteAllText(Path.Combine(host.PbxFolder, "Voicemail", "Extensions", "101", "vm9.xml"),
+                    "<VOICEMSG><FILE CALLER_NAME=\"Ada\" CALLER=\"100\" DURATION=\"3\">vm9.wav</FILE><FLAGS>0</FLAGS><CREATED>now</CREATED><NOTIFIED>0</NOTIFIED></VOICEMSG>");
+                var voicemail = (await Within(received, 10000)).Value;
+                Assert.Equal("101", voicemail.GetProperty("extension").GetString());
+                Assert.Equal("Ada", voicemail.GetProperty("caller_Name").GetString());
+            }
+        }
+
+        [Fact]
+        public async Task RecordingOfACallReachesTheRecordingHubCreatedThenUnlockedWhenTheCallEnds()
+        {
+            var ps = host.Get<ITcxUtilities>().ps;
+            ps.MakeCall("102", "101");
+            var call = ps.GetDNByNumber("101").GetActiveConnections()[0];
+            call.Answer();
+            var fileName = $"[Ben]_102-101_20261213101500({call.CallID}).wav";
+
+            using (host.PassLicenceCheck())
+            {
+                var created = new TaskCompletionSource<JsonElement>();
+                await using (await Listen("/recordingHub", "RecordingFileEvent", created))
+                {
+                    File.WriteAllBytes(Path.Combine(host.PbxFolder, "Recordings", "102", fileName), new byte[] { 1 });
+                    var recording = (await Within(created, 10000)).Value;
+                    Assert.Equal((int)WatcherEventType.Created, recording.GetProperty("eventType").GetInt32());
+                    Assert.Equal("102", recording.GetProperty("extension").GetString());
+                }
+
+                var unlocked = new TaskCompletionSource<JsonElement>();
+                await using var connection = await Listen("/recordingHub", "RecordingFileEvent", unlocked);
+                ps.DropCall(call);
+                var finished = (await Within(unlocked, 10000)).Value;
+                Assert.Equal((int)WatcherEventType.Unlocked, finished.GetProperty("eventType").GetInt32());
+                Assert.Equal(fileName, finished.GetProperty("fileName").GetString());
             }
         }
     }

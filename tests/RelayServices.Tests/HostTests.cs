@@ -1,9 +1,14 @@
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.Options;
+using Newtonsoft.Json.Linq;
+using RelayServicesHost;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -73,6 +78,59 @@ namespace RelayServices.Tests
                 var response = await host.Client.SendAsync(request);
                 Assert.True(response.StatusCode == HttpStatusCode.Unauthorized, $"{method} {url} ({action.ActionName}): {(int)response.StatusCode}");
             }
+        }
+
+        [Fact]
+        public async Task TokenForTheLicenceKeyAndJwtSecretOpensTheAuthorizedActions()
+        {
+            var settings = host.Get<IOptions<MySettings>>().Value;
+            var key = settings.Key;
+            settings.Key = "KEY-JWT-1";
+            Task<HttpResponseMessage> Authenticate(string secret) =>
+                host.Client.PostAsync("/api/Authenticate", JsonContent.Create(new { LanvoLixKey = "KEY-JWT-1", SecretKey = secret }));
+            Task<HttpResponseMessage> Post(string token)
+            {
+                var request = new HttpRequestMessage(HttpMethod.Post, "/api/Post");
+                if (token != null) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                return host.Client.SendAsync(request);
+            }
+            try
+            {
+                Assert.Equal(HttpStatusCode.Unauthorized, (await Authenticate("wrong")).StatusCode);
+                var token = (string)JObject.Parse(await (await Authenticate(HostFixture.JwtSecret)).Content.ReadAsStringAsync())["token"];
+
+                Assert.Equal("LanvoLix Key: KEY-JWT-1", await (await Post(token)).Content.ReadAsStringAsync());
+                Assert.Equal(HttpStatusCode.Unauthorized, (await Post(null)).StatusCode);
+                var otherSecret = new TokenHelpers(Options.Create(new MySettings { Secret = "another secret" }));
+                Assert.Equal(HttpStatusCode.Unauthorized, (await Post(otherSecret.GenerateJsonWebToken(new AuthModel { LanvoLixKey = "KEY-JWT-1" }))).StatusCode);
+            }
+            finally
+            {
+                settings.Key = key;
+            }
+        }
+
+        [Fact]
+        public async Task RestrictionLetsOnlyTheWhiteListAndLoopbackThrough()
+        {
+            async Task<int> From(string address) => (await host.Factory.Server.SendAsync(context =>
+            {
+                context.Request.Path = "/api/Authorization";
+                context.Connection.RemoteIpAddress = IPAddress.Parse(address);
+            })).Response.StatusCode;
+
+            Assert.Equal(403, await From("192.0.2.11"));
+            Assert.Equal(200, await From(HostFixture.ListedAddress));
+            Assert.Equal(200, await From("::ffff:" + HostFixture.ListedAddress));
+            Assert.Equal(200, await From("127.0.0.1"));
+        }
+
+        [Fact]
+        public async Task ApiDocsServeTheSwaggerUiAndListTheV1Routes()
+        {
+            Assert.Contains("swagger-ui", await host.Client.GetStringAsync("/docs"));
+            var paths = (JObject)JObject.Parse(await host.Client.GetStringAsync("/swagger/v1/swagger.json"))["paths"];
+            Assert.Contains("/api/Extensions/{extNumber}", paths.Properties().Select(p => p.Name));
         }
     }
 }

@@ -1,9 +1,11 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using AngleSharp.Dom;
 using Bunit;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
@@ -67,6 +69,48 @@ namespace RelayServices.Tests
             Switch().Change(true);
             Saved("True");
             Assert.True(host.Get<ICdrWatcher>().IsWatching());
+        }
+
+        [Fact]
+        public async Task IndexPageUpdateButtonFetchesTheSetupFromTheUpdateServerAndStartsIt()
+        {
+            using var server = Repo.NewListener(out var address);
+            var served = Task.Run(async () =>
+            {
+                var context = await server.GetContextAsync();
+                await context.Response.OutputStream.WriteAsync(File.ReadAllBytes(Path.Combine(Repo.Root, "stubs", "update", "setup")));
+                context.Response.Close();
+            });
+            var folder = Repo.NewTempDir();
+            var versions = new JObject { ["16.8"] = new JObject { ["LINUX"] = new JObject { ["Version"] = "1.0.1", ["SETUPURL"] = address + "setup" } } };
+            File.WriteAllText(Path.Combine(folder, "3CXRelayUpdater.json"), versions.ToString());
+            var log = Path.Combine(folder, "update.log");
+            Directory.CreateDirectory("/opt/lanvolix");
+
+            var settings = host.Get<IOptions<MySettings>>().Value;
+            var url = settings.AutoUpdateUrl;
+            var path = Environment.GetEnvironmentVariable("PATH");
+            settings.AutoUpdateUrl = folder;
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Repo.Root, "stubs", "bin") + ":" + path);
+            Environment.SetEnvironmentVariable("UPDATE_STUB_LOG", log);
+            try
+            {
+                using var context = host.NewPageContext();
+                var page = context.Render<RelayServicesHost.Pages.Index>();
+                var yes = page.WaitForElement(".dx-popup button.btn-primary", TimeSpan.FromSeconds(10));
+                Assert.Equal("Yes", yes.TextContent);
+                await yes.ClickAsync(new MouseEventArgs());
+                await served.WaitAsync(TimeSpan.FromSeconds(10));
+
+                for (int i = 0; i < 100 && !File.Exists(log); i++) await Task.Delay(100);
+                Assert.EndsWith($"setup ran for relay process {Environment.ProcessId}\n", File.ReadAllText(log));
+            }
+            finally
+            {
+                settings.AutoUpdateUrl = url;
+                Environment.SetEnvironmentVariable("PATH", path);
+                Environment.SetEnvironmentVariable("UPDATE_STUB_LOG", null);
+            }
         }
     }
 }
