@@ -17,7 +17,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    chat_results = await context.chat_results.Where(c => c.id > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    chat_results = await context.chat_results.Where(c => c.id > currentMaxId).OrderBy(k => k.id).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -34,7 +34,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    cl_calls = await context.cl_calls.Where(c => c.id > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    cl_calls = await context.cl_calls.Where(c => c.id > currentMaxId).OrderBy(k => k.id).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -51,7 +51,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    cl_participants = await context.cl_participants.Where(c => c.id > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    cl_participants = await context.cl_participants.Where(c => c.id > currentMaxId).OrderBy(k => k.id).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -68,7 +68,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    cl_party_info = await context.cl_party_info.Where(c => c.id > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    cl_party_info = await context.cl_party_info.Where(c => c.id > currentMaxId).OrderBy(k => k.id).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -85,7 +85,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    cl_segments = await context.cl_segments.Where(c => c.id > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    cl_segments = await context.cl_segments.Where(c => c.id > currentMaxId).OrderBy(k => k.id).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -102,7 +102,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    codec = await context.codec.Where(c => c.idcodec > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    codec = await context.codec.Where(c => c.idcodec > currentMaxId).OrderBy(k => k.idcodec).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -119,7 +119,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    codec2gateway = await context.codec2gateway.Where(c => c.idcodec2gateway > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    codec2gateway = await context.codec2gateway.Where(c => c.idcodec2gateway > currentMaxId).OrderBy(k => k.idcodec2gateway).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -136,7 +136,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    conferenceplaceextension = await context.conferenceplaceextension.Where(c => c.fkiddn > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    conferenceplaceextension = await context.conferenceplaceextension.Where(c => c.fkiddn > currentMaxId).OrderBy(k => k.fkiddn).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -153,7 +153,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    conferenceplaceproperties = await context.conferenceplaceproperties.Where(c => c.idconferenceplaceproperties > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    conferenceplaceproperties = await context.conferenceplaceproperties.Where(c => c.idconferenceplaceproperties > currentMaxId).OrderBy(k => k.idconferenceplaceproperties).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -170,7 +170,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    devinfo = await context.devinfo.Where(c => c.iddevinfo > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    devinfo = await context.devinfo.Where(c => c.iddevinfo > currentMaxId).OrderBy(k => k.iddevinfo).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -187,7 +187,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    dn = await context.dn.Where(c => c.iddn > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    dn = await context.dn.Where(c => c.iddn > currentMaxId).OrderBy(k => k.iddn).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -204,7 +204,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    dngrp = await context.dngrp.Where(c => c.iddngrp > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    dngrp = await context.dngrp.Where(c => c.iddngrp > currentMaxId).OrderBy(k => k.iddngrp).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -221,7 +221,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    dnprop = await context.dnprop.Where(c => c.iddnprop > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    dnprop = await context.dnprop.Where(c => c.iddnprop > currentMaxId).OrderBy(k => k.iddnprop).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -238,7 +238,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    dnrange2rule = await context.dnrange2rule.Where(c => c.iddnrange2rule > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    dnrange2rule = await context.dnrange2rule.Where(c => c.iddnrange2rule > currentMaxId).OrderBy(k => k.iddnrange2rule).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -255,7 +255,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    eventlog = await context.eventlog.Where(c => c.ideventlog > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    eventlog = await context.eventlog.Where(c => c.ideventlog > currentMaxId).OrderBy(k => k.ideventlog).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -289,7 +289,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    extblf = await context.extblf.Where(c => c.idextblf > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    extblf = await context.extblf.Where(c => c.idextblf > currentMaxId).OrderBy(k => k.idextblf).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -306,7 +306,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    extdevice = await context.extdevice.Where(c => c.idextdevice > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    extdevice = await context.extdevice.Where(c => c.idextdevice > currentMaxId).OrderBy(k => k.idextdevice).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -323,7 +323,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    extension = await context.extension.Where(c => c.fkiddn > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    extension = await context.extension.Where(c => c.fkiddn > currentMaxId).OrderBy(k => k.fkiddn).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)

@@ -35,7 +35,7 @@ namespace RelayServicesHost
                     // currentMaxId is never returned again. The default of 0 starts from the first
                     // positive id. AsNoTracking leaves the loaded rows detached, and a limitGet of
                     // 0 yields an empty page.
-                    extensionforward = await context.extensionforward.Where(c => c.idextensionforward > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    extensionforward = await context.extensionforward.Where(c => c.idextensionforward > currentMaxId).OrderBy(k => k.idextensionforward).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -54,7 +54,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    extensionrule2profile = await context.extensionrule2profile.Where(c => c.idextensionrule2profile > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    extensionrule2profile = await context.extensionrule2profile.Where(c => c.idextensionrule2profile > currentMaxId).OrderBy(k => k.idextensionrule2profile).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -76,7 +76,7 @@ namespace RelayServicesHost
                 {
                     // The cursor here is fkiddn rather than an id column of this table, so the
                     // caller must pass back an fkiddn value as currentMaxId.
-                    externalline = await context.externalline.Where(c => c.fkiddn > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    externalline = await context.externalline.Where(c => c.fkiddn > currentMaxId).OrderBy(k => k.fkiddn).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -95,7 +95,7 @@ namespace RelayServicesHost
                 {
                     // As with externalline, this table is paged on fkiddn, so the currentMaxId
                     // passed in is compared against fkiddn.
-                    faxextension = await context.faxextension.Where(c => c.fkiddn > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    faxextension = await context.faxextension.Where(c => c.fkiddn > currentMaxId).OrderBy(k => k.fkiddn).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -112,7 +112,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    fwdprofile = await context.fwdprofile.Where(c => c.idfwdprofile > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    fwdprofile = await context.fwdprofile.Where(c => c.idfwdprofile > currentMaxId).OrderBy(k => k.idfwdprofile).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -129,7 +129,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    gateway = await context.gateway.Where(c => c.idgateway > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    gateway = await context.gateway.Where(c => c.idgateway > currentMaxId).OrderBy(k => k.idgateway).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -146,7 +146,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    gatewaytplvalue = await context.gatewaytplvalue.Where(c => c.idgatewaytplvalue > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    gatewaytplvalue = await context.gatewaytplvalue.Where(c => c.idgatewaytplvalue > currentMaxId).OrderBy(k => k.idgatewaytplvalue).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -188,7 +188,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    grpprop = await context.grpprop.Where(c => c.idgrpprop > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    grpprop = await context.grpprop.Where(c => c.idgrpprop > currentMaxId).OrderBy(k => k.idgrpprop).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -205,7 +205,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    gwpar = await context.gwpar.Where(c => c.idgwpar > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    gwpar = await context.gwpar.Where(c => c.idgwpar > currentMaxId).OrderBy(k => k.idgwpar).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -222,7 +222,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    gwpar2gateway = await context.gwpar2gateway.Where(c => c.idgwpar2gateway > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    gwpar2gateway = await context.gwpar2gateway.Where(c => c.idgwpar2gateway > currentMaxId).OrderBy(k => k.idgwpar2gateway).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -239,7 +239,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    gwpar2parvalue = await context.gwpar2parvalue.Where(c => c.idgwpar2parvalue > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    gwpar2parvalue = await context.gwpar2parvalue.Where(c => c.idgwpar2parvalue > currentMaxId).OrderBy(k => k.idgwpar2parvalue).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -256,7 +256,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    gwparvalue = await context.gwparvalue.Where(c => c.idgwparvalue > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    gwparvalue = await context.gwparvalue.Where(c => c.idgwparvalue > currentMaxId).OrderBy(k => k.idgwparvalue).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -273,7 +273,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    holiday = await context.holiday.Where(c => c.idholiday > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    holiday = await context.holiday.Where(c => c.idholiday > currentMaxId).OrderBy(k => k.idholiday).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -290,7 +290,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    inboundrule = await context.inboundrule.Where(c => c.idinboundrule > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    inboundrule = await context.inboundrule.Where(c => c.idinboundrule > currentMaxId).OrderBy(k => k.idinboundrule).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -309,7 +309,7 @@ namespace RelayServicesHost
                 {
                     // The ivr table is paged on fkiddn too, so the caller's cursor must be an
                     // fkiddn value.
-                    ivr = await context.ivr.Where(c => c.fkiddn > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    ivr = await context.ivr.Where(c => c.fkiddn > currentMaxId).OrderBy(k => k.fkiddn).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -326,7 +326,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    ivrmenuitem = await context.ivrmenuitem.Where(c => c.idivrmenuitem > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    ivrmenuitem = await context.ivrmenuitem.Where(c => c.idivrmenuitem > currentMaxId).OrderBy(k => k.idivrmenuitem).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -348,7 +348,7 @@ namespace RelayServicesHost
                 {
                     // This table is keyed on a column named plain id, unlike the prefixed id
                     // columns of the other tables.
-                    meetingsession = await context.meetingsession.Where(c => c.id > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    meetingsession = await context.meetingsession.Where(c => c.id > currentMaxId).OrderBy(k => k.id).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -389,7 +389,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    outboundroute = await context.outboundroute.Where(c => c.idoutboundroute > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    outboundroute = await context.outboundroute.Where(c => c.idoutboundroute > currentMaxId).OrderBy(k => k.idoutboundroute).AsNoTracking().Take(limitGet).ToListAsync();
                 }
             }
             catch (Exception ex)

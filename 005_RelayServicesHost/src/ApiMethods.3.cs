@@ -37,7 +37,7 @@ namespace RelayServicesHost
                     // The comparison is strict, so the row at currentMaxId itself is never
                     // returned again. AsNoTracking skips change tracking because the rows are only
                     // read and relayed.
-                    result = await context.outboundrule.Where(c => c.idoutboundrule > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.outboundrule.Where(c => c.idoutboundrule > currentMaxId).OrderBy(k => k.idoutboundrule).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -60,7 +60,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.parameter.Where(c => c.idparameter > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.parameter.Where(c => c.idparameter > currentMaxId).OrderBy(k => k.idparameter).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -84,7 +84,7 @@ namespace RelayServicesHost
                 {
                     // The cursor column is fkiddn. Rows sharing one fkiddn value all fall on the
                     // same side of the cutoff.
-                    result = await context.parkextension.Where(c => c.fkiddn > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.parkextension.Where(c => c.fkiddn > currentMaxId).OrderBy(k => k.fkiddn).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -105,7 +105,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.phonebook.Where(c => c.idphonebook > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.phonebook.Where(c => c.idphonebook > currentMaxId).OrderBy(k => k.idphonebook).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -126,7 +126,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.phonedevice.Where(c => c.idphonedevice > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.phonedevice.Where(c => c.idphonedevice > currentMaxId).OrderBy(k => k.idphonedevice).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -147,7 +147,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.prompt.Where(c => c.idprompt > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.prompt.Where(c => c.idprompt > currentMaxId).OrderBy(k => k.idprompt).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -168,7 +168,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.promptlang.Where(c => c.idpromptlang > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.promptlang.Where(c => c.idpromptlang > currentMaxId).OrderBy(k => k.idpromptlang).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -192,7 +192,7 @@ namespace RelayServicesHost
                 {
                     // The cursor column is fkidgateway. Providers sharing one gateway key fall on
                     // the same side of the cutoff.
-                    result = await context.provider.Where(c => c.fkidgateway > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.provider.Where(c => c.fkidgateway > currentMaxId).OrderBy(k => k.fkidgateway).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -213,7 +213,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.prstorage.Where(c => c.idprstorage > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.prstorage.Where(c => c.idprstorage > currentMaxId).OrderBy(k => k.idprstorage).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -280,7 +280,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.queue2managerdn.Where(c => c.idqueue2managerdn > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.queue2managerdn.Where(c => c.idqueue2managerdn > currentMaxId).OrderBy(k => k.idqueue2managerdn).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -301,7 +301,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.recording_participant.Where(c => c.id_participant > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.recording_participant.Where(c => c.id_participant > currentMaxId).OrderBy(k => k.id_participant).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -322,7 +322,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.recordings.Where(c => c.id_recording > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.recordings.Where(c => c.id_recording > currentMaxId).OrderBy(k => k.id_recording).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -343,7 +343,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.ringgroup.Where(c => c.fkiddn > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.ringgroup.Where(c => c.fkiddn > currentMaxId).OrderBy(k => k.fkiddn).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -364,7 +364,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.ringgroup2dn.Where(c => c.idringgroup2dn > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.ringgroup2dn.Where(c => c.idringgroup2dn > currentMaxId).OrderBy(k => k.idringgroup2dn).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -385,7 +385,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.routepoint.Where(c => c.fkiddn > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.routepoint.Where(c => c.fkiddn > currentMaxId).OrderBy(k => k.fkiddn).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -406,7 +406,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.rule2grp.Where(c => c.idrule2grp > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.rule2grp.Where(c => c.idrule2grp > currentMaxId).OrderBy(k => k.idrule2grp).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -427,7 +427,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.rule2line.Where(c => c.idrule2line > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.rule2line.Where(c => c.idrule2line > currentMaxId).OrderBy(k => k.idrule2line).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -448,7 +448,7 @@ namespace RelayServicesHost
             {
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
-                    result = await context.rulecalltype.Where(c => c.idrulecalltype > currentMaxId).Take(limitGet).AsNoTracking().ToListAsync();
+                    result = await context.rulecalltype.Where(c => c.idrulecalltype > currentMaxId).OrderBy(k => k.idrulecalltype).Take(limitGet).AsNoTracking().ToListAsync();
                 }
             }
             catch (Exception ex)

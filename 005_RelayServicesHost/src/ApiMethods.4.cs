@@ -36,10 +36,10 @@ namespace RelayServicesHost
                 // DbContext must not be used by more than one task at a time.
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 // The caller pages through the table by passing the largest id it has already
-                // received as currentMaxId. This query has no OrderBy, so the database may return
-                // any limitGet rows that pass the filter. The highest id in one page can therefore
-                // skip over rows that have not yet been returned.
+                // received as currentMaxId. The rows come in id order, so that id is the last of
+                // the page and no row above it is skipped.
                 rulecondition = await context.rulecondition.Where(c => c.idrulecondition > currentMaxId)
+                        .OrderBy(k => k.idrulecondition)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -62,6 +62,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 rulehours = await context.rulehours.Where(c => c.idrulehours > currentMaxId)
+                        .OrderBy(k => k.idrulehours)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -82,6 +83,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 s_push = await context.s_push.Where(c => c.id > currentMaxId)
+                        .OrderBy(k => k.id)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -102,6 +104,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 s_qcallback = await context.s_qcallback.Where(c => c.id > currentMaxId)
+                        .OrderBy(k => k.id)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -122,6 +125,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 s_reporterconfig = await context.s_reporterconfig.Where(c => c.id > currentMaxId)
+                        .OrderBy(k => k.id)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -142,6 +146,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 s_reportrequest = await context.s_reportrequest.Where(c => c.id > currentMaxId)
+                        .OrderBy(k => k.id)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -162,6 +167,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 s_sbc = await context.s_sbc.Where(c => c.id > currentMaxId)
+                        .OrderBy(k => k.id)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -182,6 +188,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 s_scheduledconf = await context.s_scheduledconf.Where(c => c.id > currentMaxId)
+                        .OrderBy(k => k.id)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -202,6 +209,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 s_wakeupcalls = await context.s_wakeupcalls.Where(c => c.id > currentMaxId)
+                        .OrderBy(k => k.id)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -222,6 +230,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 s_wmqueue = await context.s_wmqueue.Where(c => c.id > currentMaxId)
+                        .OrderBy(k => k.id)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -244,6 +253,7 @@ namespace RelayServicesHost
                 // Paging here uses fkiddn, the key field for this table, in place of a separate id
                 // column.
                 specialmenu = await context.specialmenu.Where(c => c.fkiddn > currentMaxId)
+                        .OrderBy(k => k.fkiddn)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -264,6 +274,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 tenant = await context.tenant.Where(c => c.idtenant > currentMaxId)
+                        .OrderBy(k => k.idtenant)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -284,6 +295,7 @@ namespace RelayServicesHost
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
                 tenantprop = await context.tenantprop.Where(c => c.idtenantprop > currentMaxId)
+                        .OrderBy(k => k.idtenantprop)
                         .Take(limitGet).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
@@ -303,7 +315,7 @@ namespace RelayServicesHost
             try
             {
                 using var context = new PostgreSqlContext(GetPostgreSqlContextOptions());
-                // Unlike most of the readers above, this query orders by iduser before Take. That
+                // Like the readers above, this query orders by iduser before Take. That
                 // ordering makes each page the next limitGet users in id order, so the last iduser
                 // of a page is a correct currentMaxId for the next call.
                 users = await context.users.Where(c => c.iduser > currentMaxId)

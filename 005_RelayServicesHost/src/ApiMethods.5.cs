@@ -124,10 +124,11 @@ namespace RelayServicesHost
                             ext.SetProperty(prop.Name, prop.Value);
                         }
                         // Properties that must differ per extension get the new number with "00"
-                        // appended. For example, extension 105 gets "10500".
+                        // appended. For example, extension 105 gets "10500". The services access
+                        // password gets random digits instead.
                         if (prop.Name == "WM_FRIENDLYNAME") ext.SetProperty("WM_FRIENDLYNAME", ext.Number + "00");
                         if (prop.Name == "C2CID") ext.SetProperty("C2CID", ext.Number + "00");
-                        if (prop.Name == "SERVICES_ACCESS_PASSWORD") ext.SetProperty("SERVICES_ACCESS_PASSWORD", ext.Number + "00");
+                        if (prop.Name == "SERVICES_ACCESS_PASSWORD") ext.SetProperty("SERVICES_ACCESS_PASSWORD", CreateVMPIN(8));
                     }
                     // The first save writes the copied fields and properties. Only after that are
                     // the profile override and the current profile assigned, followed by a second
@@ -142,23 +143,23 @@ namespace RelayServicesHost
                     ext.CurrentProfile = profile;
 
                     ext.Save();
-                    // Queue and group membership use the requested extension number rather than
-                    // ext.Number. Each call does its own lookup and save.
+                    // Queue and group membership use the new extension's number, which the tenant
+                    // assigned when none was requested. Each call does its own lookup and save.
                     foreach (var queue in tcxobj.GetQueues())
                     {
-                        AddMemberToQueue(queue.Number, extension);
+                        AddMemberToQueue(queue.Number, ext.Number);
                     }
 
                     var groupNames = new List<string>();
                     foreach (var member in tcxobj.GroupMembers)
                     {
-                        AddExtensionToGroup(extension, member.Group.Name, "");
+                        AddExtensionToGroup(ext.Number, member.Group.Name, "");
                     }
 
                 }
                 // The result is read back by number after saving, rather than cloned from the
                 // in-memory object.
-                var extToClone = _tcxUtilities.ps.GetDNByNumber(extension) as Extension;
+                var extToClone = _tcxUtilities.ps.GetDNByNumber(ext.Number) as Extension;
                 result = _tcxObjectCloner.CloneExtension(extToClone, 3);
 
             }
@@ -475,7 +476,9 @@ namespace RelayServicesHost
             var result = new List<RelayServices.Data.TcxClones.ActiveConnection>();
             try
             {
-                var connections = GetAllActiveConnections((int)filterByStatus);
+                // The agent's own legs are read from its DN: the list of all connections keeps
+                // one leg a call, which need not be the agent's.
+                var connections = _tcxUtilities.ps.GetDNByNumber(agentExtension)?.GetActiveConnections().Where(c => filterByStatus == 0 || c.Status == filterByStatus) ?? Enumerable.Empty<ActiveConnection>();
                 var list = _tcxObjectCloner.CloneActiveConnectionArray(connections, cloneDepth);
                 // Only connections with both the given call ID and the agent's DN are returned.
                 list = list.Where(c => c.CallID == callerId && c.DN.Number == agentExtension).ToList();

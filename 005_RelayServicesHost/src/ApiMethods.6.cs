@@ -130,9 +130,6 @@ namespace RelayServicesHost
 
                 var routePoint = _tcxUtilities.ps.GetRoutePoints().FirstOrDefault(q => q.Number == callflowName);
 
-                if (routePoint != null)
-                    routePoint.Delete();
-
                 StringBuilder sb = new StringBuilder();
 
                 csPath = _mySettings.UploadPath;
@@ -140,6 +137,10 @@ namespace RelayServicesHost
                 using (StreamReader sr = new StreamReader(csPath + callflowName + ".cs"))
                 {
                     sb.Append(sr.ReadToEnd());
+
+                    // The old route point goes only once the new source has been read.
+                    if (routePoint != null)
+                        routePoint.Delete();
 
                     _tcxUtilities.ps.GetTenant().CreateRoutePoint(callflowName, sb.ToString()).Save();
                 }
@@ -517,7 +518,7 @@ namespace RelayServicesHost
                         var groupMember = this.GetGroupMembers(g.Name, 3).FirstOrDefault(e => e.DN.Number == extNumber);
                         try
                         {
-                            if (groupMember.RoleName.ToLower() != "managers")
+                            if (groupMember.RoleName?.ToLower() != "managers")
                                 groups.Remove(g);
                         }
                         catch

@@ -187,6 +187,12 @@ namespace RelayServicesHost
             catch (Exception ex)
             {
                 _log.LogError(ex, $"MakeCallwithOutboundCallerID dn_from={dn_from},outboundCallerID={outboundCallerID},number_to={number_to}");
+                // A failed call or save still puts the saved caller ID back.
+                if (_tcxUtilities.ps.GetDNByNumber(dn_from) is Extension ext && ext.OutboundCallerID == outboundCallerID)
+                {
+                    ext.OutboundCallerID = saveOutboundCallerID;
+                    ext.Save();
+                }
             }
             return responseVal;
         }
@@ -760,7 +766,9 @@ namespace RelayServicesHost
             try
             {
                 var loggedIntoQs = GetQueuesLoggedInto(extension).Split(",".ToCharArray()).ToList(); // 3200,3201;
-                bool containsQueue = loggedIntoQs.Contains(logOutTheseQueues);
+                // The logged-in list is empty while the current profile is not Available, so the
+                // queue membership itself is asked too.
+                bool containsQueue = loggedIntoQs.Contains(logOutTheseQueues) || ((_tcxUtilities.ps.GetDNByNumber(extension) as Extension)?.QueueMembership.Any(m => m.Queue.Number == logOutTheseQueues && m.QueueStatus == QueueStatusType.QALoggedInQueue) ?? false);
                 if (containsQueue)
                 {
                     // The extension is looked up only after the queue is found in its logged-in

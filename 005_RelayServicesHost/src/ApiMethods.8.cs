@@ -682,9 +682,9 @@ namespace RelayServicesHost
                 lineToWrite = string.Empty;
                 fileName = string.Empty;
 
-                // The stored root is normalised to backslashes before it is combined with the
+                // The stored root is normalised to the platform's separator before it is combined with the
                 // folder and file name.
-                string fileRootFolder = GetParameterByName("PROVISIONING_FOLDER_ROOT").Value.Replace('/', '\\');
+                string fileRootFolder = GetParameterByName("PROVISIONING_FOLDER_ROOT").Value.Replace('/', Path.DirectorySeparatorChar);
                 if (fileRootFolder == null) throw new Exception("Could not obtain provisioning folder root path");
 
                 string fileFolder = GetParameterByName("PROVISIONING_FOLDER").Value;

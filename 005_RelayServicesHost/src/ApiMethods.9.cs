@@ -398,7 +398,7 @@ namespace RelayServicesHost {
 			var ret = string.Empty;
 
 			try {
-				var reader = new WaveFileReader(filePath);
+				using var reader = new WaveFileReader(filePath);
 				// TimeSpan formats as "hh:mm:ss.fffffff", so 65.5 seconds becomes "00:01:05" once
 				// the fraction is split off.
 				var duration = reader.TotalTime.ToString().Trim().Split('.');
@@ -426,16 +426,16 @@ namespace RelayServicesHost {
 
 			string? ret;
 
-			using (var conn = new SqlConnection(connstring)) {
-
-				try {
+			try {
+				using (var conn = new SqlConnection(connstring)) {
 					conn.Open();
 					ret = "success";
 				}
-				catch (Exception e) {
-					// On failure, the caller receives the exception message in place of "success".
-					ret = e.Message;
-				}
+			}
+			catch (Exception e) {
+				// On failure, a malformed connection string included, the caller receives the
+				// exception message in place of "success".
+				ret = e.Message;
 			}
 
 			return ret;

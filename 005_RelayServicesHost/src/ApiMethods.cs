@@ -65,7 +65,7 @@ namespace RelayServicesHost
                     // The filter is strictly greater than, so the row whose id equals currentMaxId
                     // is never returned again. With the default 0, every row with a positive id
                     // qualifies. AsNoTracking returns detached entities for read-only use.
-                    announcement = await context.announcement.Where(c => c.idannouncement > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    announcement = await context.announcement.Where(c => c.idannouncement > currentMaxId).OrderBy(k => k.idannouncement).AsNoTracking().Take(limitGet).ToListAsync();
                 }
 
             }
@@ -97,7 +97,7 @@ namespace RelayServicesHost
                 {
                     // Same cursor rule as announcement: only ids above currentMaxId, at most
                     // limitGet rows.
-                    audiofeed = await context.audiofeed.Where(c => c.idaudiofeed > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    audiofeed = await context.audiofeed.Where(c => c.idaudiofeed > currentMaxId).OrderBy(k => k.idaudiofeed).AsNoTracking().Take(limitGet).ToListAsync();
                 }
 
             }
@@ -125,7 +125,7 @@ namespace RelayServicesHost
                 {
                     // Rows are filtered on idaudiofeedcontent. The batch size is capped by
                     // limitGet, so a table with more new rows needs several calls.
-                    audiofeedcontent = await context.audiofeedcontent.Where(c => c.idaudiofeedcontent > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    audiofeedcontent = await context.audiofeedcontent.Where(c => c.idaudiofeedcontent > currentMaxId).OrderBy(k => k.idaudiofeedcontent).AsNoTracking().Take(limitGet).ToListAsync();
                 }
 
             }
@@ -152,7 +152,7 @@ namespace RelayServicesHost
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
                     // A limitGet of 0 yields an empty batch even when newer rows exist.
-                    blacklist = await context.blacklist.Where(c => c.idblacklist > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    blacklist = await context.blacklist.Where(c => c.idblacklist > currentMaxId).OrderBy(k => k.idblacklist).AsNoTracking().Take(limitGet).ToListAsync();
                 }
 
             }
@@ -179,7 +179,7 @@ namespace RelayServicesHost
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
                     // Detached entities; editing them here does not write back to the database.
-                    calendar = await context.calendar.Where(c => c.idcalendar > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    calendar = await context.calendar.Where(c => c.idcalendar > currentMaxId).OrderBy(k => k.idcalendar).AsNoTracking().Take(limitGet).ToListAsync();
                 }
 
             }
@@ -206,7 +206,7 @@ namespace RelayServicesHost
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
                     // Filtered on idcalendarhours, not on the parent calendar id.
-                    calendarhours = await context.calendarhours.Where(c => c.idcalendarhours > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    calendarhours = await context.calendarhours.Where(c => c.idcalendarhours > currentMaxId).OrderBy(k => k.idcalendarhours).AsNoTracking().Take(limitGet).ToListAsync();
                 }
 
             }
@@ -375,7 +375,7 @@ namespace RelayServicesHost
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
                     // The filter uses the plain id column.
-                    chat_conversation = await context.chat_conversation.Where(c => c.id > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    chat_conversation = await context.chat_conversation.Where(c => c.id > currentMaxId).OrderBy(k => k.id).AsNoTracking().Take(limitGet).ToListAsync();
                 }
 
             }
@@ -402,7 +402,7 @@ namespace RelayServicesHost
                 using (var context = new PostgreSqlContext(GetPostgreSqlContextOptions()))
                 {
                     // Same plain id cursor as chat_conversation.
-                    chat_conversation_member = await context.chat_conversation_member.Where(c => c.id > currentMaxId).AsNoTracking().Take(limitGet).ToListAsync();
+                    chat_conversation_member = await context.chat_conversation_member.Where(c => c.id > currentMaxId).OrderBy(k => k.id).AsNoTracking().Take(limitGet).ToListAsync();
                 }
 
             }

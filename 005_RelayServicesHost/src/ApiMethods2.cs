@@ -89,7 +89,7 @@ namespace RelayServicesHost
                                 return result;
                             }
 
-                            else if (str.Contains("S=Ringing") && value.Contains("127.0.0.1"))
+                            else if (str.Contains("S=Ringing") && value?.Contains("127.0.0.1") == true)
                             {
 
                                 ActiveConnection otherParty = PhoneSystem.Root.GetActiveConnections().Where(c => ((c.DN.Number == null
@@ -305,11 +305,12 @@ namespace RelayServicesHost
                     if (queueAgent != null)
                         queueAgent.QueueStatus = force_login_status.Value;
                 }
-                foreach (string item in qremove)
+                // The queues to remove are logged out, all but those that are also added.
+                foreach (string item in qremove.Except(qadd))
                 {
                     QueueAgent queueAgent = Array.Find<QueueAgent>(agentdn.QueueMembership, (Predicate<QueueAgent>)(element => ((DN)element.Queue).Number == item));
                     if (queueAgent != null)
-                        queueAgent.QueueStatus = force_login_status.Value;
+                        queueAgent.QueueStatus = QueueStatusType.LOGGED_OUT;
                 }
                 agentdn.Save();
             }
@@ -443,7 +444,7 @@ namespace RelayServicesHost
                         }
                         break;
                     case "update":
-                        using (entry = root.GetByID<TCX.Configuration.PhoneBookEntry>(int.Parse(propertiesToCreate["PhoneNumber"])))
+                        using (entry = root.GetAll<TCX.Configuration.PhoneBookEntry>().First(e => e.PhoneNumber == propertiesToCreate["PhoneNumber"]))
                         {
                             entry.CompanyName = propertiesToCreate["CompanyName"];
                             entry.FirstName = propertiesToCreate["FirstName"];
@@ -457,7 +458,7 @@ namespace RelayServicesHost
                         }
                         break;
                     case "delete":
-                        using (entry = root.GetByID<TCX.Configuration.PhoneBookEntry>(int.Parse(propertiesToCreate["PhoneNumber"])))
+                        using (entry = root.GetAll<TCX.Configuration.PhoneBookEntry>().First(e => e.PhoneNumber == propertiesToCreate["PhoneNumber"]))
                         {
                             entry.Delete();
                             result = "Contact Removed True";

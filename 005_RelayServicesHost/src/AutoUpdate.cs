@@ -72,7 +72,15 @@ namespace RelayServicesHost
         
         public async void AutoUpdate_Handler(Object stateInfo)
         {
-            await AutoUpdate_PerformUpdate();
+            // The timer has no caller to hand a failure to, so it ends here, logged.
+            try
+            {
+                await AutoUpdate_PerformUpdate();
+            }
+            catch (Exception ex)
+            {
+                _log.LogError(ex.Message);
+            }
         }
 
         public async Task AutoUpdate_PerformUpdate(bool forceUpgrade = false)
@@ -274,6 +282,10 @@ namespace RelayServicesHost
                 }
                 else if (version.Contains("18.0"))
                     prodCode = _utils.GetPlatform() == OSPlatform.Windows ? "3CXRELAYWINV18" : "3CXRELAYLINUXV18";
+
+                // The product server answers the latest version of the product code.
+                if (prodCode != string.Empty)
+                    latestVersion = await _utils.GetContentForFile(_settings.ToolVersionUrl + prodCode);
             }
             catch (Exception)
             {

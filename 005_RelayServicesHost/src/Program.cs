@@ -135,8 +135,7 @@ namespace RelayServicesHost
         /// <summary>
         /// Takes the path from the second WriteTo entry (index 1) and makes it relative to
         /// rootPath. Example: "..\\logs\\relay.log" becomes "logs/relay.log", then
-        /// "&lt;root&gt;/logs/relay.log". Returns an empty string if the key is missing, since the
-        /// null Replace throws and is caught.
+        /// "&lt;root&gt;/logs/relay.log". A missing key takes the shipped setting, "logs/relay.txt".
         /// </summary>
         private static string GetLogPath(string rootPath, IConfigurationRoot configuration)
         {
@@ -144,7 +143,7 @@ namespace RelayServicesHost
 
             try
             {
-                fullLogPath = configuration.GetSection("Serilog:WriteTo:1:Args:path").Value;
+                fullLogPath = configuration.GetSection("Serilog:WriteTo:1:Args:path").Value ?? "logs/relay.txt";
                 //replace '\\''
                 fullLogPath = fullLogPath.Replace("\\", "/");
                 rootPath = rootPath.Replace("\\", "/");
@@ -218,18 +217,19 @@ namespace RelayServicesHost
         }
 
         /// <summary>
-        /// A missing or empty value converts to 0, and text that is not a number throws and also
-        /// leaves 0.
+        /// A missing or empty value, or text that is not a number, leaves the file sink's own
+        /// default of 31 files.
         /// </summary>
         private static int GetRetainedFileCountLimit()
         {
-            int fileCountLimit = 0;
+            int fileCountLimit = 31;
 
             try
             {
                 string fileCount = configuration.GetSection("Serilog:WriteTo:1:Args:retainedFileCountLimit").Value;
 
-                fileCountLimit = Convert.ToInt32(fileCount);
+                if (!string.IsNullOrEmpty(fileCount))
+                    fileCountLimit = Convert.ToInt32(fileCount);
             }
             catch (Exception ex)
             {

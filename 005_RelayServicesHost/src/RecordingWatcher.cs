@@ -52,7 +52,9 @@ namespace RelayServicesHost
             try
             {
                 // Runs the finished-recording loop in the background; it creates RecordingList, so
-                // a file event arriving before that finds the list null.
+                // a file event arriving before that finds the list null. A stop cleared the flag
+                // that keeps the loop going.
+                processFinishedRecordings = true;
                 Task.Run(() => FinishedRecordings());
                 _log.LogDebug("StartWatcher: Recording Watcher folder {rootPath}", _mySettings.RecordingRootPath);
                 watcher = new FileSystemWatcher();
@@ -204,36 +206,44 @@ namespace RelayServicesHost
                 {
                     // Polls every two seconds until StopWatcher clears processFinishedRecordings.
                     Thread.Sleep(2000);
-                    if (RecordingList.Count > 0)
+                    // A failed poll is logged and the next one tries again.
+                    try
                     {
-                        var callIdList = _api.GetAllActiveConnectionsEverywhere(ConnectionStatus.Connected, 3)
-                            .Select(c => c.HistoryIDOfTheCall);
-                        foreach (var recording in RecordingList)
+                        if (RecordingList.Count > 0)
                         {
-                            var valueArray = recording.Value.Split(",");
-                            var historyId = valueArray[1];
-                            // A recording counts as finished once its call's history ID no longer
-                            // appears among connected calls; only then is the Unlocked event sent.
-                            if (!callIdList.Contains(historyId))
+                            var callIdList = _api.GetAllActiveConnectionsEverywhere(ConnectionStatus.Connected, 3)
+                                .Select(c => c.HistoryIDOfTheCall);
+                            foreach (var recording in RecordingList)
                             {
-                                // A bad license ends the loop for good, leaving RecordingList
-                                // populated and not reset to null.
-                                if (_licensing.BadLicenseKey)
-                                    return;
+                                var valueArray = recording.Value.Split(",");
+                                var historyId = valueArray[1];
+                                // A recording counts as finished once its call's history ID no longer
+                                // appears among connected calls; only then is the Unlocked event sent.
+                                if (!callIdList.Contains(historyId))
+                                {
+                                    // A bad license ends the loop for good, leaving RecordingList
+                                    // populated and not reset to null.
+                                    if (_licensing.BadLicenseKey)
+                                        return;
 
-                                _log.LogDebug("Sending Recording Event 'Unlocked' for extension {0} file {1}", recording.Value, recording.Key);
-                                _log.LogInformation("FinishedRecordings(): Sending Recording Event 'Unlocked' for extension {0}, file {1}", recording.Value, recording.Key);
-                                // Removing while enumerating is allowed on a ConcurrentDictionary;
-                                // the enumerator does not throw, though it may or may not see
-                                // later changes.
-                                RecordingList.TryRemove(recording.Key, out rec);
-                                RecordingEventArgs args = new RecordingEventArgs();
-                                args.Extension = valueArray[0];
-                                args.FileName = recording.Key;
-                                args.EventType = WatcherEventType.Unlocked;
-                                await _hub.Clients.All.SendAsync(HubClientMethodName.RecordingFileEvent.ToString(), args);
+                                    _log.LogDebug("Sending Recording Event 'Unlocked' for extension {0} file {1}", recording.Value, recording.Key);
+                                    _log.LogInformation("FinishedRecordings(): Sending Recording Event 'Unlocked' for extension {0}, file {1}", recording.Value, recording.Key);
+                                    // Removing while enumerating is allowed on a ConcurrentDictionary;
+                                    // the enumerator does not throw, though it may or may not see
+                                    // later changes.
+                                    RecordingList.TryRemove(recording.Key, out rec);
+                                    RecordingEventArgs args = new RecordingEventArgs();
+                                    args.Extension = valueArray[0];
+                                    args.FileName = recording.Key;
+                                    args.EventType = WatcherEventType.Unlocked;
+                                    await _hub.Clients.All.SendAsync(HubClientMethodName.RecordingFileEvent.ToString(), args);
+                                }
                             }
                         }
+                    }
+                    catch (Exception ex)
+                    {
+                        _log.LogError("FinishedRecordings : {0}", ex);
                     }
                 }
                 // OnCreated adds to RecordingList without a null check, so events arriving after

@@ -46,6 +46,8 @@ namespace RelayServicesHost
             catch (Exception ex)
             {
                 _log.LogError("Error: {error}", ex.Message);
+                // The caller must not go on with a phone system that is not set up.
+                throw;
             }
         }
         private void Get3cxSettings()

@@ -109,18 +109,21 @@ namespace RelayServicesHost
                 args.CreationTime = fInfo.CreationTime.ToString();
 
                 // A path is handled again only when its last-write time string differs from the
-                // one stored after the last broadcast. Several Changed events for one save share a
-                // timestamp, so only the first is sent.
-                if (!fileWriteTime.ContainsKey(path) || fileWriteTime[path].ToString() != currentLastWriteTime)
+                // one stored for it. Several Changed events for one save share a timestamp and
+                // may arrive together: the first to store it under the lock is sent, the others
+                // are skipped.
+                bool isNewWrite;
+                lock (fileWriteTime)
+                {
+                    isNewWrite = !fileWriteTime.ContainsKey(path) || fileWriteTime[path].ToString() != currentLastWriteTime;
+                    if (isNewWrite) fileWriteTime[path] = currentLastWriteTime;
+                }
+                if (isNewWrite)
                 {
                     args = GetXMLVals(file, e);
 
                     // send to SignalR
                     await _hub.Clients.All.SendAsync(HubClientMethodName.CreateVoicemailEvent.ToString(), args);
-
-                    // Recorded only after SendAsync completes, so a failed broadcast leaves the
-                    // entry unchanged and the next Changed event for the file tries again.
-                    fileWriteTime[path] = currentLastWriteTime;
                 }
                 else
                 {

@@ -93,6 +93,7 @@ CREATE TABLE tenantprop (idtenantprop integer PRIMARY KEY);
 CREATE TABLE users (iduser integer PRIMARY KEY);
 CREATE TABLE voicemail (idvoicemail integer PRIMARY KEY);
 
-INSERT INTO dn (iddn) VALUES (1), (2), (3), (4), (5);
+-- dn's rows lie out of id order, as a table's rows may after updates and deletes.
+INSERT INTO dn (iddn) VALUES (5), (4), (3), (2), (1);
 INSERT INTO extension (fkiddn) VALUES (1), (2), (3);
 INSERT INTO eventmessage (eventid, language) VALUES (1, 'en'), (1, 'de');

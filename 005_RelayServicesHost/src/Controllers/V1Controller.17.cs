@@ -47,7 +47,7 @@ namespace RelayServicesHost.Controllers
                 pbxExtension.LastName = lastName;
 
                 // Custom password generation
-                string password = System.Guid.NewGuid().ToString("N").ToLower().Replace("1", "").Replace("o", "").Replace("0", "").Substring(0, 6);
+                string password = System.Security.Cryptography.RandomNumberGenerator.GetString("23456789abcdef", 12);
                 pbxExtension.AuthPassword = password;
                 pbxExtension.VMPIN = _apiMethods.CreateVMPIN(4);
                 pbxExtension.Save();

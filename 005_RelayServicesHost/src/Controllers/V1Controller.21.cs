@@ -107,6 +107,7 @@ namespace RelayServicesHost.Controllers
 			catch (Exception ex)
 			{
 				_log.LogError(ex.Message);
+				return StatusCode(500);
 			}
 
 			return Ok(isHoliday);

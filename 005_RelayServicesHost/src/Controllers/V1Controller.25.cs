@@ -53,7 +53,7 @@ namespace RelayServicesHost.Controllers
 			catch (Exception ex)
 			{
 				_log.LogError(ex.Message);
-				returnString = ex.Message;
+				return StatusCode(500);
 			}
 
 			return Ok(returnString);
@@ -78,6 +78,7 @@ namespace RelayServicesHost.Controllers
             catch (Exception ex)
             {
                 _log.LogError(ex.Message);
+                return StatusCode(500);
             }
 
             return Ok(connection);

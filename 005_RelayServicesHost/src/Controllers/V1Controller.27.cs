@@ -113,7 +113,7 @@ namespace RelayServicesHost.Controllers
 		[HttpGet("GetConnectedCallId/{json}", Name = "GetConnectedCallId")]
 		public ActionResult<int> GetConnectedCallId(string json)
 		{
-			// Stays 0 when parsing or the lookup throws, so callers receive 200 with 0 on failure.
+			// A parse or lookup failure answers 500, so a 0 in a 200 reply is a real result.
 			int num = 0;
 			try
 			{
@@ -127,7 +127,7 @@ namespace RelayServicesHost.Controllers
 				LoggerExtensions.LogDebug(log, "ext={ext}", new object[1] { text });
 				// Unlike the text-to-status mapping in GetAllActiveConnectionsEverywhere, this
 				// value is converted straight from the JSON token, so an unconvertible value
-				// throws and ends in the 0 reply.
+				// throws and ends in the 500 reply.
 				ConnectionStatus filterByStatus = val.filterByStatus;
 				ILogger log2 = _log;
 				LoggerExtensions.LogDebug(log2, "filterByStatus={filterByStatus}", new object[1] { filterByStatus });
@@ -140,6 +140,7 @@ namespace RelayServicesHost.Controllers
 			{
 				ILogger log4 = _log;
 				LoggerExtensions.LogError(log4, ex.Message, Array.Empty<object>());
+				return StatusCode(500);
 			}
 			return Ok(num);
 		}

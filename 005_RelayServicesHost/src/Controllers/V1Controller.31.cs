@@ -42,7 +42,6 @@ namespace RelayServicesHost.Controllers
                 _log.LogDebug("wavFile={wavFile}", wavFile);
 
                 returnValue = _apiMethods.MakeCallPlayFile(phoneNumber, wavFile);
-                returnValue = true;
 
 
             }

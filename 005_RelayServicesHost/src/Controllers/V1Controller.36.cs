@@ -42,7 +42,6 @@ namespace RelayServicesHost.Controllers
                 _log.LogDebug("whisperTo={whisperTo}", whisperTo);
 
                 retVal = _apiMethods.WhisperTo2(extNumber, whisperTo);
-                retVal = true;
             }
             catch (Exception e)
             {

@@ -77,6 +77,9 @@ namespace RelayServicesHost.Controllers
         public ActionResult<bool> FileCopy(string sourceFilePath, string destinationPathsList)
         {
             bool isCopyed = false;
+            // Set by any destination whose copy fails for good, so that a copy to another
+            // destination finishing later cannot report the whole request as copied.
+            bool anyFailed = false;
             try
             {
                 sourceFilePath = _apiMethods.DecodeBase64UTF8(sourceFilePath);
@@ -118,6 +121,7 @@ namespace RelayServicesHost.Controllers
                                     try2copy--;
                                     _log.LogError($"FileCopy: attempt count: {try2copy},{ex.Message}");
                                     isCopyed = false;
+                                    if (try2copy == 0) anyFailed = true;
                                 }
                             }
                         }
@@ -130,7 +134,7 @@ namespace RelayServicesHost.Controllers
                 isCopyed = false;
             }
 
-            ActionResult<bool> toReturn = Ok(isCopyed);
+            ActionResult<bool> toReturn = Ok(isCopyed && !anyFailed);
             return toReturn;
         }
 

@@ -83,6 +83,11 @@ namespace RelayServicesHost.Controllers
 
                 string fullDestPath = System.IO.Path.Combine(rootPath, destinationFolder, promptFileName);
 
+                if (!IsInsideFolder(ivrPromptPath, fullSourcePath) || !IsInsideFolder(Path.Combine(rootPath, destinationFolder), fullDestPath))
+                {
+                    return BadRequest($"CopyExistingPromptFileForVADDestination: Specified file '{promptFileName}' is outside the prompts folders");
+                }
+
                 System.IO.File.Copy(fullSourcePath, fullDestPath);
 
                 isSuccessful = true;
@@ -134,6 +139,12 @@ namespace RelayServicesHost.Controllers
                     destinationFolder = hostPath + "Callflows/" + callflowName + "/" + promptFileName;
                 else
                     destinationFolder = hostPath + "Callflows\\" + callflowName + "\\" + promptFileName;
+
+                if (!IsInsideFolder(hostPath + "Callflows", destinationFolder))
+                {
+                    _log.LogError("DeleteTempAudioFileInCFDFolder: Specified file {promptFileName} is outside the callflows folder", promptFileName);
+                    return Ok(false);
+                }
 
                 if (System.IO.File.Exists(destinationFolder))
                     System.IO.File.Delete(destinationFolder);
@@ -222,10 +233,15 @@ namespace RelayServicesHost.Controllers
 
                     string fullDestPath = System.IO.Path.Combine(rootPath, destinationFolder, promptFileName);
 
-                    if (System.IO.File.Exists(fullDestPath))
-                        System.IO.File.Delete(fullDestPath);
+                    if (!IsInsideFolder(Path.Combine(rootPath, destinationFolder), fullDestPath))
+                        _log.LogError("DeleteTempAudioFileInVADFolder: Specified file {promptFileName} is outside the VAD folder", promptFileName);
+                    else
+                    {
+                        if (System.IO.File.Exists(fullDestPath))
+                            System.IO.File.Delete(fullDestPath);
 
-                    isSuccessful = true;
+                        isSuccessful = true;
+                    }
                 }
 
             }
@@ -359,7 +375,7 @@ namespace RelayServicesHost.Controllers
                             {
                                 //Copy the wav files to the Prompts folder
                                 var itemsDirectory = new DirectoryInfo(zipExctractedFilespec + pathSlash + @"Audio" + @pathSlash);
-                                var files = itemsDirectory.GetFiles("*.wav");
+                                var files = itemsDirectory.Exists ? itemsDirectory.GetFiles("*.wav") : new FileInfo[0];
 
                                 if (!System.IO.Directory.Exists(promptsPath + pathSlash + callFlowFolderName.ToLower()))
                                 {

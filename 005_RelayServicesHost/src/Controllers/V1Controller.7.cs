@@ -57,8 +57,8 @@ namespace RelayServicesHost.Controllers
                 return StatusCode(500);
             }
 
-            // A missing file ends here with no explicit status.
-            return null;
+            // A missing file answers 404.
+            return NotFound();
         }
 
         [HttpGet("Recordings/", Name = "Recordings")]

@@ -322,6 +322,7 @@ namespace RelayServicesHost.Controllers
         [HttpGet("TestSqlConnection/{sqlConnectionString}", Name = "TestSqlConnection")]
         public ActionResult<string> TestSqlConnection(string sqlConnectionString)
         {
+            if (_licensing.BadLicenseKey) return Unauthorized(BADKEYERROR);
             sqlConnectionString = _apiMethods.Base64UrlDecode(sqlConnectionString);
             string result = _apiMethods.TestSqlConnection(sqlConnectionString);
             _log.LogDebug(result);
