@@ -221,12 +221,17 @@ namespace Installer
 
             try
             {
-                if (InstallUtils.WindowsServiceExists(WindowsServiceDefinitions.First().WindowsServiceName))
+                // On a multi-tenant machine the tenant's service carries the tenant suffix, as in
+                // the post-install start.
+                string serviceName = WindowsServiceDefinitions.First().WindowsServiceName;
+                if (MyMultiTenantInstallHelper.LocalMachineIsMultiTenant)
+                    serviceName = serviceName + " " + args["TENANTNAME"];
+                if (InstallUtils.WindowsServiceExists(serviceName))
                 {
                     Log("Stopping windows service...\r\n");
                     // The service is stopped before new files are copied, so its files are not
                     // locked during the copy.
-                    InstallUtils.WindowsServiceAction(WindowsServiceDefinitions.First().WindowsServiceName, InstallUtils.ServiceAction.Stop,
+                    InstallUtils.WindowsServiceAction(serviceName, InstallUtils.ServiceAction.Stop,
                        true);
                     Log("Windows service stopped\r\n");
                 }
@@ -358,32 +363,32 @@ namespace Installer
                     MySettings.MinimumLevel = "Information";
 
                 //Voice base vew Buffer Item value. And Frequency Time
-                UpdateAppSettings("VoicemailWatcher", "VoicemailBufferSize", MySettings.VoicemailBuffer.ToString(), "appsettings.json");
-                UpdateAppSettings("VoicemailWatcher", "VoicemailFrequencySeconds", MySettings.VoicemailFrequencySeconds.ToString(), "appsettings.json");
-                UpdateAppSettings("VoicemailWatcher", "VoicemailWatcherEnable", MySettings.VoicemailWatcherEnable.ToString(), "appsettings.json");
+                if (MySettings.VoicemailBuffer != null) UpdateAppSettings("VoicemailWatcher", "VoicemailBufferSize", MySettings.VoicemailBuffer, "appsettings.json");
+                if (MySettings.VoicemailFrequencySeconds != null) UpdateAppSettings("VoicemailWatcher", "VoicemailFrequencySeconds", MySettings.VoicemailFrequencySeconds, "appsettings.json");
+                if (MySettings.VoicemailWatcherEnable != null) UpdateAppSettings("VoicemailWatcher", "VoicemailWatcherEnable", MySettings.VoicemailWatcherEnable, "appsettings.json");
 
                 //Recording buffer value
-                UpdateAppSettings("RecordingWatcher", "RecordingBufferSize", MySettings.RecordingBuffer.ToString(), "appsettings.json");
-                UpdateAppSettings("RecordingWatcher", "RecordingWatcherEnable", MySettings.RecordingWatcherEnable.ToString(), "appsettings.json");
+                if (MySettings.RecordingBuffer != null) UpdateAppSettings("RecordingWatcher", "RecordingBufferSize", MySettings.RecordingBuffer, "appsettings.json");
+                if (MySettings.RecordingWatcherEnable != null) UpdateAppSettings("RecordingWatcher", "RecordingWatcherEnable", MySettings.RecordingWatcherEnable, "appsettings.json");
 
                 //CDR table buffer value
-                UpdateAppSettings("CdrWatcher", "CdrBufferSize", MySettings.CdrBuffer.ToString(), "appsettings.json");
-                UpdateAppSettings("CdrWatcher", "CdrWatcherEnable", MySettings.CdrWatcherEnable.ToString(), "appsettings.json");
+                if (MySettings.CdrBuffer != null) UpdateAppSettings("CdrWatcher", "CdrBufferSize", MySettings.CdrBuffer, "appsettings.json");
+                if (MySettings.CdrWatcherEnable != null) UpdateAppSettings("CdrWatcher", "CdrWatcherEnable", MySettings.CdrWatcherEnable, "appsettings.json");
 
                 //Relay Service Port.
-                UpdateAppSettings("AppSettings", "RelayServicesPort", MySettings.RelayServicesPort.ToString(), "appsettings.json");
-                UpdateAppSettings("AppSettings", "RelayServicesDnsName", MySettings.RelayServicesDnsName.ToString(), "appsettings.json");
-                UpdateAppSettings("AppSettings", "ApplicationName", MySettings.ApplicationName.ToString(), "appsettings.json");
-                UpdateAppSettings("AppSettings", "WebServerBindings", MySettings.WebServerBindings.ToString(), "appsettings.json");
-                UpdateAppSettings("AppSettings", "AutoUpdateHour", MySettings.AutoUpdateHour.ToString(), "appsettings.json");
-                UpdateAppSettings("AppSettings", "AutoUpdateMinute", MySettings.AutoUpdateMinute.ToString(), "appsettings.json");
-                UpdateAppSettings("AppSettings", "AutoUpdateEnabled", MySettings.AutoUpdateEnabled.ToString(), "appsettings.json");
-                UpdateAppSettings("AppSettings", "ConnectToPostgreSQL", MySettings.ConnectToPostgreSQL.ToString(), "appsettings.json");
-                UpdateAppSettings("AppSettings", "TcxEventsEnable", MySettings.TcxEventsEnable.ToString(), "appsettings.json");
+                if (MySettings.RelayServicesPort != null) UpdateAppSettings("AppSettings", "RelayServicesPort", MySettings.RelayServicesPort, "appsettings.json");
+                if (MySettings.RelayServicesDnsName != null) UpdateAppSettings("AppSettings", "RelayServicesDnsName", MySettings.RelayServicesDnsName, "appsettings.json");
+                if (MySettings.ApplicationName != null) UpdateAppSettings("AppSettings", "ApplicationName", MySettings.ApplicationName, "appsettings.json");
+                if (MySettings.WebServerBindings != null) UpdateAppSettings("AppSettings", "WebServerBindings", MySettings.WebServerBindings, "appsettings.json");
+                if (MySettings.AutoUpdateHour != null) UpdateAppSettings("AppSettings", "AutoUpdateHour", MySettings.AutoUpdateHour, "appsettings.json");
+                if (MySettings.AutoUpdateMinute != null) UpdateAppSettings("AppSettings", "AutoUpdateMinute", MySettings.AutoUpdateMinute, "appsettings.json");
+                if (MySettings.AutoUpdateEnabled != null) UpdateAppSettings("AppSettings", "AutoUpdateEnabled", MySettings.AutoUpdateEnabled, "appsettings.json");
+                if (MySettings.ConnectToPostgreSQL != null) UpdateAppSettings("AppSettings", "ConnectToPostgreSQL", MySettings.ConnectToPostgreSQL, "appsettings.json");
+                if (MySettings.TcxEventsEnable != null) UpdateAppSettings("AppSettings", "TcxEventsEnable", MySettings.TcxEventsEnable, "appsettings.json");
 
-                // Licensing values are passed without ToString, so a null value is written as a
-                // JSON null. The calls above use ToString, which throws on a null setting; that
-                // ends the restore early and RestoreSetting returns false.
+                // Licensing values are passed as they are, so a null value is written as a JSON
+                // null. The calls above skip a setting that the earlier install did not have, so
+                // the package's value stays and the restore goes on to the settings below.
                 UpdateAppSettings("Licensing", "Key", MySettings.Key, "appsettings.json");
                 UpdateAppSettings("Licensing", "AuthKey", MySettings.AuthKey, "appsettings.json");
                 UpdateAppSettings("Licensing", "CustomerName", MySettings.CustomerName, "appsettings.json");

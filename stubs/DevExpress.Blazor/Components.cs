@@ -15,6 +15,8 @@ namespace DevExpress.Blazor
 
     public enum CheckType { Checkbox, Switch }
 
+    public enum BindValueMode { OnLostFocus, OnInput }
+
     public abstract class DxComponent : ComponentBase
     {
         [Parameter(CaptureUnmatchedValues = true)] public IDictionary<string, object> Attributes { get; set; }
@@ -59,6 +61,8 @@ namespace DevExpress.Blazor
         [Parameter] public Expression<Func<string>> TextExpression { get; set; }
         [Parameter] public string NullText { get; set; }
         [Parameter] public bool Password { get; set; }
+        /// <summary>When the text is written back; the stand-in writes it back on every input.</summary>
+        [Parameter] public BindValueMode BindValueMode { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

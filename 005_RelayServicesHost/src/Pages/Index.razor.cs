@@ -28,30 +28,29 @@ namespace RelayServicesHost.Pages
         [Inject] private ILicensing _licensing { get; set; }
 
         /// <summary>
-        /// These flags and the colour/text fields below are static. They are therefore shared by
-        /// every Index instance in the process and keep their values across page visits, not only
-        /// for one component instance.
+        /// These flags and the colour/text fields below belong to one Index instance, so each
+        /// user's page shows its own popups, wait label and status.
         /// </summary>
-        private static bool WarningPopupVisible { get; set; } = false;
-        private static bool VersionOKPopupVisible { get; set; } = false;
-        private static bool ShowPleaseWait { get; set; } = false;
-        private static bool BtnIsDisabled { get; set; } = false;
+        private bool WarningPopupVisible { get; set; } = false;
+        private bool VersionOKPopupVisible { get; set; } = false;
+        private bool ShowPleaseWait { get; set; } = false;
+        private bool BtnIsDisabled { get; set; } = false;
 
         /// <summary>
         /// This colour is injected into the .modal-header CSS rule at the end of the render, so it
         /// tints the header of whichever popup is shown.
         /// </summary>
-        private static string popupColor = "goldenrod";
+        private string popupColor = "goldenrod";
 
-        private static string updateRequired = "Up to date";
-        private static string updateColor = "bgColorGreen";
-        private static string installedPillColor = "bgColorRed";
+        private string updateRequired = "Up to date";
+        private string updateColor = "bgColorGreen";
+        private string installedPillColor = "bgColorRed";
         
         /// <summary>
         /// These values stay as shown unless the licensing check below finds a good key.
         /// </summary>
-        private static string licensingStatus = "Relay Not Registered";
-        private static string licensingupdateColor = "bgColorRed";
+        private string licensingStatus = "Relay Not Registered";
+        private string licensingupdateColor = "bgColorRed";
 
 
 
@@ -97,7 +96,7 @@ namespace RelayServicesHost.Pages
             }
             catch (HttpRequestException ex)
             {
-                // If the request fails, the pills keep their previous static values, and the
+                // If the request fails, the pills keep their previous values, and the
                 // licensing check above is skipped.
                 _log.LogError(ex.Message);
             }
@@ -190,7 +189,7 @@ namespace RelayServicesHost.Pages
             builder.OpenComponent<DxPopup>(28);
             builder.AddAttribute(29, "Visible", WarningPopupVisible);
             // This two-way binding lets the DevExpress popup write back its visibility when it
-            // closes itself, so the static flag stays in step with what is shown.
+            // closes itself, so the flag stays in step with what is shown.
             builder.AddAttribute(30, "VisibleChanged", new Action<bool>(value => WarningPopupVisible = value));
             builder.AddAttribute(31, "HeaderTemplate", (RenderFragment)(header =>
                 RenderPopupHeader(header, 32, "Update Available", () => WarningPopupVisible = false)));
@@ -280,7 +279,7 @@ namespace RelayServicesHost.Pages
         /// the available version in a pill that is always green. It uses sequence numbers seq
         /// through seq+20.
         /// </summary>
-        private static void RenderVersionTable(RenderTreeBuilder content, int seq)
+        private void RenderVersionTable(RenderTreeBuilder content, int seq)
         {
             content.OpenElement(seq, "table");
             content.AddMarkupContent(seq + 1, "\r\n            ");

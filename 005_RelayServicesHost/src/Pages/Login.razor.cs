@@ -50,7 +50,7 @@ namespace RelayServicesHost.Pages
                 form.AddAttribute(9, "class", "form-group");
 
                 form.OpenComponent<DxTextBox>(10);
-                form.AddAttribute(11, "BindValueMode", "BindValueMode.OnInput");
+                form.AddAttribute(11, "BindValueMode", BindValueMode.OnInput);
                 form.AddAttribute(12, "NullText", "Extension");
                 form.AddAttribute(13, "required", "required");
                 form.AddAttribute(14, "style", "margin-bottom: 3px;");
@@ -269,7 +269,8 @@ namespace RelayServicesHost.Pages
             try
             {
                 Ext theExtension = GetMyExt(ext);
-                bool ok = (theExtension.VMPIN == password);
+                // An empty password never matches, not even an extension that has no PIN.
+                bool ok = !string.IsNullOrEmpty(password) && theExtension.VMPIN == password;
 
                 if (theExtension.Error != null)
                 {

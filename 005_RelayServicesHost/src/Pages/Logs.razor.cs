@@ -31,10 +31,10 @@ namespace RelayServicesHost.Pages
         public DataTable dataTable;
 
         /// <summary>
-        /// Static, so this is shared by every instance of the page, not held per user.
+        /// Held by this instance of the page, so each user reads the file that user chose.
         /// </summary>
-        private static string SelectedLogFile { get; set; }
-        private static bool IsLoading { get; set; }
+        private string SelectedLogFile { get; set; }
+        private bool IsLoading { get; set; }
         private string minimumLevel { get; set; }
         private string visible { get; set; }
         private string size { get; set; }
@@ -111,10 +111,10 @@ namespace RelayServicesHost.Pages
 
                             if (line.Substring(37, 1) == "(")
                             {
-                                // If ")" is at index 50, Method takes 11 characters starting at
+                                // If ")" is at index 50, Method takes 12 characters starting at
                                 // 38, and Message starts at 52, past ")" and one separator
                                 // character.
-                                logModel.Method = line.Substring(38, (parenIndex) - 39);
+                                logModel.Method = line.Substring(38, (parenIndex) - 38);
                                 logModel.Message = line.Substring(parenIndex + 2);
                             }
                             else

@@ -481,7 +481,7 @@ namespace RelayServicesHost.Pages
                     {
                         if (_mySettings.Value.WhiteList != null)
                         {
-                            if (!_mySettings.Value.WhiteList.Contains(ipAddress))
+                            if (!_mySettings.Value.WhiteList.Split(';').Contains(ipAddress))
                             {
 
                                 _mySettings.Value.WhiteList = _mySettings.Value.WhiteList + ipAddress + ";";
@@ -496,12 +496,12 @@ namespace RelayServicesHost.Pages
                     }
                     else if (onRow == "OnRowUpdate")
                     {
-                        if (_mySettings.Value.WhiteList.Contains(ipAddress)) _mySettings.Value.WhiteList = _mySettings.Value.WhiteList.Replace(ipAddress, newValue);
+                        // Whole entries are matched, so an address inside a longer one is left alone.
+                        if (_mySettings.Value.WhiteList.Split(';').Contains(ipAddress)) _mySettings.Value.WhiteList = string.Join(";", _mySettings.Value.WhiteList.Split(';').Select(w => w == ipAddress ? newValue : w));
                     }
                     else if (onRow == "OnRowDelete")
                     {
-                        if (_mySettings.Value.WhiteList.Contains(";")) _mySettings.Value.WhiteList = _mySettings.Value.WhiteList.Replace(ipAddress + ";", "");
-                        else _mySettings.Value.WhiteList = _mySettings.Value.WhiteList.Replace(ipAddress, "");
+                        _mySettings.Value.WhiteList = string.Join(";", _mySettings.Value.WhiteList.Split(';').Where(w => w != ipAddress));
                     }
 
                 // Update WhiteList
@@ -512,8 +512,8 @@ namespace RelayServicesHost.Pages
                 if (_mySettings.Value.WhiteList != null) _mySettings.Value.IPArray = _mySettings.Value.WhiteList.Split(';');
                 else _mySettings.Value.IPArray = Array.Empty<string>();
 
-                // Convert WhiteList IPs to Byte Array
-                if (!string.IsNullOrEmpty(_mySettings.Value.WhiteList))
+                // Convert WhiteList IPs to Byte Array; an emptied list leaves loopback alone.
+                if (_mySettings.Value.WhiteList != null)
                 {
 
                         string tempWhiteList = _mySettings.Value.WhiteList + "127.0.0.1;::1";

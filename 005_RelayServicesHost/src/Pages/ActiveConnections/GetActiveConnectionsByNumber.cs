@@ -283,18 +283,26 @@ namespace RelayServicesHost.Pages.ActiveConnections
             if (_licensing.BadLicenseKey) showLicenseError = true;
             else
             {
-                // Enum.Parse accepts either a member name ("Connected") or its numeric text ("3"),
-                // and matching is case-sensitive. Empty or unknown text throws, and the exception
-                // is not caught here. A number outside the defined members still parses as an
-                // unnamed value.
-                ConnectionStatus cc = (ConnectionStatus)Enum.Parse(typeof(ConnectionStatus), tcxobj);
-                // Clone depth is fixed at 1 here, whatever the help table suggests. FirstOrDefault
-                // yields null when no connection matches.
-                ac = _apiMethods.GetActiveConnectionsByNumber(extNumber, cc,1).FirstOrDefault();
+                try
+                {
+                    // Enum.Parse accepts either a member name ("Connected") or its numeric text ("3"),
+                    // and matching is case-sensitive. Empty or unknown text throws, and the catch below
+                    // shows the message. A number outside the defined members still parses as an
+                    // unnamed value.
+                    ConnectionStatus cc = (ConnectionStatus)Enum.Parse(typeof(ConnectionStatus), tcxobj);
+                    // Clone depth is fixed at 1 here, whatever the help table suggests. FirstOrDefault
+                    // yields null when no connection matches.
+                    ac = _apiMethods.GetActiveConnectionsByNumber(extNumber, cc,1).FirstOrDefault();
 
-                // When ac is null, Newtonsoft serializes it as the text "null", and that is what
-                // gets displayed.
-                jsonResult = _apiMethods.FormatJsonForHtmlDisplay(Newtonsoft.Json.JsonConvert.SerializeObject(ac));
+                    // When ac is null, Newtonsoft serializes it as the text "null", and that is what
+                    // gets displayed.
+                    jsonResult = _apiMethods.FormatJsonForHtmlDisplay(Newtonsoft.Json.JsonConvert.SerializeObject(ac));
+                }
+                catch (Exception ex)
+                {
+                    // Bad input, such as an empty or unknown status, is shown in place of a result.
+                    jsonResult = System.Net.WebUtility.HtmlEncode(ex.Message);
+                }
             }
         }
     }

@@ -322,17 +322,25 @@ namespace RelayServicesHost.Pages.ActiveConnections
                 showLicenseError = true;
             else
             {
-                // Enum.Parse accepts a case-sensitive member name or a number. Empty or unknown
-                // text throws, and no result is shown. A number with no named member, e.g. "9",
-                // parses without error.
-                TCX.Configuration.ConnectionStatus tcxStatus = (TCX.Configuration.ConnectionStatus)Enum.Parse(typeof(TCX.Configuration.ConnectionStatus), tcxobj);
-                // Convert.ToInt32 throws on empty or non-numeric text and on values above
-                // 2,147,483,647, so an eleven-digit number such as 15550100100 does not convert.
-                // The clone depth is always 3 here and never comes from the form.
-                ac = _apiMethods.GetAgentActiveConnection(Convert.ToInt32(callId), agentExtension, tcxStatus, 3).FirstOrDefault();
-                // When nothing matches, ac is null and Json.NET writes the text "null", which the
-                // formatter then receives.
-                jsonResult = _apiMethods.FormatJsonForHtmlDisplay(JsonConvert.SerializeObject(ac));
+                try
+                {
+                    // Enum.Parse accepts a case-sensitive member name or a number. Empty or unknown
+                    // text throws, and the catch below shows why. A number with no named member, e.g. "9",
+                    // parses without error.
+                    TCX.Configuration.ConnectionStatus tcxStatus = (TCX.Configuration.ConnectionStatus)Enum.Parse(typeof(TCX.Configuration.ConnectionStatus), tcxobj);
+                    // Convert.ToInt32 throws on empty or non-numeric text and on values above
+                    // 2,147,483,647, so an eleven-digit number such as 15550100100 does not convert.
+                    // The clone depth is always 3 here and never comes from the form.
+                    ac = _apiMethods.GetAgentActiveConnection(Convert.ToInt32(callId), agentExtension, tcxStatus, 3).FirstOrDefault();
+                    // When nothing matches, ac is null and Json.NET writes the text "null", which the
+                    // formatter then receives.
+                    jsonResult = _apiMethods.FormatJsonForHtmlDisplay(JsonConvert.SerializeObject(ac));
+                }
+                catch (Exception ex)
+                {
+                    // Bad input, such as an empty or unknown status, is shown in place of a result.
+                    jsonResult = System.Net.WebUtility.HtmlEncode(ex.Message);
+                }
             }
         }
 

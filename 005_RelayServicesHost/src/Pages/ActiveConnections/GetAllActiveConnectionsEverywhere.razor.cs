@@ -275,16 +275,24 @@ namespace RelayServicesHost.Pages.ActiveConnections
                 showLicenseError = true;
             else
             {
-                // Enum.Parse takes a case-sensitive name or a number. Empty or unknown text
-                // throws, and no result appears. An unnamed number such as "9" still parses.
-                TCX.Configuration.ConnectionStatus tcxStatus = (TCX.Configuration.ConnectionStatus)Enum.Parse(typeof(TCX.Configuration.ConnectionStatus), tcxobj);
-                // The clone depth is always 1 here. The lookup returns a sequence, but only its
-                // first element is shown.
-                ac = _apiMethods.GetAllActiveConnectionsEverywhere(tcxStatus, 1).FirstOrDefault();
+                try
+                {
+                    // Enum.Parse takes a case-sensitive name or a number. Empty or unknown text
+                    // throws, and the catch below shows why. An unnamed number such as "9" still parses.
+                    TCX.Configuration.ConnectionStatus tcxStatus = (TCX.Configuration.ConnectionStatus)Enum.Parse(typeof(TCX.Configuration.ConnectionStatus), tcxobj);
+                    // The clone depth is always 1 here. The lookup returns a sequence, but only its
+                    // first element is shown.
+                    ac = _apiMethods.GetAllActiveConnectionsEverywhere(tcxStatus, 1).FirstOrDefault();
 
-                // With no match, ac is null, and Json.NET serializes it as the text "null" before
-                // formatting.
-                jsonResult = _apiMethods.FormatJsonForHtmlDisplay(JsonConvert.SerializeObject(ac));
+                    // With no match, ac is null, and Json.NET serializes it as the text "null" before
+                    // formatting.
+                    jsonResult = _apiMethods.FormatJsonForHtmlDisplay(JsonConvert.SerializeObject(ac));
+                }
+                catch (Exception ex)
+                {
+                    // Bad input, such as an empty or unknown status, is shown in place of a result.
+                    jsonResult = System.Net.WebUtility.HtmlEncode(ex.Message);
+                }
             }
         }
 

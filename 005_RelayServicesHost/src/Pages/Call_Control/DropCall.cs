@@ -48,10 +48,9 @@ namespace RelayServicesHost.Pages.Call_Control
                 showLicenseError = true;
             else
             {
-                // Convert.ToInt32 turns a null string into 0, but an empty or non-numeric call id
-                // such as "abc" throws FormatException before DropCall is reached. "100" becomes
-                // 100.
-                _apiMethods.DropCall(Convert.ToInt32(callid), ext);
+                // An empty or non-numeric call id such as "abc" makes no call. "100" becomes 100.
+                if (int.TryParse(callid, out int id))
+                    _apiMethods.DropCall(id, ext);
             }
         }
 

@@ -46,8 +46,9 @@ namespace RelayServicesHost.Pages.Call_Control
             // first, check the license
             if (_licensing.BadLicenseKey)
                 showLicenseError = true;
-            else
-                _apiMethods.Listen2(Convert.ToInt32(callid), ext);
+            // An empty or non-numeric call id makes no call.
+            else if (int.TryParse(callid, out int id))
+                _apiMethods.Listen2(id, ext);
         }
     }
 }
