@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -44,6 +45,12 @@ namespace RelayServices.Tests
 
         Task<JToken> Get(string url) => Call(HttpMethod.Get, url);
 
+        async Task<HttpStatusCode> Status(string url)
+        {
+            using (host.PassLicenceCheck())
+                return (await host.Client.GetAsync(url)).StatusCode;
+        }
+
         [Fact]
         public async Task ExtensionIsCreatedFoundRenamedAndDeleted()
         {
@@ -51,6 +58,7 @@ namespace RelayServices.Tests
             Assert.Equal("160", (string)created["number"]);
             var extension = Assert.IsType<Extension>(Ps.GetDNByNumber("160"));
             Assert.Equal("Dora", extension.FirstName);
+            Assert.Equal(12, extension.AuthPassword.Length);
 
             var updates = new List<string>();
             NotificationEventHandler onUpdated = (s, e) => updates.Add(e.EntityName + " " + (e.ConfObject as DN)?.Number);
@@ -65,6 +73,25 @@ namespace RelayServices.Tests
         }
 
         [Fact]
+        public async Task ExtensionIsCreatedFromATemplateUnderTheNumberTheTenantAssigns()
+        {
+            var template = (Extension)Ps.GetDNByNumber("101");
+            template.SetProperty("SERVICES_ACCESS_PASSWORD", "4242");
+            var created = await Get("/api/CreateExtensionByTemplateExtension/" + Json(new { extNumber = "", templateExtNumber = "101", newFirstName = "Tess", newLastName = "Plate", outboundCallerID = "", mobileNumber = "5550150", emailAddress = "tess@example.com" }));
+            template.DeleteProperty("SERVICES_ACCESS_PASSWORD");
+
+            var number = (string)created["number"];
+            var extension = (Extension)Ps.GetDNByNumber(number);
+            Assert.Equal("Tess", extension.FirstName);
+            Assert.Contains("800", extension.GetQueues().Select(q => q.Number));
+            Assert.Contains(number, Ps.GetGroupByName("DEFAULT").Members.Select(m => m.Number));
+            Assert.NotEqual(number + "00", extension.GetPropertyValue("SERVICES_ACCESS_PASSWORD"));
+            Assert.True((bool)await Get("/api/RemoveMemberFromQueue/" + Json(new { queueNumber = "800", extension = number })));
+            Assert.True((bool)await Get("/api/RemoveMemberFromGroup/" + Json(new { groupName = "DEFAULT", extension = number })));
+            Assert.True((bool)await Call(HttpMethod.Delete, "/api/Extensions/" + number));
+        }
+
+        [Fact]
         public async Task GroupMembershipIsChangedAndRead()
         {
             Assert.True((bool)await Get("/api/AddMemberToGroup/" + Json(new { groupName = "SUPPORT", extension = "100" })) == false);
@@ -74,6 +101,8 @@ namespace RelayServices.Tests
 
             var members = await Get("/api/GetGroupMembers/" + Json(new { groupName = "SUPPORT", cloneDepth = "3" }));
             Assert.Equal("100", (string)members.Single()["dn"]["number"]);
+            // 100 holds no manager role in any group.
+            Assert.Empty(await Get("/api/GetMyGroups/" + Json(new { extNumber = "100", managerOnly = "true", cloneDepth = "1" })));
 
             Assert.True((bool)await Get("/api/RemoveMemberFromGroup/" + Json(new { groupName = "SUPPORT", extension = "100" })));
             Assert.Empty(Ps.GetGroupByName("SUPPORT").Members);
@@ -103,6 +132,26 @@ namespace RelayServices.Tests
 
             await Get("/api/LogOutOfQueue/" + Json(new { logOutTheseQueue = "800", extension = "100" }));
             Assert.False((bool)await Get("/api/IsExtensionLoggedIntoQueue/" + Json(new { queueNumber = "800", extNumber = "100" })));
+
+            // Logged out while away, the agent stays out once available again.
+            var agent = (Extension)Ps.GetDNByNumber("100");
+            Assert.True((bool)await Get("/api/LogIntoQueue/" + Json(new { logIntoTheseQueue = "800", extension = "100" })));
+            agent.CurrentProfile = agent.FwdProfiles.Single(p => p.Name == "Away");
+            agent.Save();
+            Assert.True((bool)await Get("/api/LogOutOfQueue/" + Json(new { logOutTheseQueue = "800", extension = "100" })));
+            agent.CurrentProfile = agent.FwdProfiles.Single(p => p.Name == "Available");
+            agent.Save();
+            Assert.False((bool)await Get("/api/IsExtensionLoggedIntoQueue/" + Json(new { queueNumber = "800", extNumber = "100" })));
+
+            // Logging in only to one queue logs the agent out of the others.
+            await Call(HttpMethod.Post, "/api/CreateQueue/" + Json(new { queueName = Encode("Night"), queueNumber = "802" }));
+            Assert.True((bool)await Get("/api/AddMemberToQueue/" + Json(new { queueNumber = "802", extension = "100" })));
+            Assert.True((bool)await Get("/api/SetQueueStatus/" + Json(new { action = "login_all", agent = "100", queueNumber = "800" })));
+            Assert.True((bool)await Get("/api/SetQueueStatus/" + Json(new { action = "login_only_to", agent = "100", queueNumber = "802" })));
+            var statuses = ((Extension)Ps.GetDNByNumber("100")).QueueMembership.ToDictionary(m => m.Queue.Number, m => m.QueueStatus);
+            Assert.Equal(QueueStatusType.LOGGED_OUT, statuses["800"]);
+            Assert.Equal(QueueStatusType.LOGGED_IN, statuses["802"]);
+            Assert.True((bool)await Get("/api/DeleteQueue/802"));
 
             Assert.True((bool)await Get("/api/RemoveMemberFromQueue/" + Json(new { queueNumber = "800", extension = "100" })));
             Assert.Empty(((Extension)Ps.GetDNByNumber("100")).GetQueues());
@@ -157,6 +206,11 @@ namespace RelayServices.Tests
             Assert.True((bool)await Get("/api/DropCall/" + Json(new { callId = call.CallID, extNumber = "101" })));
             Assert.Empty(Ps.GetActiveConnections());
 
+            // 102 has no registered device, so its ringing leg names none and is not answered.
+            Ps.MakeCall("101", "102");
+            Assert.Equal("false", (string)await Get("/api/AnswerCall/102"));
+            Ps.DropCall(Ps.GetDNByNumber("102").GetActiveConnections()[0]);
+
             // Another connected call comes first in the list; the transfer must take the extension's own call.
             Ps.MakeCall("100", "600");
             var other = Ps.GetDNByNumber("600").GetActiveConnections()[0];
@@ -175,6 +229,8 @@ namespace RelayServices.Tests
         [Fact]
         public async Task SupervisorListensWhispersAndBargesIn()
         {
+            Assert.False((bool)await Get("/api/WhisperTo2/" + Json(new { extNumber = "102", whisperTo = "101" })));
+            Assert.False((bool)await Get("/api/MakeCallPlayFile/" + Json(new { phoneNumber = "999", wavFile = Encode("hello.wav") })));
             Ps.MakeCall("101", "5550101");
             var call = Ps.GetDNByNumber("101").GetActiveConnections()[0];
             call.Answer();
@@ -204,6 +260,16 @@ namespace RelayServices.Tests
             var everywhere = await Get("/api/GetAllActiveConnectionsEverywhere/" + Json(new { filterByStatus = "Connected", cloneDepth = "1" }));
             Assert.Contains(everywhere, c => (int)c["callID"] == call.CallID);
             Ps.DropCall(call);
+
+            Assert.Equal(HttpStatusCode.InternalServerError, await Status("/api/GetMatchingCall/" + Json(new { internalExtension = "999", externalNumber = "5550102" })));
+            Assert.Equal(HttpStatusCode.InternalServerError, await Status("/api/GetConnectedCallId/" + Json(new { ext = "101", filterByStatus = "Nonsense", cloneDepth = "1" })));
+
+            // The agent's own leg of an internal call, though the caller's leg comes first.
+            Ps.MakeCall("101", "102");
+            var ringing = Ps.GetDNByNumber("102").GetActiveConnections()[0];
+            var agentLeg = await Get("/api/GetAgentActiveConnection/" + Json(new { callerId = ringing.CallID, agentExtension = "102", filterByStatus = "Ringing", cloneDepth = "1" }));
+            Assert.Equal("102", (string)agentLeg.Single()["dn"]["number"]);
+            Ps.DropCall(ringing);
         }
 
         [Fact]
@@ -245,6 +311,7 @@ namespace RelayServices.Tests
             var failed = (string)await Get("/api/TestSqlConnection/" + Encode("Server=127.0.0.1,1;Database=none;User Id=sa;Password=wrong;Connect Timeout=2"));
             Assert.NotEqual("success", failed);
             Assert.NotEmpty(failed);
+            Assert.NotEmpty((string)await Get("/api/TestSqlConnection/" + Encode("not a connection string")));
         }
 
         [Fact]
@@ -256,6 +323,7 @@ namespace RelayServices.Tests
 
             using (host.PassLicenceCheck())
                 Assert.Equal(new byte[] { 1, 2, 3 }, await host.Client.GetByteArrayAsync("/api/GetRecording/" + Json(new { extNumber = "100", fileName = Encode("take1.wav") })));
+            Assert.Equal(HttpStatusCode.NotFound, await Status("/api/GetRecording/" + Json(new { extNumber = "100", fileName = Encode("take9.wav") })));
             Assert.True((bool)await Get("/api/MoveAllRecordings/" + Json(new { sourceExt = "100", destExt = "101" })));
             Assert.True(File.Exists(Path.Combine(recordings, "101", "take1.wav")));
             Assert.True((bool)await Get("/api/DeleteRecordingFile/" + Json(new { extension = "101", recordingFileName = Encode("take1.wav") })));
@@ -333,8 +401,41 @@ namespace RelayServices.Tests
             Assert.Equal("class RelayTestFlow { }", Ps.GetRoutePoints().Single(r => r.Number == "RelayTestFlow").Source);
             Assert.Contains("RelayTestFlow", (await Get("/api/GetAllCFDs/")).Select(c => (string)c));
 
+            // A publish whose source is gone keeps the published flow.
+            File.Delete("/opt/lanvolix/relay/Upload/RelayTestFlow.cs");
+            Assert.False((bool)await Get("/api/CFDPublish/RelayTestFlow"));
+            Assert.Single(Ps.GetRoutePoints(), r => r.Number == "RelayTestFlow");
+
             Assert.True((bool)await Get("/api/DeleteCFD/RelayTestFlow"));
             Assert.Empty(Ps.GetRoutePoints());
+        }
+
+        [Fact]
+        public async Task InstallerPackageOfACallFlowWithoutAudioIsPublished()
+        {
+            var flow = Repo.NewTempDir();
+            Directory.CreateDirectory(Path.Combine(flow, "Sources"));
+            File.WriteAllText(Path.Combine(flow, "Sources", "GuiFlow.cs"), "class GuiFlow { }");
+            var package = Repo.NewTempDir();
+            ZipFile.CreateFromDirectory(flow, Path.Combine(package, "GuiFlow.zip"));
+            Directory.CreateDirectory("/opt/lanvolix/relay/Upload");
+            File.Delete("/opt/lanvolix/relay/Upload/GuiFlowPackage.zip");
+            ZipFile.CreateFromDirectory(package, "/opt/lanvolix/relay/Upload/GuiFlowPackage.zip");
+
+            Assert.True((bool)await Get("/api/GUIInstallerCFDPublish/GuiFlow"));
+            Assert.Equal("class GuiFlow { }", Ps.GetRoutePoints().Single(r => r.Number == "GuiFlow").Source);
+            Assert.True((bool)await Get("/api/DeleteCFD/GuiFlow"));
+        }
+
+        [Fact]
+        public async Task PhoneBookEntryIsCreatedUpdatedAndDeletedByItsNumber()
+        {
+            string Entry(string action, string firstName) => "/api/PhoneBooKEntry/" + Json(new { action, newFirstName = firstName, newLastName = "Book", PhoneNumber = "5550177", CompanyName = "Acme", Tag = "", CrmContactData = "crm", ContactImage = "" });
+            Assert.Equal("true", (string)await Get(Entry("create", "Phil")));
+            Assert.Equal("true", (string)await Get(Entry("update", "Phoebe")));
+            Assert.Equal("Phoebe", Ps.GetAll<PhoneBookEntry>().Single(e => e.PhoneNumber == "5550177").FirstName);
+            Assert.Equal("Contact Removed True", (string)await Get(Entry("delete", "Phoebe")));
+            Assert.Empty(Ps.GetAll<PhoneBookEntry>());
         }
 
         [Fact]

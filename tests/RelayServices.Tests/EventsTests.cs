@@ -97,6 +97,9 @@ namespace RelayServices.Tests
         [Fact]
         public async Task RecordingOfACallReachesTheRecordingHubCreatedThenUnlockedWhenTheCallEnds()
         {
+            // The watcher works again once switched off and on.
+            Assert.Equal("false", await host.Client.GetStringAsync("/api/RecordingWatcher/false"));
+            Assert.Equal("true", await host.Client.GetStringAsync("/api/RecordingWatcher/true"));
             var ps = host.Get<ITcxUtilities>().ps;
             ps.MakeCall("102", "101");
             var call = ps.GetDNByNumber("101").GetActiveConnections()[0];

@@ -56,12 +56,12 @@ namespace RelayServices.Tests
                 "EnableRecordingWatcher", "GetCdrWatcher", "EnableCdrWatcher", "DeleteMyHolidays", "CreateOfficeHoliday", "GetActiveConnectionsByIVR",
                 "MakeCall", "MakeCall2", "FileCopy", "GetAllRecordingsPathByExtension", "Get", "GetLatestToolVersionNumber", "GetVersion",
                 "TestConnection", "Get3CXVersion", "Get3CXFullVersion", "GetRelayVersion", "GetServerUtcOffset", "GetServerDatePattern",
-                "GetServerOperatingSystem", "TestSqlConnection" };
+                "GetServerOperatingSystem" };
             var actions = host.Get<EndpointDataSource>().Endpoints.OfType<RouteEndpoint>()
                 .Select(e => (e, a: e.Metadata.GetMetadata<ControllerActionDescriptor>()))
                 .Where(x => x.a != null && x.a.ControllerName is "V1" or "Tables")
                 .ToList();
-            Assert.Equal(26, actions.Where(x => x.a.ControllerName == "V1").Select(x => x.a.ActionName).Distinct().Count(unguarded.Contains));
+            Assert.Equal(25, actions.Where(x => x.a.ControllerName == "V1").Select(x => x.a.ActionName).Distinct().Count(unguarded.Contains));
 
             foreach (var (endpoint, action) in actions.Where(x => !(x.a.ControllerName == "V1" && unguarded.Contains(x.a.ActionName))))
             {

@@ -30,6 +30,8 @@ namespace RelayServices.Tests
             var settings = JObject.Parse(File.ReadAllText(Path.Combine(Repo.Root, "005_RelayServicesHost", "appsettings.json")));
             settings["AppSettings"]["RelayServicesPort"] = 9900;
             settings["Licensing"]["Key"] = "EARLIER-KEY";
+            // The earlier install is older and lacks a setting the package has.
+            ((JObject)settings["AppSettings"]).Remove("RelayServicesDnsName");
             File.WriteAllText(InSandbox(Relay + "/appsettings.json"), settings.ToString());
             File.WriteAllText(InSandbox(Relay + "/hosting.json"), "{ \"urls\": { \"urls\": \"http://*:9900\" } }");
 
@@ -51,6 +53,7 @@ namespace RelayServices.Tests
             var settings = JObject.Parse(File.ReadAllText(InSandbox(Relay + "/appsettings.json")));
             Assert.Equal("9900", (string)settings["AppSettings"]["RelayServicesPort"]);
             Assert.Equal("EARLIER-KEY", (string)settings["Licensing"]["Key"]);
+            Assert.Equal("localhost", (string)settings["AppSettings"]["RelayServicesDnsName"]);
             Assert.Equal("http://*:9900", (string)JObject.Parse(File.ReadAllText(InSandbox(Relay + "/hosting.json")))["urls"]["urls"]);
             var service = File.ReadAllText(InSandbox("services/3CX LanvoLix Relay Services.service"));
             Assert.Contains("state=RUNNING", service);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -51,6 +52,28 @@ namespace RelayServices.Tests
         }
 
         [Fact]
+        public async Task AvailableVersionForPhoneSystemV18ComesFromTheProductServer()
+        {
+            var ps = host.Get<ITcxUtilities>().ps;
+            var folder = Repo.NewTempDir();
+            File.WriteAllText(Path.Combine(folder, "3CXRELAYLINUXV18"), "1.0.4");
+            var settings = host.Get<IOptions<MySettings>>().Value;
+            var url = settings.ToolVersionUrl;
+            settings.ToolVersionUrl = folder + "/";
+            ps.SetParameter("VERSION", "18.0.2.1");
+            try
+            {
+                await host.Get<AutoUpdate>().GetRelayVersions();
+            }
+            finally
+            {
+                ps.SetParameter("VERSION", "16.0.8.9");
+                settings.ToolVersionUrl = url;
+            }
+            Assert.Equal("1.0.4", AutoUpdate.AvailableRelayVersion);
+        }
+
+        [Fact]
         public void ServicesPageSwitchKeepsItsSetting()
         {
             var file = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "appsettings.json");
@@ -69,6 +92,30 @@ namespace RelayServices.Tests
             Switch().Change(true);
             Saved("True");
             Assert.True(host.Get<ICdrWatcher>().IsWatching());
+        }
+
+        [Fact]
+        public async Task ServicesPageWhiteListEditsWholeAddresses()
+        {
+            var file = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "appsettings.json");
+            var saved = File.ReadAllText(file);
+            var settings = host.Get<IOptions<MySettings>>().Value;
+            var listed = settings.WhiteList;
+            using var context = host.NewPageContext();
+            var page = context.Render<RelayServicesHost.Pages.Services>();
+            try
+            {
+                // The new address is the start of the listed one.
+                await page.InvokeAsync(() => page.Instance.OnRowInserting(new Dictionary<string, object> { ["IPAddress"] = "192.0.2.1" }));
+                Assert.Equal(listed + "192.0.2.1;", settings.WhiteList);
+                await page.InvokeAsync(() => page.Instance.OnRowRemoving(new RestrictIP { IPAddress = "192.0.2.1" }));
+                Assert.Equal(listed, settings.WhiteList);
+            }
+            finally
+            {
+                settings.WhiteList = listed;
+                File.WriteAllText(file, saved);
+            }
         }
 
         [Fact]
