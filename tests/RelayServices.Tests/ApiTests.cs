@@ -266,10 +266,11 @@ namespace RelayServices.Tests
 
             // The agent's own leg of an internal call, though the caller's leg comes first.
             Ps.MakeCall("101", "102");
-            var ringing = Ps.GetDNByNumber("102").GetActiveConnections()[0];
-            var agentLeg = await Get("/api/GetAgentActiveConnection/" + Json(new { callerId = ringing.CallID, agentExtension = "102", filterByStatus = "Ringing", cloneDepth = "1" }));
+            var answered = Ps.GetDNByNumber("102").GetActiveConnections()[0];
+            answered.Answer();
+            var agentLeg = await Get("/api/GetAgentActiveConnection/" + Json(new { callerId = answered.CallID, agentExtension = "102", filterByStatus = "Connected", cloneDepth = "1" }));
             Assert.Equal("102", (string)agentLeg.Single()["dn"]["number"]);
-            Ps.DropCall(ringing);
+            Ps.DropCall(answered);
         }
 
         [Fact]
