@@ -412,6 +412,20 @@ namespace RelayServices.Tests
         }
 
         [Fact]
+        public async Task TempAudioFileIsDeletedOnlyInItsCallFlowsFolder()
+        {
+            const string prompts = "/var/lib/3cxpbx/Instance1/Data/Ivr/Prompts/";
+            Directory.CreateDirectory(prompts + "Callflows/TempFlow");
+            File.WriteAllText(prompts + "Callflows/TempFlow/take.wav", "RIFF");
+            File.WriteAllText(prompts + "keep.wav", "RIFF");
+
+            Assert.True((bool)await Get("/api/DeleteTempAudioFileInCFDFolder/" + Json(new { promptFileName = "take.wav", cfdFolderPrefix = "TempFlow" })));
+            Assert.False(File.Exists(prompts + "Callflows/TempFlow/take.wav"));
+            Assert.False((bool)await Get("/api/DeleteTempAudioFileInCFDFolder/" + Json(new { promptFileName = "keep.wav", cfdFolderPrefix = ".." })));
+            Assert.True(File.Exists(prompts + "keep.wav"));
+        }
+
+        [Fact]
         public async Task InstallerPackageOfACallFlowWithoutAudioIsPublished()
         {
             var flow = Repo.NewTempDir();
