@@ -27,7 +27,7 @@ namespace Installer
         /// Set by PreInstallMethod and read by PostInstallMethod. It is false unless settings were
         /// read from an earlier install.
         /// </summary>
-        public static bool FileExits;
+        public static bool FileExists;
         #endregion
 
         public override string ApplicationName => "3CX LanvoLix Relay";
@@ -79,18 +79,18 @@ namespace Installer
                     // The new package's appsettings.json must already be in place here, because
                     // RestoreSetting overwrites its values key by key rather than replacing the
                     // file.
-                    if (FileExits)
+                    if (FileExists)
                         RestoreSetting();
                     Log("RestoreSetting: End");
                 }
 
-                int val = 0;
+                int tenantNumber = 0;
                 if (MyMultiTenantInstallHelper.LocalMachineIsMultiTenant)
                 {
                     // If TENANTNAME was not passed, the lookup throws. The outer catch then logs
                     // it, and the service is not started or registered.
-                    val = MyMultiTenantInstallHelper.GetTenantNumberByName(arguments["TENANTNAME"]);
-                    Log("Multi tenant install. Tenant Number = " + val);
+                    tenantNumber = MyMultiTenantInstallHelper.GetTenantNumberByName(arguments["TENANTNAME"]);
+                    Log("Multi tenant install. Tenant Number = " + tenantNumber);
                 }
                 else
                 {
@@ -99,14 +99,13 @@ namespace Installer
 
                 // Each tenant gets its own port base, e.g. tenant 3 gives "8703" and a
                 // single-tenant install gives "8700".
-                string prostatioPortNumberBase = (8700 + val).ToString();
+                string prostatioPortNumberBase = (8700 + tenantNumber).ToString();
 
-                var windowsServiceDefinition = WindowsServiceDefinitions.First();
-                string setServiceNameAndFileName = windowsServiceDefinition.WindowsServiceName;
+                string serviceName = WindowsServiceDefinitions.First().WindowsServiceName;
                 // On a multi-tenant machine each tenant's service is named with the tenant suffix,
                 // e.g. "3CX LanvoLix Relay Services T1", so the start call must use this name.
                 if (MyMultiTenantInstallHelper.LocalMachineIsMultiTenant)
-                    setServiceNameAndFileName = setServiceNameAndFileName + " " + arguments["TENANTNAME"];
+                    serviceName = serviceName + " " + arguments["TENANTNAME"];
 
                 string path3cx = "";
 
@@ -131,13 +130,13 @@ namespace Installer
                     if (Directory.Exists(path))
                     {
                         //It has specific directory. We should find out exactly file
-                        string[] _directoryEntries = Directory.GetFileSystemEntries(path, "*.dll", SearchOption.AllDirectories);
-                        if (_directoryEntries.Any(f => f.Contains(tcxcomdllFileName)))
+                        string[] directoryEntries = Directory.GetFileSystemEntries(path, "*.dll", SearchOption.AllDirectories);
+                        if (directoryEntries.Any(f => f.Contains(tcxcomdllFileName)))
                         {
                             // The first entry whose path contains the file name is taken, so with
                             // several versions in the GAC the choice depends on the order
                             // GetFileSystemEntries returns.
-                            fileNameToCheckForVersion = _directoryEntries.FirstOrDefault(f => f.Contains(tcxcomdllFileName));
+                            fileNameToCheckForVersion = directoryEntries.FirstOrDefault(f => f.Contains(tcxcomdllFileName));
                             if (File.Exists(fileNameToCheckForVersion))
                             {
                                 asm = Assembly.LoadFile(fileNameToCheckForVersion);
@@ -154,9 +153,9 @@ namespace Installer
                 }
                 string version = asm.GetName().Version.ToString();
 
-                Log(String.Format("Starting windows service {0}...", setServiceNameAndFileName));
+                Log(String.Format("Starting windows service {0}...", serviceName));
                 // start the windows service
-                string svcStartupResult = InstallUtils.WindowsServiceAction(setServiceNameAndFileName, InstallUtils.ServiceAction.Start, true);
+                string svcStartupResult = InstallUtils.WindowsServiceAction(serviceName, InstallUtils.ServiceAction.Start, true);
                 Log(svcStartupResult);
 
                 // A start timeout is detected only by this text in the result, so the install
@@ -183,14 +182,14 @@ namespace Installer
         #region UnInstall Methods
         protected override void PostUninstallMethod(Dictionary<string, string> args)
         {
-            List<string> windowsServiceDestinationFolder = new List<string>();
+            List<string> filesToRemove = new List<string>();
             //here remove this files
-            windowsServiceDestinationFolder.Add("RelayServicesHost.exe");
-            windowsServiceDestinationFolder.Add("ATT_MSSDK.dll");
+            filesToRemove.Add("RelayServicesHost.exe");
+            filesToRemove.Add("ATT_MSSDK.dll");
             
             // Only these listed files are removed. Settings files such as appsettings.json are not
             // on the list, so they stay on disk.
-            windowsServiceDestinationFolder.ForEach(f => {
+            filesToRemove.ForEach(f => {
                 string filePath = Path.Combine(@"C:\Program Files\LanvoLix\3CX LanvoLix Relay", f);
                 if (File.Exists(filePath))
                 {
@@ -212,11 +211,11 @@ namespace Installer
                 Log("ReadSetting: Start");
                 ReadSetting();
                 Log("ReadSetting: End");
-                // FileExits is set only after the old settings have been read, so
+                // FileExists is set only after the old settings have been read, so
                 // PostInstallMethod writes them back only when an earlier install left an
                 // appsettings.json. Being static, the flag carries from the pre-install step to
                 // the post-install step within the same process.
-                FileExits = true;
+                FileExists = true;
             }
 
             try
@@ -338,7 +337,7 @@ namespace Installer
                 MySettings.HostingUrl = configuration.GetValue<string>("urls:urls");
 
                 // flag becomes true only when every read above has completed without throwing.
-                flag = !flag;
+                flag = true;
             }
             catch (Exception)
             {
@@ -423,7 +422,7 @@ namespace Installer
 
                 // flag becomes true only when every write above has been attempted; a key skipped
                 // inside UpdateAppSettings does not make it false.
-                flag = !flag;
+                flag = true;
             }
             catch (Exception)
             {
@@ -443,22 +442,19 @@ namespace Installer
             try
             {
                 string path = @"C:\Program Files\LanvoLix\3CX LanvoLix Relay\";
-                string filePath;
-                filePath = Path.Combine(path, fileName);
+                string filePath = Path.Combine(path, fileName);
 
                 if (File.Exists(filePath))
                 {
                     string json = File.ReadAllText(filePath);
                     dynamic jsonObj = JsonConvert.DeserializeObject(json);
-                    // If the section or key is missing from the new file, jsonObj[section] is null
-                    // and indexing it throws. The empty catch below then leaves the file unchanged
-                    // for that key, so values are restored only for keys the new package still
-                    // has.
+                    // If the section is missing from the new file, jsonObj[section] is null and
+                    // indexing it throws. The empty catch below then leaves the file unchanged for
+                    // that key, so values are restored only in sections the new package still has.
                     string oldValue = jsonObj[section][settingName];
                     // Every value is written back as a JSON string, even when it holds a number or
                     // a boolean such as "true" or "8800".
                     jsonObj[section][settingName] = settingValue;
-                    string newValue = jsonObj[section][settingName];
                     // The whole file is read, parsed and rewritten once per key, so each call sees
                     // the changes made by the calls before it.
                     string output = JsonConvert.SerializeObject(jsonObj, Formatting.Indented);
