@@ -23,19 +23,16 @@ namespace RelayServicesHost.Controllers
 			List<ActiveConnection> result;
 			try
 			{
-				dynamic val = JObject.Parse(json);
-				string text = val.IVRNumber;
-				ILogger log = _log;
-				LoggerExtensions.LogDebug(log, "ivrNumber={ivrNumber}", new object[1] { text });
-				string text2 = val.ExternalParty;
-				ILogger log2 = _log;
-				LoggerExtensions.LogDebug(log2, "ExternalParty={externalParty}", new object[1] { text2 });
-				result = _apiMethods.GetActiveConnectionsByIVR(text, text2);
+				dynamic jsonO = JObject.Parse(json);
+				string ivrNumber = jsonO.IVRNumber;
+				_log.LogDebug("ivrNumber={ivrNumber}", ivrNumber);
+				string externalParty = jsonO.ExternalParty;
+				_log.LogDebug("ExternalParty={externalParty}", externalParty);
+				result = _apiMethods.GetActiveConnectionsByIVR(ivrNumber, externalParty);
 			}
 			catch (Exception ex)
 			{
-				ILogger log3 = _log;
-				LoggerExtensions.LogError(log3, ex.Message, Array.Empty<object>());
+				_log.LogError(ex.Message);
 				return StatusCode(500);
 			}
 			return Ok(result);
@@ -54,28 +51,25 @@ namespace RelayServicesHost.Controllers
 				{
 					return Unauthorized(BADKEYERROR);
 				}
-				dynamic val = JObject.Parse(json);
+				dynamic jsonO = JObject.Parse(json);
 				// A missing key yields a plain-text reply with status 200 that echoes the caller's
 				// JSON, not an error status.
-				if (val.filterByStatus == null || val.cloneDepth == null)
+				if (jsonO.filterByStatus == null || jsonO.cloneDepth == null)
 				{
 					return Content("Please check the parameters you passed." + json + " actual paramters are  {'filterByStatus': 'Connected', 'cloneDepth': '2' }  ");
 				}
-				string text = val.filterByStatus;
-				ILogger log = _log;
-				LoggerExtensions.LogDebug(log, "filterByStatus={filterByStatus}", new object[1] { text });
+				string filterByStatusName = jsonO.filterByStatus;
+				_log.LogDebug("filterByStatus={filterByStatus}", filterByStatusName);
 				// The match is exact and case-sensitive: "connected" or any unknown word falls
 				// through to Undefined rather than failing.
-				ConnectionStatus filterByStatus = "Undefined" == text ? ConnectionStatus.Undefined : ("Dialing" == text ? ConnectionStatus.Dialing : ("Ringing" == text ? ConnectionStatus.Ringing : ("Connected" == text ? ConnectionStatus.Connected : ("Hold" == text ? ConnectionStatus.Hold : ("Held" == text ? ConnectionStatus.Held : ConnectionStatus.Undefined)))));
-				int cloneDepth = val.cloneDepth;
-				ILogger log2 = _log;
-				LoggerExtensions.LogDebug(log2, "cloneDepth={cloneDepth}", new object[1] { cloneDepth });
+				ConnectionStatus filterByStatus = "Undefined" == filterByStatusName ? ConnectionStatus.Undefined : ("Dialing" == filterByStatusName ? ConnectionStatus.Dialing : ("Ringing" == filterByStatusName ? ConnectionStatus.Ringing : ("Connected" == filterByStatusName ? ConnectionStatus.Connected : ("Hold" == filterByStatusName ? ConnectionStatus.Hold : ("Held" == filterByStatusName ? ConnectionStatus.Held : ConnectionStatus.Undefined)))));
+				int cloneDepth = jsonO.cloneDepth;
+				_log.LogDebug("cloneDepth={cloneDepth}", cloneDepth);
 				result = _apiMethods.GetAllActiveConnectionsEverywhere(filterByStatus, cloneDepth);
 			}
 			catch (Exception ex)
 			{
-				ILogger log3 = _log;
-				LoggerExtensions.LogError(log3, ex.Message, Array.Empty<object>());
+				_log.LogError(ex.Message);
 				return StatusCode(500);
 			}
 			return Ok(result);
@@ -93,19 +87,16 @@ namespace RelayServicesHost.Controllers
 				{
 					return Unauthorized(BADKEYERROR);
 				}
-				dynamic val = JObject.Parse(json);
-				string text = val.number;
-				ILogger log = _log;
-				LoggerExtensions.LogDebug(log, "externalNumber={externalNumber}", new object[1] { text });
-				int cloneDepth = val.cloneDepth;
-				ILogger log2 = _log;
-				LoggerExtensions.LogDebug(log2, "cloneDepth={cloneDepth}", new object[1] { cloneDepth });
-				collection = _apiMethods.GetActiveConnectionsByExternalNumber(text, cloneDepth);
+				dynamic jsonO = JObject.Parse(json);
+				string number = jsonO.number;
+				_log.LogDebug("externalNumber={externalNumber}", number);
+				int cloneDepth = jsonO.cloneDepth;
+				_log.LogDebug("cloneDepth={cloneDepth}", cloneDepth);
+				collection = _apiMethods.GetActiveConnectionsByExternalNumber(number, cloneDepth);
 			}
 			catch (Exception ex)
 			{
-				ILogger log3 = _log;
-				LoggerExtensions.LogError(log3, ex.Message, Array.Empty<object>());
+				_log.LogError(ex.Message);
 			}
 			return Ok(collection);
 		}
@@ -114,35 +105,31 @@ namespace RelayServicesHost.Controllers
 		public ActionResult<int> GetConnectedCallId(string json)
 		{
 			// A parse or lookup failure answers 500, so a 0 in a 200 reply is a real result.
-			int num = 0;
+			int callId = 0;
 			try
 			{
 				if (_licensing.BadLicenseKey)
 				{
 					return Unauthorized(BADKEYERROR);
 				}
-				dynamic val = JObject.Parse(json);
-				string text = val.ext;
-				ILogger log = _log;
-				LoggerExtensions.LogDebug(log, "ext={ext}", new object[1] { text });
+				dynamic jsonO = JObject.Parse(json);
+				string ext = jsonO.ext;
+				_log.LogDebug("ext={ext}", ext);
 				// Unlike the text-to-status mapping in GetAllActiveConnectionsEverywhere, this
 				// value is converted straight from the JSON token, so an unconvertible value
 				// throws and ends in the 500 reply.
-				ConnectionStatus filterByStatus = val.filterByStatus;
-				ILogger log2 = _log;
-				LoggerExtensions.LogDebug(log2, "filterByStatus={filterByStatus}", new object[1] { filterByStatus });
-				int cloneDepth = val.cloneDepth;
-				ILogger log3 = _log;
-				LoggerExtensions.LogDebug(log3, "cloneDepth={cloneDepth}", new object[1] { cloneDepth });
-				num = _apiMethods.GetConnectedCallId(text, filterByStatus, cloneDepth);
+				ConnectionStatus filterByStatus = jsonO.filterByStatus;
+				_log.LogDebug("filterByStatus={filterByStatus}", filterByStatus);
+				int cloneDepth = jsonO.cloneDepth;
+				_log.LogDebug("cloneDepth={cloneDepth}", cloneDepth);
+				callId = _apiMethods.GetConnectedCallId(ext, filterByStatus, cloneDepth);
 			}
 			catch (Exception ex)
 			{
-				ILogger log4 = _log;
-				LoggerExtensions.LogError(log4, ex.Message, Array.Empty<object>());
+				_log.LogError(ex.Message);
 				return StatusCode(500);
 			}
-			return Ok(num);
+			return Ok(callId);
 		}
 	}
 }
