@@ -246,11 +246,11 @@ namespace RelayServicesHost
                 {
                     case "login_all":
                         ApplyWorkingSet(agentdn, GetAgentQueues(agentdn), new string[0], QueueStatusType.LOGGED_IN);
-                        _log.LogDebug(string.Format("Agent {0} {1}:\nWorking set:{2}[forced set {3}]\nInactive Queues:{4}", dn, (object)agentdn.QueueStatus, (object)string.Join(",", GetLoggedInQueues(agentdn)), (object)("'" + (agentdn.GetPropertyValue("LOGGED_IN_QUEUES") ?? "None") + "'"), (object)string.Join(",", GetAgentQueues(agentdn).Except(GetLoggedInQueues(agentdn)))));
+                        _log.LogDebug(string.Format("Agent {0} {1}:\nWorking set:{2}[forced set {3}]\nInactive Queues:{4}", dn, agentdn.QueueStatus, string.Join(",", GetLoggedInQueues(agentdn)), ("'" + (agentdn.GetPropertyValue("LOGGED_IN_QUEUES") ?? "None") + "'"), string.Join(",", GetAgentQueues(agentdn).Except(GetLoggedInQueues(agentdn)))));
                         return "true";
                     case "logout_all":
                         ApplyWorkingSet(agentdn, new string[0], GetAgentQueues(agentdn), QueueStatusType.LOGGED_OUT);
-                        _log.LogDebug(string.Format("Agent {0} {1}:\nWorking set:{2}[forced set {3}]\nInactive Queues:{4}", dn, (object)agentdn.QueueStatus, (object)string.Join(",", GetLoggedInQueues(agentdn)), (object)("'" + (agentdn.GetPropertyValue("LOGGED_IN_QUEUES") ?? "None") + "'"), (object)string.Join(",", GetAgentQueues(agentdn).Except(GetLoggedInQueues(agentdn)))));
+                        _log.LogDebug(string.Format("Agent {0} {1}:\nWorking set:{2}[forced set {3}]\nInactive Queues:{4}", dn, agentdn.QueueStatus, string.Join(",", GetLoggedInQueues(agentdn)), ("'" + (agentdn.GetPropertyValue("LOGGED_IN_QUEUES") ?? "None") + "'"), string.Join(",", GetAgentQueues(agentdn).Except(GetLoggedInQueues(agentdn)))));
                         return "true";
                     default:
                         _log.LogDebug("Unknown action '" + action + "'");
@@ -262,7 +262,7 @@ namespace RelayServicesHost
 
 
 
-        public static IEnumerable<string> AllAgentQueues(Extension agentdn) => agentdn.GetQueues().Select<Queue, string>((Func<Queue, string>)(x => x.Number));
+        public static IEnumerable<string> AllAgentQueues(Extension agentdn) => agentdn.GetQueues().Select(x => x.Number);
         public IEnumerable<string> GetWorkingSet(Extension agentdn)
         {
             try
@@ -281,11 +281,11 @@ namespace RelayServicesHost
             try
             {
                 IEnumerable<string> source = GetWorkingSet(agentdn).Except(qremove).Union(qadd).Intersect(AllAgentQueues(agentdn));
-                if (!source.Any<string>((Func<string, bool>)(x => true)) || source.Count<string>() == agentdn.GetQueues().Length)
+                if (!source.Any(x => true) || source.Count() == agentdn.GetQueues().Length)
                     agentdn.DeleteProperty("LOGGED_IN_QUEUES");
                 else
                     agentdn.SetProperty("LOGGED_IN_QUEUES", string.Join(",", source));
-                if (source.Any<string>((Func<string, bool>)(x => true)))
+                if (source.Any(x => true))
                     return;
                 agentdn.QueueStatus = QueueStatusType.LOGGED_OUT;
             }
@@ -301,14 +301,14 @@ namespace RelayServicesHost
             {
                 foreach (string item in qadd)
                 {
-                    QueueAgent queueAgent = Array.Find<QueueAgent>(agentdn.QueueMembership, (Predicate<QueueAgent>)(element => ((DN)element.Queue).Number == item));
+                    QueueAgent queueAgent = Array.Find(agentdn.QueueMembership, element => element.Queue.Number == item);
                     if (queueAgent != null)
                         queueAgent.QueueStatus = force_login_status.Value;
                 }
                 // The queues to remove are logged out, all but those that are also added.
                 foreach (string item in qremove.Except(qadd))
                 {
-                    QueueAgent queueAgent = Array.Find<QueueAgent>(agentdn.QueueMembership, (Predicate<QueueAgent>)(element => ((DN)element.Queue).Number == item));
+                    QueueAgent queueAgent = Array.Find(agentdn.QueueMembership, element => element.Queue.Number == item);
                     if (queueAgent != null)
                         queueAgent.QueueStatus = QueueStatusType.LOGGED_OUT;
                 }
@@ -333,7 +333,7 @@ namespace RelayServicesHost
                         _log.LogDebug(agentDN + " is not a valid extension");
                         return false;
                     }
-                    if (!AllAgentQueues(dn).Any<string>())
+                    if (!AllAgentQueues(dn).Any())
                     {
                         _log.LogDebug("Extension " + dn.Number + " is not an agent of the queues");
                         return false;
@@ -341,28 +341,28 @@ namespace RelayServicesHost
                     switch (action)
                     {
                         case "login_all":
-                            SetWorkingQueues(dn, (IEnumerable<string>)AllAgentQueues(dn), new string[0], new QueueStatusType?(QueueStatusType.LOGGED_IN), action);
+                            SetWorkingQueues(dn, AllAgentQueues(dn), new string[0], QueueStatusType.LOGGED_IN, action);
                             break;
                         case "logout_all":
-                            SetWorkingQueues(dn, new string[0], (IEnumerable<string>)AllAgentQueues(dn), new QueueStatusType?(QueueStatusType.LOGGED_OUT), action);
+                            SetWorkingQueues(dn, new string[0], AllAgentQueues(dn), QueueStatusType.LOGGED_OUT, action);
                             break;
                         case "login_only_to":
-                            SetWorkingQueues(dn, (IEnumerable<string>)values, (IEnumerable<string>)AllAgentQueues(dn), new QueueStatusType?(QueueStatusType.LOGGED_IN), action);
+                            SetWorkingQueues(dn, values, AllAgentQueues(dn), QueueStatusType.LOGGED_IN, action);
                             break;
                         case "logout_only_from":
-                            SetWorkingQueues(dn, new string[0], (IEnumerable<string>)values, new QueueStatusType?(QueueStatusType.LOGGED_OUT), action);
+                            SetWorkingQueues(dn, new string[0], values, QueueStatusType.LOGGED_OUT, action);
                             break;
                         case "login_current":
-                            SetWorkingQueues(dn, (IEnumerable<string>)values, new string[0], new QueueStatusType?(QueueStatusType.LOGGED_IN), action);
+                            SetWorkingQueues(dn, values, new string[0], QueueStatusType.LOGGED_IN, action);
                             break;
                         case "logout_current":
-                            SetWorkingQueues(dn, new string[0], (IEnumerable<string>)values, new QueueStatusType?(QueueStatusType.LOGGED_OUT), action);
+                            SetWorkingQueues(dn, new string[0], values, QueueStatusType.LOGGED_OUT, action);
                             break;
                         default:
                             _log.LogDebug("Unknown action '" + action + "'");
                             return false;
                     }
-                    _log.LogDebug(string.Format("Agent {0} {1}:\nWorking set:{2}[forced set {3}]\nInactive Queues:{4}", (object)agentDN, (object)dn.QueueStatus, (object)string.Join(",", (IEnumerable<string>)this.GetWorkingSet(dn)), (object)("'" + (dn.GetPropertyValue("LOGGED_IN_QUEUES") ?? "None") + "'"), (object)string.Join(",", AllAgentQueues(dn).Except<string>((IEnumerable<string>)this.GetWorkingSet(dn)))));
+                    _log.LogDebug(string.Format("Agent {0} {1}:\nWorking set:{2}[forced set {3}]\nInactive Queues:{4}", agentDN, dn.QueueStatus, string.Join(",", this.GetWorkingSet(dn)), ("'" + (dn.GetPropertyValue("LOGGED_IN_QUEUES") ?? "None") + "'"), string.Join(",", AllAgentQueues(dn).Except(this.GetWorkingSet(dn)))));
                     return true;
                 }
             }
@@ -379,27 +379,27 @@ namespace RelayServicesHost
             try
             {
                 PhoneSystem root = PhoneSystem.Root;
-                Queue queueObject = root.GetQueues().FirstOrDefault<Queue>((Func<Queue, bool>)(q => q.Number == queueNumber));
+                Queue queueObject = root.GetQueues().FirstOrDefault(q => q.Number == queueNumber);
                 Extension extensionObject = root.GetDNByNumber(agentDN) as Extension;
                 DN[] members = queueObject.Members;
                 QueueAgent[] queueAgents = queueObject.QueueAgents;
 
-                if (queueAgents.Where<QueueAgent>((Func<QueueAgent, bool>)(x => x.DN.Number == agentDN)).Count<QueueAgent>() == 0)
+                if (queueAgents.Where(x => x.DN.Number == agentDN).Count() == 0)
                 {
-                    DN[] numArray = new DN[members.Length + 1];
-                    members.CopyTo((Array)numArray, 0);
-                    numArray[members.Length] = (DN)extensionObject;
-                    queueObject.Members = numArray;
+                    DN[] newMembers = new DN[members.Length + 1];
+                    members.CopyTo(newMembers, 0);
+                    newMembers[members.Length] = extensionObject;
+                    queueObject.Members = newMembers;
                     queueObject.Save();
                     extensionObject = root.GetDNByNumber(agentDN) as Extension;
                     if (skillGroup != "null")
-                        extensionObject.QueueMembership.Where<QueueAgent>((Func<QueueAgent, bool>)(x => ((DN)x.Queue).Number == ((DN)queueObject).Number)).First<QueueAgent>().SkillGroup = skillGroup;
+                        extensionObject.QueueMembership.Where(x => x.Queue.Number == queueObject.Number).First().SkillGroup = skillGroup;
                     extensionObject.Save();
 
                     foreach (DN dn in members)
                     {
                         extensionObject = root.GetDNByNumber(dn.Number) as Extension;
-                        extensionObject.QueueMembership.Where<QueueAgent>((Func<QueueAgent, bool>)(x => ((DN)x.Queue).Number == ((DN)queueObject).Number)).First<QueueAgent>().SkillGroup = ((IEnumerable<QueueAgent>)queueAgents).Where<QueueAgent>((Func<QueueAgent, bool>)(x => x.DN.Number == ((DN)extensionObject).Number)).First<QueueAgent>().SkillGroup;
+                        extensionObject.QueueMembership.Where(x => x.Queue.Number == queueObject.Number).First().SkillGroup = queueAgents.Where(x => x.DN.Number == extensionObject.Number).First().SkillGroup;
                         extensionObject.Save();
                     }
                     result = true;
@@ -483,9 +483,9 @@ namespace RelayServicesHost
 
         internal static string FormatConnection(ActiveConnection ac)
         {
-            return string.Format("ID={0}:CCID={1}:S={2}:DN={3}:EP={4}", ac.ID, (object)ac.CallConnectionID, ac.Status, ac.DN.Number, ac.DN.GetRegistrarContactsEx());
+            return string.Format("ID={0}:CCID={1}:S={2}:DN={3}:EP={4}", ac.ID, ac.CallConnectionID, ac.Status, ac.DN.Number, ac.DN.GetRegistrarContactsEx());
         }
-        internal static IEnumerable<string> GetAgentQueues(Extension agentdn) => agentdn.GetQueues().Select<Queue, string>((Func<Queue, string>)(x => x.Number));
+        internal static IEnumerable<string> GetAgentQueues(Extension agentdn) => agentdn.GetQueues().Select(x => x.Number);
         internal static IEnumerable<string> GetLoggedInQueues(Extension agentdn)
         {
             return agentdn.GetPropertyValue("LOGGED_IN_QUEUES")?.Split(new char[2] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries) ?? ApiMethods2.GetAgentQueues(agentdn);
@@ -493,12 +493,12 @@ namespace RelayServicesHost
 
         internal static void UpdateWorkingSet(Extension agentdn, IEnumerable<string> qadd, IEnumerable<string> qremove)
         {
-            IEnumerable<string> source = ApiMethods2.GetLoggedInQueues(agentdn).Except<string>(qremove).Union<string>(qadd).Intersect<string>(ApiMethods2.GetAgentQueues(agentdn));
-            if (!source.Any<string>((Func<string, bool>)(x => true)) || source.Count<string>() == agentdn.GetQueues().Length)
+            IEnumerable<string> source = ApiMethods2.GetLoggedInQueues(agentdn).Except(qremove).Union(qadd).Intersect(ApiMethods2.GetAgentQueues(agentdn));
+            if (!source.Any(x => true) || source.Count() == agentdn.GetQueues().Length)
                 agentdn.DeleteProperty("LOGGED_IN_QUEUES");
             else
                 agentdn.SetProperty("LOGGED_IN_QUEUES", string.Join(",", source));
-            if (source.Any<string>((Func<string, bool>)(x => true)))
+            if (source.Any(x => true))
                 return;
             agentdn.QueueStatus = QueueStatusType.LOGGED_OUT;
         }
