@@ -16,7 +16,7 @@ public class Helpers : IHelpers
 {
     private readonly ILogger log;
 
-    public Helpers(ILogger<Helpers> logger) => this.log = (ILogger) logger;
+    public Helpers(ILogger<Helpers> logger) => this.log = logger;
 
     public OSPlatform GetPlatform()
     {
@@ -52,20 +52,19 @@ public class Helpers : IHelpers
         {
             // The file is resolved next to the entry assembly, not the working directory.
             string directoryName = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            string str = Path.Combine(directoryName, fileName);
+            string filePath = Path.Combine(directoryName, fileName);
             // A missing file is a silent no-op with nothing logged.
-            if (!System.IO.File.Exists(str))
+            if (!System.IO.File.Exists(filePath))
                 return;
-            dynamic obj1 = JsonConvert.DeserializeObject(System.IO.File.ReadAllText(str));
+            dynamic settings = JsonConvert.DeserializeObject(System.IO.File.ReadAllText(filePath));
             // A missing section makes this indexer throw, which ends in the catch below with the
             // file unchanged.
-            string previousValue = (string) obj1[section][settingName];
-            obj1[section][settingName] = settingValue;
-            string newValue = (string) obj1[section][settingName];
+            string previousValue = (string) settings[section][settingName];
+            settings[section][settingName] = settingValue;
+            string newValue = (string) settings[section][settingName];
             this.log.LogDebug("Changed setting " + section + ":" + settingName + " from: " + previousValue + ", To: " + newValue);
-            string str1 = (string) JsonConvert.SerializeObject(obj1, Formatting.Indented);
             // The whole file is rewritten with indented formatting in one call.
-            System.IO.File.WriteAllText(str, str1);
+            System.IO.File.WriteAllText(filePath, JsonConvert.SerializeObject(settings, Formatting.Indented));
         }
         catch (Exception ex)
         {

@@ -187,8 +187,8 @@ namespace RelayServicesHost
             {
                 // Up to five attempts. A read or parse failure usually means the file is still
                 // being written, so the loop waits and tries again.
-                int num = 5;
-                while (num > 0)
+                int attemptsLeft = 5;
+                while (attemptsLeft > 0)
                 {
                     try
                     {
@@ -281,13 +281,13 @@ namespace RelayServicesHost
 
                                 // Success ends the loop. The outer debug line then reports 0 as
                                 // the attempt count.
-                                num = 0;
+                                attemptsLeft = 0;
                             }
                             catch (Exception ex)
                             {
                                 // A parse failure counts as an attempt but does not pause. Only
                                 // open or read failures reach the Sleep below.
-                                num--;
+                                attemptsLeft--;
                                 _log.LogError(ex.Message);
                             }
                         }
@@ -295,7 +295,7 @@ namespace RelayServicesHost
                         xmlfile.Close();
                         xmlfile.Dispose();
 
-                        _log.LogDebug($"GetXMLVals: File Processed Completed, attempt count: { num}");
+                        _log.LogDebug($"GetXMLVals: File Processed Completed, attempt count: { attemptsLeft}");
 
                     }
                     catch (Exception ex)
@@ -303,9 +303,9 @@ namespace RelayServicesHost
                         // A short pause before retrying gives the writer time to release the file.
                         // Five failed attempts add up to about half a second.
                         System.Threading.Thread.Sleep(100);
-                        num--;
+                        attemptsLeft--;
                         // as long as there are still anticipated errors
-                        _log.LogError($"GetXMLVals: attempt count: {num },{ex.Message}");
+                        _log.LogError($"GetXMLVals: attempt count: {attemptsLeft },{ex.Message}");
                     }
                 }
             }
