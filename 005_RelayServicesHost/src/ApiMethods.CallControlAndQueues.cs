@@ -108,17 +108,17 @@ namespace RelayServicesHost
                         using (var subs = new PsTypeEventListener<ActiveConnection>())
                         {
                             // Only the first registrar contact is used. With no registered device,
-                            // rr is null, no call is placed and the method returns false.
-                            using (var rr = ext.GetRegistrarContactsEx().FirstOrDefault())
+                            // registrarRecord is null, no call is placed and the method returns false.
+                            using (var registrarRecord = ext.GetRegistrarContactsEx().FirstOrDefault())
                             {
-                                if (rr != null)
+                                if (registrarRecord != null)
                                 {
                                     // The handler sets the event only for connections whose
                                     // "devcontact" equals this device's contact, so calls from
                                     // other devices cannot end the wait. The handler is set before
                                     // MakeCall so an event raised right away is still caught.
-                                    subs.SetTypeHandler(null, v => autoReset.Set(), null, x => x["devcontact"].Equals(rr.Contact), x => autoReset.WaitOne(x));
-                                    _tcxUtilities.ps.MakeCall(rr, number_to);
+                                    subs.SetTypeHandler(null, v => autoReset.Set(), null, x => x["devcontact"].Equals(registrarRecord.Contact), x => autoReset.WaitOne(x));
+                                    _tcxUtilities.ps.MakeCall(registrarRecord, number_to);
                                     try
                                     {
                                         // Waits up to 5000 ms. On timeout it returns false even if

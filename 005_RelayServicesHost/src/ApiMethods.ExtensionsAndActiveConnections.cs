@@ -616,8 +616,8 @@ namespace RelayServicesHost
                 {
                     result.AddRange(queue.GetActiveConnections());
                 }
-                var w = _tcxObjectCloner.CloneActiveConnectionArray(result, 3);
-                return w;
+                var activeConnections = _tcxObjectCloner.CloneActiveConnectionArray(result, 3);
+                return activeConnections;
             }
             catch (Exception ex)
             {

@@ -231,10 +231,10 @@ namespace RelayServicesHost
                 var version = Assembly.GetExecutingAssembly().GetName().Version;
 
                 fullVersion = version.ToString();
-                var ver2 = fullVersion.Split(".");
+                var versionParts = fullVersion.Split(".");
 
-                if (ver2.Length >= 3)
-                    fullVersion = ver2[0] + "." + ver2[1] + "." + ver2[2];
+                if (versionParts.Length >= 3)
+                    fullVersion = versionParts[0] + "." + versionParts[1] + "." + versionParts[2];
             }
             catch (Exception)
             {

@@ -141,9 +141,9 @@ namespace RelayServicesHost
                     var fInfo = new FileInfo(e.FullPath);
                     args.CreationTime = fInfo.CreationTime.ToString();
 
-                    var recordingProprties = file.FileName.Parse3CXRecordingFilePropertiesFromFileNameString();
-                    var firstParty = recordingProprties.CallerExt;
-                    var secondParty = recordingProprties.DialedNumber;
+                    var recordingProperties = file.FileName.Parse3CXRecordingFilePropertiesFromFileNameString();
+                    var firstParty = recordingProperties.CallerExt;
+                    var secondParty = recordingProperties.DialedNumber;
                     var fileDateTime = file.FileName.Parse3CXCreationTimeFromFileNameString();
 
                     // Blocks a thread-pool thread for a second inside an async handler so the

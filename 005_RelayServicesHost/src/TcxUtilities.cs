@@ -158,29 +158,29 @@ namespace RelayServicesHost
         {
             try
             {
-                string copyFormPath1 = string.Empty,
-                        copyFormPath2 = string.Empty;
+                string copyFromPath1 = string.Empty,
+                        copyFromPath2 = string.Empty;
 
                 // full path to where the required PS DLLis located
-                string copyFormPath = Path.Combine(_mySettings.InstanceBinPath, fileName);
+                string copyFromPath = Path.Combine(_mySettings.InstanceBinPath, fileName);
                 if (_mySettings.Platform == OSPlatform.Linux)
                 {
-                    copyFormPath1 = Path.Combine("/usr/lib/3cxpbx/", fileName);
-                    copyFormPath2 = Path.Combine("/var/lib/3cxpbx/Bin/", fileName);
+                    copyFromPath1 = Path.Combine("/usr/lib/3cxpbx/", fileName);
+                    copyFromPath2 = Path.Combine("/var/lib/3cxpbx/Bin/", fileName);
                 }
                 // full path to where the required PS DLL is to be copied
                 string copyToPath = Path.Combine(_mySettings.ContentRootPath, fileName);
 
                 // The instance bin path comes first, then the two fixed Linux folders, which stay
                 // empty on Windows and so never exist.
-                if (File.Exists(copyFormPath))
-                    File.Copy(copyFormPath, copyToPath, true);
-                else if (File.Exists(copyFormPath1))
-                    File.Copy(copyFormPath1, copyToPath, true);
-                else if (File.Exists(copyFormPath2))
-                    File.Copy(copyFormPath2, copyToPath, true);
+                if (File.Exists(copyFromPath))
+                    File.Copy(copyFromPath, copyToPath, true);
+                else if (File.Exists(copyFromPath1))
+                    File.Copy(copyFromPath1, copyToPath, true);
+                else if (File.Exists(copyFromPath2))
+                    File.Copy(copyFromPath2, copyToPath, true);
                 else
-                    _log.LogWarning("Could not find required file: {copyFormPath}", copyFormPath);
+                    _log.LogWarning("Could not find required file: {copyFromPath}", copyFromPath);
             }
             catch (Exception ex)
             {

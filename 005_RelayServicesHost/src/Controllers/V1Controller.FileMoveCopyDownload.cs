@@ -76,7 +76,7 @@ namespace RelayServicesHost.Controllers
         [HttpGet("FileCopy/{sourceFilePath}/{destinationPathsList}", Name = "FileCopy")]
         public ActionResult<bool> FileCopy(string sourceFilePath, string destinationPathsList)
         {
-            bool isCopyed = false;
+            bool isCopied = false;
             // Set by any destination whose copy fails for good, so that a copy to another
             // destination finishing later cannot report the whole request as copied.
             bool anyFailed = false;
@@ -105,23 +105,23 @@ namespace RelayServicesHost.Controllers
                                 if (_mySettings.Platform == OSPlatform.Linux) _apiMethods.SetLinuxFolderPermissions(Path.GetDirectoryName(destinationPath), "phonesystem");
                             }
 
-                            var try2copy = 5;
-                            while (try2copy > 0)
+                            var copyAttemptsLeft = 5;
+                            while (copyAttemptsLeft > 0)
                             {
                                 try
                                 {
                                     System.IO.File.Copy(sourceFilePath, destinationPath, true);
                                     if (_mySettings.Platform == OSPlatform.Linux) _apiMethods.SetLinuxFolderPermissions(Path.GetDirectoryName(destinationPath), "phonesystem");
-                                    try2copy = 0;
-                                    isCopyed = true;
+                                    copyAttemptsLeft = 0;
+                                    isCopied = true;
                                 }
                                 catch (Exception ex)
                                 {
                                     Thread.Sleep(100);
-                                    try2copy--;
-                                    _log.LogError($"FileCopy: attempt count: {try2copy},{ex.Message}");
-                                    isCopyed = false;
-                                    if (try2copy == 0) anyFailed = true;
+                                    copyAttemptsLeft--;
+                                    _log.LogError($"FileCopy: attempt count: {copyAttemptsLeft},{ex.Message}");
+                                    isCopied = false;
+                                    if (copyAttemptsLeft == 0) anyFailed = true;
                                 }
                             }
                         }
@@ -131,10 +131,10 @@ namespace RelayServicesHost.Controllers
             catch (Exception e)
             {
                 _log.LogError(e.Message);
-                isCopyed = false;
+                isCopied = false;
             }
 
-            ActionResult<bool> toReturn = Ok(isCopyed && !anyFailed);
+            ActionResult<bool> toReturn = Ok(isCopied && !anyFailed);
             return toReturn;
         }
 

@@ -289,10 +289,10 @@ namespace RelayServicesHost.Pages.ActiveConnections
                     // and matching is case-sensitive. Empty or unknown text throws, and the catch below
                     // shows the message. A number outside the defined members still parses as an
                     // unnamed value.
-                    ConnectionStatus cc = (ConnectionStatus)Enum.Parse(typeof(ConnectionStatus), tcxobj);
+                    ConnectionStatus connectionStatus = (ConnectionStatus)Enum.Parse(typeof(ConnectionStatus), tcxobj);
                     // Clone depth is fixed at 1 here, whatever the help table suggests. FirstOrDefault
                     // yields null when no connection matches.
-                    ac = _apiMethods.GetActiveConnectionsByNumber(extNumber, cc,1).FirstOrDefault();
+                    ac = _apiMethods.GetActiveConnectionsByNumber(extNumber, connectionStatus,1).FirstOrDefault();
 
                     // When ac is null, Newtonsoft serializes it as the text "null", and that is what
                     // gets displayed.
