@@ -86,7 +86,7 @@ public class MySettings
     /// <summary>
     /// Decimal, so a value such as 16.5 keeps its fraction.
     /// </summary>
-    public decimal PbxVersonNumber { get; set; }
+    public decimal PbxVersionNumber { get; set; }
 
     public string AppPath { get; set; }
 

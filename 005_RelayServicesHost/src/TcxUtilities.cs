@@ -58,20 +58,20 @@ namespace RelayServicesHost
                 _log.LogDebug("Platform: {platform}", _mySettings.Platform);
                 // The version is fixed at 16 here; Copy3cxFileDependencies compares against it to
                 // skip the native DLLs on Linux.
-                _mySettings.PbxVersonNumber = Convert.ToDecimal("V16".Substring(1));
+                _mySettings.PbxVersionNumber = Convert.ToDecimal(ProjectConstants.ProductVersion.Substring(1));
 
                 _mySettings.ContentRootPath = Environment.CurrentDirectory;
                 if (_mySettings.Platform == OSPlatform.Windows)
                 {
-                    _mySettings.IniFilePath = @"C:\Program Files\3CX Phone System\Bin\3CXPhoneSystem.ini";
-                    _mySettings.IniFilePath2 = @"D:\Program Files\3CX Phone System\Bin\3CXPhoneSystem.ini";
-                    _mySettings.IniFilePath3 = @"E:\Program Files\3CX Phone System\Bin\3CXPhoneSystem.ini";
+                    _mySettings.IniFilePath = ProjectConstants.IniFilePathWin;
+                    _mySettings.IniFilePath2 = ProjectConstants.IniFilePathWin2;
+                    _mySettings.IniFilePath3 = ProjectConstants.IniFilePathWin3;
                 }
                 else
                 {
-                    _mySettings.IniFilePath = @"/var/lib/3cxpbx/Bin/3CXPhoneSystem.ini";
-                    _mySettings.IniFilePath2 = @"/usr/lib/3cxpbx/3CXPhoneSystem.ini";
-                    _mySettings.IniFilePath3 = @"/var/lib/3cxpbx/bin/3CXPhoneSystem.ini";
+                    _mySettings.IniFilePath = ProjectConstants.IniFilePathLnx;
+                    _mySettings.IniFilePath2 = ProjectConstants.IniFilePathLnx2;
+                    _mySettings.IniFilePath3 = ProjectConstants.IniFilePathLnx3;
                 }
 
                 _log.LogDebug(_mySettings.IniFilePath);
@@ -143,7 +143,7 @@ namespace RelayServicesHost
             
             // Linux with version 16 or later does not get the three native Windows libraries
             // copied.
-            if (!(_mySettings.Platform == OSPlatform.Linux && _mySettings.PbxVersonNumber >= 16))
+            if (!(_mySettings.Platform == OSPlatform.Linux && _mySettings.PbxVersionNumber >= 16))
             {
                 CopyRequired3cxFile("TcxLicenseNative.dll");
                 CopyRequired3cxFile("tcxpscom_native.dll");
