@@ -116,7 +116,7 @@ namespace Installer
         public static string AppSettingsPath { get; set; }
         public static string UploadPath { get; set; }
         public static string IvrPromptPath { get; set; }
-        public static string PbxVersonNumber { get; set; }
+        public static string PbxVersionNumber { get; set; }
         public static string AppPath { get; set; }
         public static string IniFilePath { get; set; }
         public static string IniFilePath2 { get; set; }
