@@ -29,16 +29,16 @@ namespace RelayServicesHost
         }
         public string AnswerCall(string agentExtension)
         {
-            string deviceIP = "";
+            string connectionIdText = "";
             string result = "";
             try
             {
                 using (DN aDN = PhoneSystem.Root.GetDNByNumber(agentExtension))
                 {
-                    using (var ac0 = aDN.GetActiveConnections().GetDisposer())
+                    using (var connections = aDN.GetActiveConnections().GetDisposer())
                     {
-                        Dictionary<ActiveConnection, ActiveConnection[]> connectionstemp = ac0.ToDictionary(x => x, y => y.OtherCallParties);
-                        foreach (KeyValuePair<ActiveConnection, ActiveConnection[]> kvp in connectionstemp)
+                        Dictionary<ActiveConnection, ActiveConnection[]> otherPartiesByConnection = connections.ToDictionary(x => x, y => y.OtherCallParties);
+                        foreach (KeyValuePair<ActiveConnection, ActiveConnection[]> kvp in otherPartiesByConnection)
                         {
                             ActiveConnection ac = kvp.Key;
                             string deviceContact = "";
@@ -57,14 +57,14 @@ namespace RelayServicesHost
                             //To Answer a call which has ringing from PBX
                             if (str.Contains("S=Ringing") && value == deviceContact)
                             {
-                                int Index = str.IndexOf(":");
-                                string id = str.Substring(0, Index);
-                                deviceIP = id.Substring(3);
-                                int activeconid = 0;
+                                int colonIndex = str.IndexOf(":");
+                                string id = str.Substring(0, colonIndex);
+                                connectionIdText = id.Substring(3);
+                                int activeConnectionId = 0;
 
                                 try
                                 {
-                                    activeconid = Convert.ToInt32(deviceIP);
+                                    activeConnectionId = Convert.ToInt32(connectionIdText);
                                 }
                                 catch (FormatException e)
                                 {
@@ -75,15 +75,15 @@ namespace RelayServicesHost
                                     throw;
                                 }
 
-                                ActiveConnection otherParty = PhoneSystem.Root.GetByID<ActiveConnection>(activeconid);
+                                ActiveConnection otherParty = PhoneSystem.Root.GetByID<ActiveConnection>(activeConnectionId);
                                 otherParty.Answer();
-                                ActiveConnection otherParty1 = PhoneSystem.Root.GetActiveConnections().Where(c => ((c.DN.Number == null
+                                ActiveConnection ringingConnection = PhoneSystem.Root.GetActiveConnections().Where(c => ((c.DN.Number == null
                                                                                              ? c.DN.Number != null
                                                                 : (c.DN.Number == agentExtension || c.ExternalParty == null) ? c.ExternalParty != null
                                         : (c.ExternalParty == agentExtension || c.InternalParty.Number == null) ? c.InternalParty.Number != null : c.InternalParty.Number == agentExtension) && c.Status == TCX.Configuration.ConnectionStatus.Ringing)).FirstOrDefault();
-                                if (otherParty1 != null)
+                                if (ringingConnection != null)
                                 {
-                                    otherParty1.Answer();
+                                    ringingConnection.Answer();
                                 }
                                 result = "true";
                                 return result;
@@ -163,7 +163,7 @@ namespace RelayServicesHost
         }
         public bool MakeCall(string dn_from, string number_to, string phone)
         {
-            string deviceIP;
+            string registrarRecordId;
             bool result;
 
             try
@@ -179,9 +179,9 @@ namespace RelayServicesHost
 
                         if (item.Contains("3CXPhone for Windows") && phone == "Soft")
                         {
-                            int Index = item.IndexOf("-");
-                            deviceIP = item.Substring(0, Index);
-                            RegistrarRecord dnRegRecord = TCX.Configuration.PhoneSystem.Root.GetByID<TCX.Configuration.RegistrarRecord>(int.Parse(deviceIP));
+                            int dashIndex = item.IndexOf("-");
+                            registrarRecordId = item.Substring(0, dashIndex);
+                            RegistrarRecord dnRegRecord = TCX.Configuration.PhoneSystem.Root.GetByID<TCX.Configuration.RegistrarRecord>(int.Parse(registrarRecordId));
                             TCX.Configuration.PhoneSystem.Root.MakeCall(dnRegRecord, number_to);
                             System.Threading.Thread.Sleep(2500);
                             result = true;
@@ -189,9 +189,9 @@ namespace RelayServicesHost
                         }
                         else if (!item.Contains("3CX") && phone == "Desktop")
                         {
-                            int Index = item.IndexOf("-");
-                            deviceIP = item.Substring(0, Index);
-                            RegistrarRecord dnRegRecord = TCX.Configuration.PhoneSystem.Root.GetByID<TCX.Configuration.RegistrarRecord>(int.Parse(deviceIP));
+                            int dashIndex = item.IndexOf("-");
+                            registrarRecordId = item.Substring(0, dashIndex);
+                            RegistrarRecord dnRegRecord = TCX.Configuration.PhoneSystem.Root.GetByID<TCX.Configuration.RegistrarRecord>(int.Parse(registrarRecordId));
                             TCX.Configuration.PhoneSystem.Root.MakeCall(dnRegRecord, number_to);
                             System.Threading.Thread.Sleep(2500);
                             result = true;
@@ -199,9 +199,9 @@ namespace RelayServicesHost
                         }
                         else if (item.Contains("3CX Mobile Client") && phone == "Mobile")
                         {
-                            int Index = item.IndexOf("-");
-                            deviceIP = item.Substring(0, Index);
-                            RegistrarRecord dnRegRecord = TCX.Configuration.PhoneSystem.Root.GetByID<TCX.Configuration.RegistrarRecord>(int.Parse(deviceIP));
+                            int dashIndex = item.IndexOf("-");
+                            registrarRecordId = item.Substring(0, dashIndex);
+                            RegistrarRecord dnRegRecord = TCX.Configuration.PhoneSystem.Root.GetByID<TCX.Configuration.RegistrarRecord>(int.Parse(registrarRecordId));
                             TCX.Configuration.PhoneSystem.Root.MakeCall(dnRegRecord, number_to);
                             System.Threading.Thread.Sleep(2500);
                             result = true;
