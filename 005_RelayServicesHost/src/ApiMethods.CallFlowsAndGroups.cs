@@ -73,8 +73,7 @@ namespace RelayServicesHost
                 if (null != matchingConnection)
                 {
                     uint mainCallID = Convert.ToUInt32(matchingConnection.CallID);
-                    ActiveConnectionMetadata metadataForCall = GetConnectionAttachedDataByCallID(mainCallID);
-                    return metadataForCall;
+                    return GetConnectionAttachedDataByCallID(mainCallID);
                 }
             }
             catch (Exception ex)
@@ -301,7 +300,6 @@ namespace RelayServicesHost
                     foreach (var gm in g.GroupMembers)
                     {
                         var newMember = new RelayServices.Data.TcxClones.GroupMember();
-                        Extension ext = gm.DN as Extension;
                         newMember.DN = new RelayServices.Data.TcxClones.DN();
                         newMember.DN.Number = gm.DN.Number;
                         newGroup.GroupMembers.Add(newMember);
@@ -535,7 +533,6 @@ namespace RelayServicesHost
                     foreach (var gm in g.GroupMembers)
                     {
                         var newMember = new RelayServices.Data.TcxClones.GroupMember();
-                        Extension ext = gm.DN as Extension;
                         newMember.DN = new RelayServices.Data.TcxClones.DN();
                         newMember.DN.Number = gm.DN.Number;
                         //Check for fav role if exists

@@ -176,8 +176,7 @@ namespace RelayServicesHost
             try
             {
                 var tcxO = _tcxUtilities.ps.GetParkExtensions();
-                var result = _tcxObjectCloner.CloneParkExtensionArray(tcxO, cloneDepth);
-                return result;
+                return _tcxObjectCloner.CloneParkExtensionArray(tcxO, cloneDepth);
             }
             catch (Exception ex)
             {
@@ -193,9 +192,7 @@ namespace RelayServicesHost
                 _log.LogDebug("number={number},cloneDepth={cloneDepth}", number, cloneDepth);
                 var dn = _tcxUtilities.ps.GetDNByNumber(number);
 
-                var dnClone = _tcxObjectCloner.CloneDN(dn, cloneDepth);
-
-                return dnClone;
+                return _tcxObjectCloner.CloneDN(dn, cloneDepth);
             }
             catch (Exception ex)
             {
@@ -367,8 +364,7 @@ namespace RelayServicesHost
             try
             {
                 IVR[] tcxO = _tcxUtilities.ps.GetIVRs();
-                var result = _tcxObjectCloner.CloneIVRArray(tcxO, cloneDepth);
-                return result;
+                return _tcxObjectCloner.CloneIVRArray(tcxO, cloneDepth);
             }
             catch (Exception ex)
             {
@@ -428,8 +424,7 @@ namespace RelayServicesHost
             {
                 _log.LogDebug("cloneDepth={0}", cloneDepth);
                 ActiveConnection[] tcxO = _tcxUtilities.ps.GetActiveConnections();
-                var result = _tcxObjectCloner.CloneActiveConnectionArray(tcxO, cloneDepth);
-                return result;
+                return _tcxObjectCloner.CloneActiveConnectionArray(tcxO, cloneDepth);
             }
             catch (Exception ex)
             {
@@ -538,8 +533,7 @@ namespace RelayServicesHost
             try
             {
                 var tcxO = GetAllActiveConnections((int)filterByStatus);
-                var result = _tcxObjectCloner.CloneActiveConnectionArray(tcxO, cloneDepth);
-                return result;
+                return _tcxObjectCloner.CloneActiveConnectionArray(tcxO, cloneDepth);
             }
             catch (Exception ex)
             {
@@ -610,14 +604,11 @@ namespace RelayServicesHost
             var result = new List<ActiveConnection>();
             try
             {
-                var list = new List<RelayServices.Data.TcxClones.ActiveConnection>();
-                var externalItem = new RelayServices.Data.TcxClones.ActiveConnection();
                 foreach (var queue in _tcxUtilities.ps.GetQueues())
                 {
                     result.AddRange(queue.GetActiveConnections());
                 }
-                var activeConnections = _tcxObjectCloner.CloneActiveConnectionArray(result, 3);
-                return activeConnections;
+                return _tcxObjectCloner.CloneActiveConnectionArray(result, 3);
             }
             catch (Exception ex)
             {

@@ -37,8 +37,6 @@ namespace RelayServicesHost
                 .AddJsonFile(pathToHostingFile, false, true)
                 .Build();
 
-            // Computed but not used further in this method.
-            var platform = RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "WINDOWS" : "LINUX";
             var logPath = GetLogPath(pathToContentRoot, configuration);
             var rollingInterval = GetRollingInterval();
             var retainedFileCountLimit = GetRetainedFileCountLimit();

@@ -195,7 +195,6 @@ namespace RelayServicesHost
         {
             try
             {
-                var tcxRecordingPath = _mySettings.RecordingRootPath;
                 string rec = string.Empty;
 
                 // initialize the recordinglist object

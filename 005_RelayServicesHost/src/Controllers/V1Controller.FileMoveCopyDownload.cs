@@ -134,8 +134,7 @@ namespace RelayServicesHost.Controllers
                 isCopied = false;
             }
 
-            ActionResult<bool> toReturn = Ok(isCopied && !anyFailed);
-            return toReturn;
+            return Ok(isCopied && !anyFailed);
         }
 
 

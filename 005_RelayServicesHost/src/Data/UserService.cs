@@ -29,7 +29,6 @@ namespace RelayServicesHost.Data
 
             var response = await _httpClient.SendAsync(requestMessage);
 
-            var responseStatusCode = response.StatusCode;
             var responseBody = await response.Content.ReadAsStringAsync();
             User returnedUser = JsonConvert.DeserializeObject<User>(responseBody);
 
