@@ -97,10 +97,6 @@ namespace Installer
                     Log("Single tenant install. Tenant Number = 0");
                 }
 
-                // Each tenant gets its own port base, e.g. tenant 3 gives "8703" and a
-                // single-tenant install gives "8700".
-                string prostatioPortNumberBase = (8700 + tenantNumber).ToString();
-
                 string serviceName = WindowsServiceDefinitions.First().WindowsServiceName;
                 // On a multi-tenant machine each tenant's service is named with the tenant suffix,
                 // e.g. "3CX LanvoLix Relay Services T1", so the start call must use this name.
@@ -151,7 +147,6 @@ namespace Installer
                     //last but not least, if asm still null, we are in trouble, we need it working in ALL versions. Probably never get this case. 
                     throw new Exception("Unable to find " + tcxcomdllFileName);
                 }
-                string version = asm.GetName().Version.ToString();
 
                 Log(String.Format("Starting windows service {0}...", serviceName));
                 // start the windows service
