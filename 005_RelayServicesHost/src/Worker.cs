@@ -30,7 +30,7 @@ namespace RelayServicesHost
         
         private readonly ILicensing _licensing;
         private SharedUtilities _utils;
-        private AutoUpdate _au;
+        private AutoUpdate _autoUpdate;
         private readonly IApiMethods _apiMethods;
         
         // Flag to indicate if Voicemail watcher has started
@@ -62,7 +62,7 @@ namespace RelayServicesHost
             _helpers = helpers;
             _licensing = licensing;
             _utils = sharedUtilities;
-            _au = au;
+            _autoUpdate = au;
             _apiMethods = apiMethods;
         }
 
@@ -112,7 +112,7 @@ namespace RelayServicesHost
                 if (_mySettings.CdrWatcherEnable)
                     _cdrWatcher.StartWatcher();
 
-                await _au.GetRelayVersions();
+                await _autoUpdate.GetRelayVersions();
 
                 // The setting pair 13:49 is treated as a marker. It turns auto update off and
                 // resets the time to 23:59, both in the file and in memory, so the check below
@@ -131,14 +131,14 @@ namespace RelayServicesHost
                 }
                
                 // start auto update
-                _au.AutoUpdate_Init();
+                _autoUpdate.AutoUpdate_Init();
 
                 if (_mySettings.AutoUpdateEnabled)
                 {
                     int hours = _mySettings.AutoUpdateHour;
                     int minutes = _mySettings.AutoUpdateMinute;
 
-                    _au.AutoUpdate_Start(hours, minutes);
+                    _autoUpdate.AutoUpdate_Start(hours, minutes);
                 }
 
                 

@@ -52,14 +52,14 @@ namespace RelayServicesHost.Controllers
 
 
                 _log.LogWarning(queue.Number);
-                var _extInQ = false;
+                var extensionInQueue = false;
                 if (ext != null && queue != null)
                 {
-                    _extInQ = queue.QueueAgents.Where(m => m.DN.Number == extNumber).Count() > 0;
+                    extensionInQueue = queue.QueueAgents.Where(m => m.DN.Number == extNumber).Count() > 0;
                 }
-                _log.LogWarning(_extInQ.ToString());
+                _log.LogWarning(extensionInQueue.ToString());
 
-                if (_extInQ)
+                if (extensionInQueue)
                 {
                     foreach (TCX.Configuration.QueueAgent qam in queue.QueueAgents)
                     {

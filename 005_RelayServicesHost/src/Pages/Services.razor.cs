@@ -51,7 +51,7 @@ namespace RelayServicesHost.Pages
         private IHelpers _helpers { get; set; }
 
         [Inject]
-        private AutoUpdate _au { get; set; }
+        private AutoUpdate _autoUpdate { get; set; }
 
         [Inject]
         private IVoicemailWatcher _voicemailWatcher { get; set; }
@@ -184,7 +184,7 @@ namespace RelayServicesHost.Pages
 
                 // Must run before the version comparison below, which reads the static
                 // InstalledRelayVersion and AvailableRelayVersion.
-                await this._au.GetRelayVersions();                                  // Check for AutoUpdate
+                await this._autoUpdate.GetRelayVersions();                                  // Check for AutoUpdate
                 relayServiceModel.WebServerBindings = _mySettings.Value.WebServerBindings;
                 relayServiceModel.RelayPort = _mySettings.Value.RelayServicesPort;
 
@@ -231,7 +231,7 @@ namespace RelayServicesHost.Pages
 
                 // Red means the installed version is behind the available one, as judged by
                 // IsRelayUpToDate.
-                if (_au.IsRelayUpToDate(AutoUpdate.InstalledRelayVersion, AutoUpdate.AvailableRelayVersion)) installedPillColor = "bgColorGreen"; else installedPillColor = "bgColorRed";
+                if (_autoUpdate.IsRelayUpToDate(AutoUpdate.InstalledRelayVersion, AutoUpdate.AvailableRelayVersion)) installedPillColor = "bgColorGreen"; else installedPillColor = "bgColorRed";
 
             }
             catch (Exception ex)
@@ -367,9 +367,9 @@ namespace RelayServicesHost.Pages
                 SetAutoUpdateServiceControlsState(isEnabled);
 
                 if (isEnabled)
-                    _au.AutoUpdate_Start(_mySettings.Value.AutoUpdateHour, _mySettings.Value.AutoUpdateMinute);
+                    _autoUpdate.AutoUpdate_Start(_mySettings.Value.AutoUpdateHour, _mySettings.Value.AutoUpdateMinute);
                 else
-                    _au.AutoUpdate_Stop();
+                    _autoUpdate.AutoUpdate_Stop();
 
                 StateHasChanged();
             }
