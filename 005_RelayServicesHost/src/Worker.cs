@@ -22,7 +22,7 @@ namespace RelayServicesHost
         private readonly MySettings _mySettings;
         private readonly IHelpers _helpers;
 
-        private ITcxUtilities _tcx;
+        private ITcxUtilities _tcxUtilities;
         private IVoicemailWatcher _voicemailWatcher;
         private IRecordingWatcher _recordingWatcher;
         private ICdrWatcher _cdrWatcher;
@@ -47,13 +47,13 @@ namespace RelayServicesHost
             , IHelpers helpers
             , ILicensing licensing
             , SharedUtilities sharedUtilities
-            , AutoUpdate au
+            , AutoUpdate autoUpdate
             , IApiMethods apiMethods
         )
         {
             _configuration = configuration;
             _mySettings = MySettings.Value;
-            _tcx = tcxUtilities;
+            _tcxUtilities = tcxUtilities;
             _voicemailWatcher = voicemailWatcher;
             _recordingWatcher = recordingWatcher;
             _cdrWatcher = cdrWatcher;
@@ -62,7 +62,7 @@ namespace RelayServicesHost
             _helpers = helpers;
             _licensing = licensing;
             _utils = sharedUtilities;
-            _autoUpdate = au;
+            _autoUpdate = autoUpdate;
             _apiMethods = apiMethods;
         }
 
@@ -93,7 +93,7 @@ namespace RelayServicesHost
 
                 // Connect runs before the licence check and the listener start, and any exception
                 // skips every later step.
-                _tcx.Connect();
+                _tcxUtilities.Connect();
 
                 // The voicemail handler reads BadLicenseKey set here, so validation runs before
                 // the watchers start.
@@ -177,7 +177,7 @@ namespace RelayServicesHost
 
                 // Runs even if Connect never succeeded; an exception here skips disposing the
                 // listener.
-                _tcx.ps.Disconnect();
+                _tcxUtilities.ps.Disconnect();
 
                 _tcxListener.Dispose();
                 _log.LogInformation("Disposed of 3CX listener");
@@ -214,7 +214,7 @@ namespace RelayServicesHost
                     _log.LogInformation("Disposed CDR watcher");
                 }
 
-                _tcx.ps.Disconnect();
+                _tcxUtilities.ps.Disconnect();
 
                 _tcxListener.Dispose();
                 _log.LogInformation("Disposed 3CX listener");
