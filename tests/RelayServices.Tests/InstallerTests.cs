@@ -27,7 +27,7 @@ namespace RelayServices.Tests
         void PrepareMachine()
         {
             Directory.CreateDirectory(InSandbox(Relay));
-            var settings = JObject.Parse(File.ReadAllText(Path.Combine(Repo.Root, "005_RelayServicesHost", "appsettings.json")));
+            var settings = JObject.Parse(File.ReadAllText(Path.Combine(Repo.Root, "RelayServicesHost", "appsettings.json")));
             settings["AppSettings"]["RelayServicesPort"] = 9900;
             settings["Licensing"]["Key"] = "EARLIER-KEY";
             // The earlier install is older and lacks a setting the package has.
@@ -37,8 +37,8 @@ namespace RelayServices.Tests
 
             File.Delete(Path.Combine(installerFolder, "3CXLanvoLixRelayFiles.zip"));
             using var package = ZipFile.Open(Path.Combine(installerFolder, "3CXLanvoLixRelayFiles.zip"), ZipArchiveMode.Create);
-            package.CreateEntryFromFile(Path.Combine(Repo.Root, "005_RelayServicesHost", "appsettings.json"), "appsettings.json");
-            package.CreateEntryFromFile(Path.Combine(Repo.Root, "005_RelayServicesHost", "hosting.json"), "hosting.json");
+            package.CreateEntryFromFile(Path.Combine(Repo.Root, "RelayServicesHost", "appsettings.json"), "appsettings.json");
+            package.CreateEntryFromFile(Path.Combine(Repo.Root, "RelayServicesHost", "hosting.json"), "hosting.json");
             package.CreateEntry("RelayServicesHost.exe");
             package.CreateEntry("ATT_MSSDK.dll");
         }
