@@ -18,4 +18,4 @@ cp "$tcx" "C:/Program Files/3CX Phone System/bin/"
 ln -sfn "$relay" 'C:\Program Files\LanvoLix\3CX LanvoLix Relay'
 ln -sfn "$relay" 'C:\Program Files\LanvoLix\3CX LanvoLix Relay\'
 PATH="$repo/stubs/bin:$PATH" SC_STUB_DIR="$machine/services" HOME="$machine" MONO_REGISTRY_PATH="$machine/registry" \
-  xvfb-run -a mono "$repo/006_Installer/bin/${CONFIGURATION:-Debug}/net48/RelayServicesInstaller.exe" "$@"
+  xvfb-run -a mono "$repo/Installer/bin/${CONFIGURATION:-Debug}/net48/RelayServicesInstaller.exe" "$@"

@@ -12,7 +12,7 @@ namespace RelayServices.Tests
     {
         const string Relay = "C:/Program Files/LanvoLix/3CX LanvoLix Relay";
         readonly string sandbox = Repo.NewTempDir();
-        readonly string installerFolder = Path.Combine(Repo.Root, "006_Installer", "bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48");
+        readonly string installerFolder = Path.Combine(Repo.Root, "Installer", "bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48");
 
         string InSandbox(string path) => Path.Combine(sandbox, path);
 
