@@ -35,7 +35,7 @@ namespace RelayServicesHost.Pages.ActiveConnections
         /// Raw text of the FilterStatus box, parsed into ConnectionStatus only when the button is
         /// clicked.
         /// </summary>
-        private string tcxobj = string.Empty;
+        private string statusText = string.Empty;
         private bool showLicenseError = false;
         /// <summary>
         /// Only the first connection returned is kept; any others are dropped.
@@ -179,13 +179,13 @@ namespace RelayServicesHost.Pages.ActiveConnections
             builder.AddMarkupContent(17, "<td>&nbsp;&nbsp;</td>\r\n        ");
             builder.AddMarkupContent(18, "<td>FilterStatus</td>\r\n        ");
             builder.OpenElement(19, "td");
-            // Same two-way binding pattern as the ExtNumber box, but bound to tcxobj.
+            // Same two-way binding pattern as the ExtNumber box, but bound to statusText.
             builder.OpenComponent<DxTextBox>(20);
             builder.AddAttribute(21, "id", "tbFilter_num");
             builder.AddAttribute(22, "style", "width:75px;");
-            builder.AddAttribute(23, "Text", tcxobj);
-            builder.AddAttribute(24, "TextChanged", new Action<string>(value => tcxobj = value));
-            builder.AddAttribute(25, "TextExpression", (Expression<Func<string>>)(() => tcxobj));
+            builder.AddAttribute(23, "Text", statusText);
+            builder.AddAttribute(24, "TextChanged", new Action<string>(value => statusText = value));
+            builder.AddAttribute(25, "TextExpression", (Expression<Func<string>>)(() => statusText));
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(26, "\r\n        ");
@@ -289,7 +289,7 @@ namespace RelayServicesHost.Pages.ActiveConnections
                     // and matching is case-sensitive. Empty or unknown text throws, and the catch below
                     // shows the message. A number outside the defined members still parses as an
                     // unnamed value.
-                    ConnectionStatus connectionStatus = (ConnectionStatus)Enum.Parse(typeof(ConnectionStatus), tcxobj);
+                    ConnectionStatus connectionStatus = (ConnectionStatus)Enum.Parse(typeof(ConnectionStatus), statusText);
                     // Clone depth is fixed at 1 here, whatever the help table suggests. FirstOrDefault
                     // yields null when no connection matches.
                     ac = _apiMethods.GetActiveConnectionsByNumber(extNumber, connectionStatus,1).FirstOrDefault();

@@ -40,7 +40,7 @@ namespace RelayServicesHost.Pages.ActiveConnections
         /// Text of the FilterStatus box. It is parsed as a ConnectionStatus name or number, e.g.
         /// "Connected" or "3".
         /// </summary>
-        private string tcxobj = string.Empty;
+        private string statusText = string.Empty;
         private string agentExtension = string.Empty;
         private bool showLicenseError = false;
         /// <summary>
@@ -213,9 +213,9 @@ namespace RelayServicesHost.Pages.ActiveConnections
             builder.OpenComponent<DxTextBox>(32);
             builder.AddAttribute(33, "id", "tbFilter_num");
             builder.AddAttribute(34, "style", "width:75px;");
-            builder.AddAttribute(35, "Text", tcxobj);
-            builder.AddAttribute(36, "TextChanged", new Action<string>(value => tcxobj = value));
-            builder.AddAttribute(37, "TextExpression", (Expression<Func<string>>)(() => tcxobj));
+            builder.AddAttribute(35, "Text", statusText);
+            builder.AddAttribute(36, "TextChanged", new Action<string>(value => statusText = value));
+            builder.AddAttribute(37, "TextExpression", (Expression<Func<string>>)(() => statusText));
             builder.CloseComponent();
             builder.CloseElement();
 
@@ -327,7 +327,7 @@ namespace RelayServicesHost.Pages.ActiveConnections
                     // Enum.Parse accepts a case-sensitive member name or a number. Empty or unknown
                     // text throws, and the catch below shows why. A number with no named member, e.g. "9",
                     // parses without error.
-                    TCX.Configuration.ConnectionStatus tcxStatus = (TCX.Configuration.ConnectionStatus)Enum.Parse(typeof(TCX.Configuration.ConnectionStatus), tcxobj);
+                    TCX.Configuration.ConnectionStatus tcxStatus = (TCX.Configuration.ConnectionStatus)Enum.Parse(typeof(TCX.Configuration.ConnectionStatus), statusText);
                     // Convert.ToInt32 throws on empty or non-numeric text and on values above
                     // 2,147,483,647, so an eleven-digit number such as 15550100100 does not convert.
                     // The clone depth is always 3 here and never comes from the form.

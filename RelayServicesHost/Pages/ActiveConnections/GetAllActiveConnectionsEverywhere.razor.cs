@@ -40,7 +40,7 @@ namespace RelayServicesHost.Pages.ActiveConnections
         /// Text of the FilterStatus box, a ConnectionStatus name or number such as "Connected" or
         /// "3".
         /// </summary>
-        private string tcxobj = string.Empty;
+        private string statusText = string.Empty;
         private bool showLicenseError = false;
         /// <summary>
         /// Holds only the first connection returned. It is null when the lookup yields none.
@@ -159,16 +159,16 @@ namespace RelayServicesHost.Pages.ActiveConnections
             builder.AddMarkupContent(6, "\r\n      \r\n        ");
             builder.AddMarkupContent(7, "<td>FilterStatus</td>\r\n        ");
 
-            // The box writes into tcxobj through TextChanged and reads it back as Text, so the
+            // The box writes into statusText through TextChanged and reads it back as Text, so the
             // typed filter persists across re-renders. TextExpression points at the same field,
             // per Blazor's binding convention.
             builder.OpenElement(8, "td");
             builder.OpenComponent<DxTextBox>(9);
             builder.AddAttribute(10, "id", "tbFilter_num");
             builder.AddAttribute(11, "style", "width:75px;");
-            builder.AddAttribute(12, "Text", tcxobj);
-            builder.AddAttribute(13, "TextChanged", new Action<string>(value => tcxobj = value));
-            builder.AddAttribute(14, "TextExpression", (Expression<Func<string>>)(() => tcxobj));
+            builder.AddAttribute(12, "Text", statusText);
+            builder.AddAttribute(13, "TextChanged", new Action<string>(value => statusText = value));
+            builder.AddAttribute(14, "TextExpression", (Expression<Func<string>>)(() => statusText));
             builder.CloseComponent();
             builder.CloseElement();
 
@@ -279,7 +279,7 @@ namespace RelayServicesHost.Pages.ActiveConnections
                 {
                     // Enum.Parse takes a case-sensitive name or a number. Empty or unknown text
                     // throws, and the catch below shows why. An unnamed number such as "9" still parses.
-                    TCX.Configuration.ConnectionStatus tcxStatus = (TCX.Configuration.ConnectionStatus)Enum.Parse(typeof(TCX.Configuration.ConnectionStatus), tcxobj);
+                    TCX.Configuration.ConnectionStatus tcxStatus = (TCX.Configuration.ConnectionStatus)Enum.Parse(typeof(TCX.Configuration.ConnectionStatus), statusText);
                     // The clone depth is always 1 here. The lookup returns a sequence, but only its
                     // first element is shown.
                     ac = _apiMethods.GetAllActiveConnectionsEverywhere(tcxStatus, 1).FirstOrDefault();
