@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Runs the Windows installer (006) with Mono under Xvfb on a folder that stands for a Windows
+# Runs the Windows installer (Installer/) with Mono under Xvfb on a folder that stands for a Windows
 # machine with the phone system installed: its "C:/Program Files" lies in the folder, the phone
 # system's library (the stand-in from stubs/Tcx) is in its install folder, Windows service control
 # is the stubs/bin/sc stand-in (state in <machine>/services) and the registry is Mono's own, kept
