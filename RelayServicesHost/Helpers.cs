@@ -64,7 +64,7 @@ public class Helpers : IHelpers
             string newValue = (string) settings[section][settingName];
             this.log.LogDebug("Changed setting " + section + ":" + settingName + " from: " + previousValue + ", To: " + newValue);
             // The whole file is rewritten with indented formatting in one call.
-            System.IO.File.WriteAllText(filePath, JsonConvert.SerializeObject(settings, Formatting.Indented));
+            System.IO.File.WriteAllText(filePath, (string) JsonConvert.SerializeObject(settings, Formatting.Indented));
         }
         catch (Exception ex)
         {
